@@ -1,0 +1,5 @@
+namespace Valnenix.Config.ConfigLoader.Types {
+	public interface IBrandTexts<T> {
+		T Texts { get; }
+	}
+}

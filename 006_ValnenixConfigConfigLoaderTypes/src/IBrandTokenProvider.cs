@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+namespace Valnenix.Config.ConfigLoader.Types {
+    public interface IBrandTokenProvider {
+        IDictionary<string, string> GetBrandTokens ();
+    }
+}

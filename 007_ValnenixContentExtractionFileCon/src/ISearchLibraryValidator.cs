@@ -1,0 +1,7 @@
+namespace Valnenix.ContentExtraction.FileContentExtractor
+{
+    public interface ISearchLibraryValidator
+    {
+        bool IsSearchLibraryPresent();
+    }
+}

@@ -1,0 +1,492 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Xml;
+using Valnenix.Diagnostics;
+using Valnenix.PowerControls.Types.SharePoint;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+
+namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
+{
+    /// <summary>
+    /// Class which is used when exporting a document. 
+    /// The methods in this class is used only from the exporter.
+    /// </summary>
+    internal class ExportDocumentPackageBuilder : ExportItemBase, IExportDocumentPackageBuilder
+    {
+        #region Private fields
+
+        /// <summary>
+        /// Key: Version of the file - The file version will also correspond to the correct version of the list item in the library
+        /// </summary>
+        protected Dictionary<string, Manifest.SPFile> fileVersions= new Dictionary<string, Manifest.SPFile>();
+        
+        /// <summary>
+        /// File links
+        /// </summary>
+        private List<Manifest.SPLink> fileLinks = new List<Manifest.SPLink>();
+
+        /// <summary>
+        /// The full path to the initial file version
+        /// </summary>
+        private string initialFilePath=string.Empty;
+
+        #endregion
+
+        #region Constructor
+
+        internal ExportDocumentPackageBuilder(Service.Types.TargetInformation targetInformation, string temporaryFolder, 
+            string siteUrl, string parentWebUrl, Guid docId, Guid parentWebId, Guid parentListId, Guid parentFolderId, string dirName, string fileName, string webRelativePath, int intId, Byte[] contentTypeId, string checkinComment,
+            int? authorId, int? modifiedById, string properties, string version, bool ghosted, string setupPath, byte setupPathVersion, int ? setupPathUserId, XmlNode parentListFieldsXml, Dictionary<string, string> fieldValueMap,
+            List<TargetLinkInfo> targetLinks, DateTime timeCreated, DateTime timeLastModified, ModerationStatusType moderationStatus, IManifestObjectCache cache) : 
+            base(targetInformation, temporaryFolder, siteUrl, parentWebUrl, parentWebId, parentListId, parentFolderId,
+                dirName, fileName, webRelativePath, intId, docId, contentTypeId, version, parentListFieldsXml, fieldValueMap,
+                targetLinks, authorId, modifiedById, timeCreated, timeLastModified, 
+                DeploymentObjectType.File, Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.ListItemDocType.File, moderationStatus, cache)
+        {
+            const string methodname = "v2013.ExportDocumentPackageBuilder.CTOR";
+            Logger.MethodStart(methodname);
+
+            try
+            {
+                // Add to file collection
+                Manifest.SPFile file = new Manifest.SPFile();
+                files.Add(docId, file);
+
+                file.Id = docId.ToString();
+                file.Name = fileName;
+                file.Url = SharePointStaticFunctions.CombineSharePointPaths (webRelativePath, fileName);
+                file.CheckinComment = checkinComment;
+                file.ListId = this.listItem.ParentListId;
+                file.ParentId = this.listItem.ParentFolderId; // ParentFolderId = Parent Folder or WebId
+                file.ListItemIntId = this.listItem.IntId;
+                file.ListItemIntIdSpecified = true;
+                file.Version = this.listItem.Version;
+                file.TimeCreated = this.listItem.TimeCreated;
+                file.TimeLastModified = this.listItem.TimeLastModified;
+                file.TimeCreatedSpecified = file.TimeLastModifiedSpecified = true;
+                file.ParentWebId = this.listItem.ParentWebId;
+                file.ParentWebUrl = this.parentWebUrl;
+
+                // Create the file
+                this.initialFilePath = CreateFile();
+
+                AddLink();
+
+                // Export objects
+                AddExportObject(DeploymentObjectType.File, docId);
+
+                // Root objects
+                AddRootObject(DeploymentObjectType.ListItem, this.itemId, SharePointStaticFunctions.CombineSharePointPaths
+                    (parentWebUrl, webRelativePath, fileName),
+                    this.parentListId, this.parentWebUrl);
+
+                AddFileVersion(this.initialFilePath, file.Version, file.TimeCreated, file.TimeLastModified, 
+                    this.listItem.Author, this.listItem.ModifiedBy, checkinComment, properties, ghosted, setupPath, setupPathVersion, setupPathUserId);
+            }
+            finally
+            {
+                Logger.MethodEnd(methodname);
+            }
+        }
+
+        #endregion
+
+        #region Create manifest
+
+        public override void CreateManifest()
+        {
+            const string methodname = "v2013.ExportDocumentPackageBuilder.CreateManifest";
+            Logger.MethodStart(methodname);
+
+            try
+            {
+                if (manifestObjects.Count > 0)
+                {
+                    return;
+                }
+
+                Manifest.SPFile spFile = null;
+                foreach (Manifest.SPFile file in files.Values)
+                {
+                    spFile = file;
+                }
+
+                List<object> items = new List<object>();
+
+                // if more than one version available
+                if (itemVersions.Count > 1)
+                {
+                    // Create sorted list
+                    List<Manifest.SPListItem> versions = new List<Manifest.SPListItem>(itemVersions.Values);
+                    versions.Sort(ExportItemBase.CompareItemVersion);
+
+                    // Add fields
+                    foreach (Manifest.SPListItem spListItem in versions)
+                    {
+                        List<object> m = new List<object>();
+
+                        if (itemVersionFields.ContainsKey(spListItem.Version))
+                        {
+                            Manifest.SPFieldCollection spListItemFields = new Manifest.SPFieldCollection();
+                            spListItemFields.Field = itemVersionFields[spListItem.Version].ToArray();
+                            m.Add(spListItemFields);
+                        }
+
+                        spListItem.Items = m.ToArray();
+                    }
+
+                    Manifest.SPListItemVersionCollection spListItemVersionCollection = new Manifest.SPListItemVersionCollection();
+                    spListItemVersionCollection.ListItem = versions.ToArray();
+                    items.Add(spListItemVersionCollection);
+                }
+                else
+                {
+                    Manifest.SPFieldCollection spListItemFields = new Manifest.SPFieldCollection();
+                    spListItemFields.Field = itemVersionFields[listItem.Version].ToArray();
+                    items.Add(spListItemFields);
+                }
+
+                if (fileLinks.Count > 0)
+                {
+                    spFile.Links = fileLinks.ToArray();
+
+                    Manifest.SPLinkCollection linkCollection = new Manifest.SPLinkCollection();
+                    linkCollection.Link = spFile.Links;
+                    items.Add(linkCollection);
+                }
+
+                if (items.Count > 0)
+                {
+                    listItem.Items = items.ToArray();
+                }
+                else
+                {
+                    listItem.Items = null;
+                }
+
+                // Add file versions
+                if (fileVersions.Count > 1)
+                {
+                    // Create sorted list, the web parts of the latest version go to the main file
+                    List<Manifest.SPFile> fileVersionList = new List<Manifest.SPFile>(fileVersions.Values);
+                    fileVersionList.Sort(ExportItemBase.CompareFileVersion);
+
+                    Manifest.SPWebPart[] latestWebParts = fileVersionList[fileVersionList.Count - 1].WebParts;
+                    fileVersionList[fileVersionList.Count - 1].WebParts = null;
+
+                    spFile.Versions = fileVersionList.ToArray();
+                    spFile.WebParts = latestWebParts;
+                }
+                else if (fileVersions.Count > 0)
+                {
+                    // Only one version, copy its data to the main file
+                    foreach (Manifest.SPFile fileVersion in fileVersions.Values)
+                    {
+                        spFile.Properties = fileVersion.Properties;
+                        spFile.FileValue = fileVersion.FileValue;
+                        spFile.Author = fileVersion.Author;
+                        spFile.ModifiedBy = fileVersion.ModifiedBy;
+                        spFile.SetupPath = fileVersion.SetupPath;
+                        spFile.SetupPathUser = fileVersion.SetupPathUser;
+                        spFile.SetupPathVersion = fileVersion.SetupPathVersion;
+                        spFile.IsGhosted = fileVersion.IsGhosted;
+                        spFile.IsGhostedSpecified = fileVersion.IsGhostedSpecified;
+
+                        if (fileVersion.WebParts != null)
+                        {
+                            spFile.WebParts = fileVersion.WebParts;
+                        }
+                        break;
+                    }
+                }
+
+                SPGenericObject file1 = new SPGenericObject();
+                file1.Id = spFile.Id;
+                file1.ObjectType = SPObjectType.SPFile;
+                file1.ObjectTypeSpecified = true;
+                file1.ParentId = spFile.ParentId;
+                file1.ParentWebId = spFile.ParentWebId;
+                file1.ParentWebUrl = spFile.ParentWebUrl;
+                file1.Url = SharePointStaticFunctions.CombineSharePointPaths(parentWebUrl, listItem.FileUrl);
+                file1.Item = spFile;
+
+                this.manifestObjects.Add(this.cache.AddItem(file1));
+
+                Manifest.SPGenericObject listItemGenericObject = new Manifest.SPGenericObject();
+                listItemGenericObject.Id = listItem.Id;
+                listItemGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.SPListItem;
+                listItemGenericObject.ObjectTypeSpecified = true;
+                listItemGenericObject.ParentId = listItem.ParentListId;
+                listItemGenericObject.ParentWebId = listItem.ParentWebId;
+                listItemGenericObject.ParentWebUrl = parentWebUrl;
+                listItemGenericObject.Url = SharePointStaticFunctions.CombineSharePointPaths (parentWebUrl, listItem.FileUrl);
+                listItemGenericObject.Item = listItem;
+
+                this.manifestObjects.Add(this.cache.AddItem(listItemGenericObject));
+
+                if (contentType.ID != null && contentType.ID.Length > 0)
+                {
+                    Manifest.SPGenericObject ctGenericObject = new Manifest.SPGenericObject();
+                    ctGenericObject.Id = Guid.NewGuid().ToString();
+                    ctGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.SPContentType;
+                    ctGenericObject.ObjectTypeSpecified = true;
+                    ctGenericObject.ParentId = contentType.ListId;
+                    ctGenericObject.ParentWebId = contentType.ParentWebId;
+                    ctGenericObject.ParentWebUrl = spFile.ParentWebUrl;                
+                    ctGenericObject.Url = listItem.DirName;
+                    ctGenericObject.Item = contentType;
+                    listItem.ContentTypeId = contentType.ID;
+
+                    this.manifestObjects.Add(this.cache.AddItem(ctGenericObject));
+
+
+                }
+
+                if (this.roles.Count > 0)
+                {
+                    Manifest.SPGenericObject rolesGenericObject = new Manifest.SPGenericObject();
+                    rolesGenericObject.Id = Guid.NewGuid().ToString();
+                    rolesGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.DeploymentRoles;
+                    rolesGenericObject.ObjectTypeSpecified = true;
+                    rolesGenericObject.ParentId = this.listItem.ParentWebId;
+                    rolesGenericObject.ParentWebId = this.listItem.ParentWebId;
+                    rolesGenericObject.ParentWebUrl = parentWebUrl;
+
+                    Manifest.DeploymentRoles deploymentRoles = new Manifest.DeploymentRoles();
+                    deploymentRoles.Role = this.roles.ToArray();
+                    rolesGenericObject.Item = deploymentRoles;
+
+                    this.manifestObjects.Add(this.cache.AddItem(rolesGenericObject));
+                }
+
+                if (this.roleAssignments.Count > 0)
+                {
+                    Manifest.SPGenericObject rolesGenericObject = new Manifest.SPGenericObject();
+                    rolesGenericObject.Id = Guid.NewGuid().ToString();
+                    rolesGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.DeploymentRoleAssignments;
+                    rolesGenericObject.ObjectTypeSpecified = true;
+                    rolesGenericObject.ParentId = this.listItem.ParentWebId;
+                    rolesGenericObject.ParentWebId = this.listItem.ParentWebId;
+                    rolesGenericObject.ParentWebUrl = parentWebUrl;
+
+                    Manifest.DeploymentRoleAssignments deploymentRoleAssignments = new Manifest.DeploymentRoleAssignments();
+                    deploymentRoleAssignments.RoleAssignment = roleAssignments.ToArray();
+                    rolesGenericObject.Item = deploymentRoleAssignments;
+
+                    this.manifestObjects.Add(this.cache.AddItem(rolesGenericObject      ));
+                }
+
+            }
+            finally
+            {
+                Logger.MethodEnd(methodname);
+            }
+        }
+
+        #endregion
+
+        #region IExportDocumentPackageBuilder members
+
+        /// <summary>
+        /// Get the full file path of the initial file version
+        /// </summary>
+        public string InitialFilePath
+        {
+            get { return this.initialFilePath; }
+        }
+
+        /// <summary>
+        /// Add link to document package
+        /// </summary>
+        public void AddLink()
+        {
+            const string methodname = "v2013.ExportDocumentPackageBuilder.AddLink";
+            Logger.MethodStart(methodname);
+
+            try
+            {
+                // Iterate through the links
+                foreach (TargetLinkInfo targetLink in this.targetLinks)
+                {
+                    Manifest.SPLink link = new Manifest.SPLink();
+                    link.IsDirty = false;
+                    link.TargetId = targetLink.TargetId.ToString();
+                    link.TargetUrl = targetLink.TargetURL;
+
+                    this.fileLinks.Add(link);
+                }
+            }
+            finally
+            {
+                Logger.MethodEnd(methodname);
+            }
+        }
+
+        /// <summary>
+        /// Add comments to document package
+        /// </summary>
+        /// <param name="comments"></param>
+        public void AddComment(DataTable comments)
+        {
+            throw new NotSupportedException();            
+        }
+
+        /// <summary>
+        /// Add a webpart
+        /// </summary>
+        /// <param name="itemUiVersionString"></param>
+        /// <param name="webPartDisplayName"></param>
+        /// <param name="webPartId"></param>
+        /// <param name="webPartTypeId"></param>
+        /// <param name="webPartType"></param>
+        /// <param name="userOrAuthorId"></param>
+        /// <param name="webPartFrameState"></param>
+        /// <param name="webPartWebPartOrder"></param>
+        /// <param name="webPartZoneId"></param>
+        /// <param name="flags"></param>
+        /// <param name="baseViewId"></param>
+        /// <param name="webPartIdProperty"></param>
+        /// <param name="contentTypeId"></param>
+        /// <param name="tpView"></param>
+        /// <param name="listId"></param>
+        /// <param name="listRootFolderUrl"></param>
+        /// <param name="allUsersProperties"></param>
+        /// <param name="perUserProperties"></param>
+        /// <param name="solutionId"></param>
+        /// <param name="assembly"></param>
+        /// <param name="tpClass"></param>
+        /// <param name="source"></param>
+        /// <param name="version"></param>
+        /// <param name="level"></param>
+        public void AddWebPart(string itemUiVersionString, string webPartDisplayName, Guid webPartId, Guid? webPartTypeId, byte? webPartType, int? userOrAuthorId, byte webPartFrameState, int? webPartWebPartOrder,
+            string webPartZoneId, int? flags, byte? baseViewId, string webPartIdProperty, string contentTypeId, string tpView, Guid? listId, string listRootFolderUrl, string allUsersProperties, string perUserProperties,
+            Guid? solutionId, string assembly, string tpClass, string source, int? version, int level)
+        {
+            const string methodname = "v2013.ExportDocumentPackageBuilder.AddWebPart";
+            Logger.MethodStart(methodname);
+
+            try
+            {
+                // if file exists contiue
+                if (this.fileVersions.ContainsKey(itemUiVersionString))
+                {
+                    // Set list ir string
+                    string tpListId = null;
+                    if (listId.HasValue)
+                    {
+                        tpListId = listId.ToString();
+                    }
+
+                    // Create web part
+                    Manifest.SPWebPart webPart = ExportPackageBuilder.CreateWebPart(
+                        webPartDisplayName, webPartId, webPartTypeId, webPartType, 
+                        userOrAuthorId, webPartFrameState, webPartWebPartOrder, webPartZoneId, flags,
+                        baseViewId, webPartIdProperty, contentTypeId, tpView, tpListId, listRootFolderUrl, allUsersProperties,
+                        perUserProperties, solutionId, assembly, tpClass, source, version, level);
+
+                    List<Manifest.SPWebPart> webParts=new List<Manifest.SPWebPart>();
+
+                    if (this.fileVersions[itemUiVersionString].WebParts!=null)
+                    {
+                        webParts.AddRange(this.fileVersions[itemUiVersionString].WebParts);
+                    }
+                    webParts.Add(webPart);
+
+                    this.fileVersions[itemUiVersionString].WebParts = webParts.ToArray();
+                }
+            }
+            finally
+            {
+                Logger.MethodEnd(methodname);
+            }
+        }
+
+        /// <summary>
+        /// Add file version with metadata
+        /// </summary>
+        /// <param name="version"></param>
+        public string AddFileVersion(string version, DateTime timeCreated, DateTime timeLastModified, int? authorId, int? modifiedById, string checkinComment, string properties, bool ghosted,
+            string setupPath, byte setupPathVersion, int? setupPathUserId, XmlNode parentListFieldsXml, 
+            Dictionary<string, string> fieldValueMap, ModerationStatusType  moderationStatus)
+        {
+            const string methodname = "v2013.ExportDocumentPackageBuilder.AddFileVersion";
+            Logger.MethodStart(methodname);
+
+            try
+            {
+                string fullFilePath = CreateFile();
+
+                AddFileVersion(fullFilePath, version, timeCreated, timeLastModified, authorId.ToString(), modifiedById.ToString(), checkinComment, properties, ghosted,
+                    setupPath, setupPathVersion, setupPathUserId);
+                AddItemVersion(version, parentListFieldsXml, fieldValueMap, timeCreated, timeLastModified, authorId , modifiedById, moderationStatus);
+
+                return fullFilePath;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodname);
+            }
+        }
+
+        #endregion
+
+        #region Private helpers
+
+        /// <summary>
+        /// Add file version with metadata
+        /// </summary>
+        /// <param name="fullFilePath"></param>
+        /// <param name="version"></param>
+        private void AddFileVersion(string fullFilePath, string version, DateTime timeCreated, DateTime timeLastModified, string authorId, string modifiedById, string checkinComment, string properties, bool ghosted, 
+            string setupPath, byte setupPathVersion, int? setupPathUserId)
+        {
+            const string methodname = "v2013.ExportDocumentPackageBuilder.AddFileVersion";
+            Logger.MethodStart(methodname);
+
+            try
+            {
+                // Setup main object if any specific was available
+                Manifest.SPFile spFile = null;
+                foreach (Manifest.SPFile file in files.Values)
+                {
+                    spFile = file;
+                }
+
+                // Create file object
+                Manifest.SPFile fileObj = new Manifest.SPFile();
+                fileObj.Url = SharePointStaticFunctions.CombineSharePointPaths(this.parentWebUrl, this.listItem.FileUrl);
+                fileObj.ParentWebId = spFile.ParentWebId;
+                fileObj.Name = spFile.Name;
+                fileObj.Id = spFile.Id;
+                fileObj.Version = version;
+                fileObj.TimeCreated = timeCreated;
+                fileObj.TimeLastModified = timeLastModified;
+                fileObj.TimeCreatedSpecified = fileObj.TimeLastModifiedSpecified = true;
+                fileObj.FileValue = Path.GetFileName(fullFilePath);
+                fileObj.Author = authorId;
+                fileObj.ModifiedBy = modifiedById;
+                fileObj.CheckinComment = checkinComment;
+                fileObj.Properties = this.ParseMetaInfo(properties).ToArray();
+                fileObj.SetupPath = setupPath;
+                if (setupPathUserId.HasValue)
+                {
+                    fileObj.SetupPathUser = setupPathUserId.Value.ToString();
+                }
+                fileObj.IsGhosted = ghosted;
+                fileObj.IsGhostedSpecified = true;
+                fileObj.SetupPathVersion = (sbyte)setupPathVersion;
+
+                // Add version
+                fileVersions.Add(version, fileObj);
+            }
+            finally
+            {
+                Logger.MethodEnd(methodname);
+            }
+        }
+
+        #endregion
+    }
+}

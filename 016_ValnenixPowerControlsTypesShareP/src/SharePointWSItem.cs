@@ -1,0 +1,579 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Data;
+using Valnenix.Controls;
+using Valnenix.Core;
+using Valnenix.Core.Configuration.Types;
+using Valnenix.Core.Diagnostics;
+using Valnenix.Core.Helpers;
+using Valnenix.DataPlugInSystem.Types.TypeConverters;
+using Valnenix.Extensions.SharePoint.ClientSideObjectModel.Types;
+using Valnenix.Extensions.SharePoint.ClientSideObjectModel.Types.Services.Enumerations;
+using Valnenix.Media.ContentIndexing.ExtractorLib.TypeData.Extractors.ContentExtractor.Types;
+using Valnenix.Media.ContentIndexing.TextExtractor;
+using Valnenix.Media.FileTypeRecognition;
+using Valnenix.Media.ImageConversion;
+using Valnenix.PowerControls.Types.Enumerations;
+using Valnenix.PowerControls.Types.SharePoint.Enumerations;
+using System.Diagnostics;
+using System.Xml;
+using System.ComponentModel;
+using Valnenix.Data.SharePoint;
+using Valnenix.Extensions.SharePoint.Types.TypeData;
+
+namespace Valnenix.PowerControls.Types.SharePoint
+{ 
+    // The SharePoint Adapter's representation of a SharePoint "item"--that is, either a "document" in a document library or a "list item" in an other kind of list.
+    public class SharePointWSItem : IPowerControlsObject, ISharePointItem
+    {
+        #region Private variables
+        private ISharePointWSDataProvider sharePointWSDataStoreDataProvider;
+        private bool disposed;
+        private Dictionary<string, object> itemData;
+        private string folderUrl = String.Empty;
+        private bool hasAttachment;
+        private bool hasStream;
+        private Guid listId;
+        private string siteCollectionUrl;
+        private Guid siteCollectionId;
+        private string key;
+        private string sortColumn = String.Empty;
+        private int lookupFieldThreshold = 8;
+        private Guid webId;
+        private SharePointWSList parentList;
+        private string fileTypeColName;
+        private ReadOnlyCollection<ColumnInfo> parentListColumnDefs;
+        #endregion
+
+        #region Constructors
+        public SharePointWSItem(SharePointWSList parentList, Guid listId, Dictionary<string, object> itemData, string folderUrl, string fileTypeColName, ISharePointWSDataProvider sharePointWSDataStoreDataProvider,
+                                                        string key, string siteCollectionUrl, Guid siteCollectionId, Guid webId, ReadOnlyCollection<ColumnInfo> parentListColumnDefs, int lookupFieldThreshold)
+        {
+            const string methodName = "SharePointWSItem.SharePointWSItem";
+            Logger.MethodStart(methodName, new object[] { parentList, listId, itemData, folderUrl, sharePointWSDataStoreDataProvider,
+                                                          key, siteCollectionUrl, siteCollectionId });
+            try
+            {
+                if (parentList == null)
+                {
+                    Logger.Write("parentList == null", TraceLevel.Error);
+                    throw new ArgumentNullException(@"parentList is null.");
+                }
+                if (listId == Guid.Empty)
+                {
+                    Logger.Write("listId == null", TraceLevel.Error);
+                    throw new ArgumentNullException(@"listId is null.");
+                }
+                if (itemData == null)
+                {
+                    Logger.Write("itemData == null", TraceLevel.Error);
+                    throw new ArgumentNullException(@"itemData is null.");
+                }
+                if (String.IsNullOrEmpty(folderUrl))
+                {
+                    Logger.Write("folderUrl == null", TraceLevel.Error);
+                    throw new ArgumentNullException(@"folderUrl is null.");
+                }
+                if (sharePointWSDataStoreDataProvider == null)
+                {
+                    Logger.Write("sharePointWSDataStoreDataProvider == null", TraceLevel.Error);
+                    throw new ArgumentNullException(@"Data provider is null.");
+                }
+                if (String.IsNullOrEmpty(key))
+                {
+                    Logger.Write("key == null", TraceLevel.Error);
+                    throw new ArgumentNullException(@"key is null.");
+                }
+                if (String.IsNullOrEmpty(siteCollectionUrl))
+                {
+                    Logger.Write("siteCollectionUrl == null", TraceLevel.Error);
+                    throw new ArgumentNullException(@"siteCollectionUrl is null.");
+                }
+                if (siteCollectionId == Guid.Empty)
+                {
+                    Logger.Write("siteCollectionId == Guid.Empty", TraceLevel.Error);
+                    throw new ArgumentNullException(@"siteCollectionId is Guid.Empty.");
+                }
+
+                this.parentList = parentList;
+                this.itemData = itemData;
+                this.parentListColumnDefs = parentListColumnDefs;
+                this.listId = listId;
+                this.folderUrl = folderUrl;
+                this.fileTypeColName = fileTypeColName;
+                this.sharePointWSDataStoreDataProvider = sharePointWSDataStoreDataProvider;
+                this.siteCollectionUrl = siteCollectionUrl;
+                this.siteCollectionId = siteCollectionId;
+                this.key = key;
+                this.webId = webId;
+                this.lookupFieldThreshold = lookupFieldThreshold;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+        #endregion
+        #region ISharePointItem Members
+        public DataTable GetMetadataForItem(Dictionary<string, string> displayNameMapping)
+        {
+            const string methodName = "SharePointWSItem.GetMetadataForItem";
+            Logger.MethodStart(methodName, new object[] { displayNameMapping });
+            try
+            {
+                Dictionary<string, object> metadataRowAsDictionary = GetDetails();
+                DataTable dataTable = new DataTable();
+                dataTable.Columns.Add("field", typeof(String));
+                dataTable.Columns.Add("displayName", typeof(String));
+                dataTable.Columns.Add("value", typeof(Object));
+
+                foreach (ColumnInfo colrow in parentListColumnDefs)
+                {
+                    if ((colrow.flags & Column.Flags.Indexed) == Column.Flags.Indexed || displayNameMapping.ContainsKey(colrow.name))
+                    {
+                        DataRow dr = dataTable.NewRow();
+                        dr["field"] = colrow.name;
+                        if (displayNameMapping.ContainsKey(colrow.name))
+                        {
+                            dr["displayName"] = displayNameMapping[colrow.name];
+                        }
+                        else
+                        {
+                            dr["displayName"] = colrow.displayName;
+                        }
+                        if (metadataRowAsDictionary.ContainsKey(colrow.name))
+                        {
+                            dr["value"] = metadataRowAsDictionary[colrow.name];
+                        }
+                        dataTable.Rows.Add(dr);
+                    }
+                }
+                Logger.MethodEnd(methodName);
+                return dataTable;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        public Dictionary<string, object> GetDetails()
+        {
+            const string methodName = "SharePointWSItem.GetDetails";
+            Logger.MethodStart(methodName);
+            try
+            {
+                if (disposed)
+                {
+                    Logger.Write("this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException("SharePointWSItem");
+                }
+                return new Dictionary<string, object>(itemData);
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+        private string GetColumnNameByDisplayName(string displayName)
+        {
+            const string methodName = "SharePointWSItem.GetColumnNameByDisplayName";
+            Logger.MethodStart(methodName, displayName);
+            try 
+            {
+                string columnName = null;
+
+                List<WSFieldColumn> fields = SharePointStaticFunctions.GetFieldsColumnMappings(sharePointWSDataStoreDataProvider.GetList(listId.ToString()), lookupFieldThreshold);
+                foreach (WSFieldColumn col in fields)
+                {
+                    if (col.DisplayName == displayName)
+                    {
+                        columnName = col.Name;
+                        break;
+                    }
+                }
+                return columnName;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        public SharePointWSList ParentList
+        {
+            get
+            {
+                if (disposed)
+                {
+                    Logger.Write(@"this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException(@"SharePointWSItem");
+                }
+                return parentList;
+            }
+        }
+
+        public string SiteCollectionUrl
+        {
+            get
+            {
+                if (disposed)
+                {
+                    Logger.Write(@"this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException(@"SharePointWSItem");
+                }
+                return siteCollectionUrl;
+            }
+        }
+
+        public Guid SiteCollectionId
+        {
+            get
+            {
+                if (disposed)
+                {
+                    Logger.Write(@"this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException(@"SharePointWSItem");
+                }
+                return siteCollectionId;
+            }
+        }
+
+        public ISharePointWSDataProvider TargetDataProvider
+        {
+            get
+            {
+                if (disposed)
+                {
+                    Logger.Write(@"this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException(@"SharePointWSItem");
+                }
+                return sharePointWSDataStoreDataProvider;
+            }
+        }
+        #endregion
+        #region IPowerControlsObject Members
+        public ReadOnlyCollection<IPowerControlsObject> GetChildren(PowerControlsObjectTypes types, System.ComponentModel.DoWorkEventArgs args)
+        {
+            const string methodName = "SharePointWSItem.GetChildren";
+            Logger.MethodStart(methodName, new object[] { types, args });
+            if (disposed)
+            {
+                Logger.Write(@"this.disposed", System.Diagnostics.TraceLevel.Error);
+                throw new ObjectDisposedException(@"SharePointWSItem");
+            }
+            try
+            {
+                List<IPowerControlsObject> powerControlsObjects = new List<IPowerControlsObject>();
+                return powerControlsObjects.AsReadOnly();
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        public ReadOnlyCollection<IPowerControlsObject> GetChildren(PowerControlsObjectTypes types)
+        {
+            return GetChildren(types, null);
+        }
+
+        public int GetChildCount(PowerControlsObjectTypes types, System.ComponentModel.DoWorkEventArgs args)
+        {
+            const string methodName = "SharePointWSItem.GetChildCount";
+            Logger.MethodStart(methodName, new object[] { types, args });
+            if (disposed)
+            {
+                Logger.Write(@"this.disposed", System.Diagnostics.TraceLevel.Error);
+                throw new ObjectDisposedException(@"SharePointFolder");
+            }
+            try
+            {
+                return 0;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        public int GetChildCount(PowerControlsObjectTypes types)
+        {
+            return GetChildCount(types, null);
+        }
+
+        public Operations GetOperationsAllowed(Operations operations, IList<IPowerControlsObject> pcObjects)
+        {
+            const string methodName = "SharePointWSItem.GetOperationsAllowed";
+            Logger.MethodStart(methodName, new object[] { operations, pcObjects });
+            if (disposed)
+            {
+                Logger.Write(@"this.disposed", System.Diagnostics.TraceLevel.Error);
+                throw new ObjectDisposedException(@"SharePointWSItem");
+            }
+
+            if (pcObjects == null)
+            {
+                Logger.Write("pcObjects == null", System.Diagnostics.TraceLevel.Error);
+                throw new ArgumentNullException(@"pcObjects");
+            }
+            try
+            {
+                // Derive the full set of allowable operations from this object,
+                // omitting any operations that are not in the supplied operations:
+                Operations allowedOperations = 0;
+                if ((operations & Operations.View) > 0)
+                {
+                    allowedOperations |= Operations.View;
+                }
+                if ((operations & Operations.Download) > 0)
+                {
+                    allowedOperations |= Operations.Download;
+                }
+                return allowedOperations;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        public Operations GetOperationsAllowed(Operations operations, IPowerControlsObject pcObject)
+        {
+            return GetOperationsAllowed(operations, new List<IPowerControlsObject> { pcObject });
+        }
+
+        public Operations GetOperationsAllowed(Operations operations)
+        {
+            return GetOperationsAllowed(operations, new List<IPowerControlsObject> { });
+        }
+
+        // The name of this item as it gets interpreted into the node text for an element of a tree interface like Power Controls.
+        public string DisplayName
+        {
+            get
+            {
+                return " ";
+            }
+        }
+
+        public PowerControlsObjectType ObjectType
+        {
+            get
+            {
+                if (disposed)
+                {
+                    Logger.Write(@"this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException(@"SharePointWSItem");
+                }
+                return PowerControlsObjectType.SharePointItem;
+            }
+        }
+
+        public IPowerControlsList List
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        // Where the node is located, formatted as a single line of text with backslashes, like the Windows Explorer address bar.
+        public string DisplayPath
+        {
+            get
+            {
+                return System.Web.HttpUtility.UrlDecode(this.itemData["ows_EncodedAbsUrl"].ToString().Replace("/", "\\"));
+            }
+        }
+
+        // A string used to identify this object from others in the same level of the tree interface being used by Power Controls.
+        public string Key
+        {
+            get
+            {
+                return this.key;
+            }
+        }
+
+        #endregion
+        #region IAsyncOperationInfo Members
+        public AsyncOperationInfo AsyncOperationInfo
+        {
+            get
+            {
+                return ((ISupportAsyncOperationInfo)this.sharePointWSDataStoreDataProvider).AsyncOperationInfo;
+            }
+            set
+            {
+                ((ISupportAsyncOperationInfo)this.sharePointWSDataStoreDataProvider).AsyncOperationInfo = value;
+            }
+        }
+        #endregion
+        #region IExportable Members
+        // Copies this item's native file over to the specified location on the local computer.
+        public void ExportNativeFile(string nativeFile)
+        {
+            const string methodName = "SharePointWSItem.ExportNativeFile";
+            Logger.MethodStart(methodName, new object[] { nativeFile});
+            try
+            {
+                this.sharePointWSDataStoreDataProvider.DownloadFile(this.itemData["ows_EncodedAbsUrl"].ToString(), nativeFile);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        // An array containing the file names of each of this item's attachments (or zero-length array if not applicable in this case).
+        public string[] GetAttachmentNames()
+        {
+            const string methodName = "SharePointWSItem.GetAttachmentNames";
+            Logger.MethodStart(methodName);
+            try
+            {
+                short i = 0;
+
+                XmlNode xmlDoc = this.sharePointWSDataStoreDataProvider.GetAttachments(this.ListId.ToString(), this.itemData["ID"].ToString());
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(xmlDoc.OuterXml);
+                XmlNodeList attachments = doc.GetElementsByTagName("Attachment");
+
+                string[] fileNames = new string[attachments.Count];
+                foreach (XmlNode attachment in attachments)
+                {
+                    char[] delimChars = { '/' };
+                    string[] arr = attachment.InnerText.Split(delimChars);
+                    string fileName = arr[arr.Length - 1];
+                    fileNames[i] = fileName;
+                    i++;
+
+                }
+                return fileNames;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        #endregion
+        #region ISharePointDataItem Members
+        public bool HasAttachment
+        {
+            get 
+            {
+                if (disposed)
+                {
+                    Logger.Write("this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException("SharePointWSItem");
+                }
+                if (Convert.ToBoolean(itemData["tp_HasAttachment"]))
+                {
+                    this.hasAttachment = true;
+                }
+                return this.hasAttachment;
+            }
+        }
+
+        public bool HasStream
+        {
+            get
+            {
+                if (disposed)
+                {
+                    Logger.Write("this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException("SharePointWSItem");
+                }
+                if (!String.IsNullOrEmpty(fileTypeColName) && itemData.ContainsKey(fileTypeColName) && !String.IsNullOrEmpty(itemData[fileTypeColName].ToString()))
+                {
+                    hasStream = true;
+                }
+                return hasStream;
+            }
+        }
+
+        public string LeafName
+        {
+            get { return this.itemData["tp_LeafName"].ToString(); }
+        }
+
+        public Guid ListId
+        {
+            get { return this.listId; }
+        }
+
+        // Export an attachment to the local computer.
+        public void SaveAttachment(string attachmentName, string pathAndFile)
+        {
+            const string methodName = "SharePointWSItem.SaveAttachment";
+            Logger.MethodStart(methodName, new object[] { attachmentName, pathAndFile });
+            try
+            {
+                XmlNode xmlDoc = this.sharePointWSDataStoreDataProvider.GetAttachments(this.ListId.ToString(), this.itemData["ID"].ToString());
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(xmlDoc.OuterXml);
+                XmlNodeList attachments = doc.GetElementsByTagName("Attachment");
+
+                foreach (XmlNode attachment in attachments)
+                {
+                    char[] delimChars = { '/' };
+                    string[] arr = attachment.InnerText.Split(delimChars);
+                    string fileName = arr[arr.Length - 1];
+                    //Download the file which matches the 'attachmentName' filename
+                    if (attachmentName == fileName)
+                    {
+                        // download file
+                        sharePointWSDataStoreDataProvider.DownloadFile(attachment.InnerText, pathAndFile);
+
+                    }
+                }
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        public Guid WebId
+        {
+            get
+            {
+                if (disposed)
+                {
+                    Logger.Write("this.disposed", TraceLevel.Error);
+                    throw new ObjectDisposedException("SharePointWSItem");
+                }
+                return webId;
+            }
+        }
+
+        #endregion
+
+        public bool GetFieldValueFromItemData(string columnName, out object fieldValue)
+        {
+            const string methodName = "SharePointWSItem.GetFieldValueFromItemData";
+            Logger.MethodStart(methodName);
+            try
+            {
+                if (itemData.ContainsKey(columnName))
+                {
+                    fieldValue = itemData[columnName];
+                    return true;
+                }
+                fieldValue = null;
+                return false;
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Valnenix.PowerControls.Types.SQL
+{
+    public interface IContainerIdentity
+    {
+        string GetIdentity();
+    }
+}

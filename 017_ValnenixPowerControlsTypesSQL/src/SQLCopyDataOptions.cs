@@ -1,0 +1,18 @@
+using Valnenix.Data;
+
+namespace Valnenix.PowerControls.Types.SQL
+{
+    public class SQLCopyDataOptions : ProcessDataOptions
+    {
+        public PowerControlsObjectCounts Counts
+        {
+            get; set;
+        }
+
+        public TableName NewTableName
+        {
+            get; set;
+        }
+
+    }
+}
