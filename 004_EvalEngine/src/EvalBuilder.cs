@@ -111,10 +111,10 @@ namespace EvalEngine
             // EvalBuilder's separate domain it is discarded when that domain unloads.
             cp.GenerateInMemory = true;
             cp.GenerateExecutable = false;
-            cp.ReferencedAssemblies.Add("system.dll");
-            cp.ReferencedAssemblies.Add("system.data.dll");
-            cp.ReferencedAssemblies.Add("system.xml.dll");
-            cp.ReferencedAssemblies.Add(String.Format("{0}\\EvalEngine.dll", currentDirectory));
+            cp.ReferencedAssemblies.Add("System.dll");
+            cp.ReferencedAssemblies.Add("System.Data.dll");
+            cp.ReferencedAssemblies.Add("System.Xml.dll");
+            cp.ReferencedAssemblies.Add(System.IO.Path.Combine(currentDirectory, "EvalEngine.dll"));
 
             StringBuilder classBuilder = new StringBuilder();
             StringBuilder evalBuilder = new StringBuilder();
@@ -162,9 +162,8 @@ namespace EvalEngine
 
             CompilerResults cr = null;
             cr = cProv.CompileAssemblyFromSource(cp, classBuilder.ToString());
-            // CompilerResults.Errors also collects warnings, so a warning alone leaves bSuccess
-            // false.
-            if (cr.Errors.Count == 0 && cr.CompiledAssembly != null) {
+            // CompilerResults.Errors also collects warnings, so only errors leave bSuccess false.
+            if (!cr.Errors.HasErrors && cr.CompiledAssembly != null) {
                Type genType = cr.CompiledAssembly.GetType(m_sEvalClassName);
                // A failed CreateInstance, a failed cast to IEvalBase or a failing SetValueCallback
                // is swallowed, and Build then returns false.
@@ -542,8 +541,8 @@ namespace EvalEngine
       }
 
       /// <summary>
-      /// Rewrites "CASE x WHEN 1 THEN a WHEN 2 THEN b ELSE c END" into "switch(x) { case 1 : a
-      /// break; case 2 : b break; default: c break; } ". The returned text is the ELSE value with
+      /// Rewrites "CASE x WHEN 1 THEN a WHEN 2 THEN b ELSE c END" into "(( x == 1 ) ? a : ( x ==
+      /// 2 ) ? b : c )", a chain of ternaries like the searched CASE. The returned text is the ELSE value with
       /// ELSE removed; when several CASE expressions have one, the last wins, and an empty string
       /// means there was none.
       /// </summary>
@@ -560,13 +559,12 @@ namespace EvalEngine
 
             //handle the statement (what we're comparing..)
             Group statementGroup = matchSearchCase.Groups["statement"];
-            if (statementGroup.Captures.Count > 0) {
-               Capture statementCapture = statementGroup.Captures[0];
-               replacementBuilder.Remove(0, replacementBuilder.Length);
-               // The doubled brace is the AppendFormat escape for a literal opening brace.
-               replacementBuilder.AppendFormat("switch({0}) {{", statementCapture);
-               replacementMethodExpression.Append(replacementBuilder);
+            // The group repeats one character at a time, so the operand is all its captures.
+            String statement = "";
+            foreach (Capture statementCapture in statementGroup.Captures) {
+               statement += statementCapture;
             }
+            replacementMethodExpression.Append("(");
 
 
             //<case> blocks
@@ -576,9 +574,9 @@ namespace EvalEngine
                replacementBuilder.Append(c);
                // ReplaceInsensitive changes every occurrence, including ones inside the captured
                // values.
-               ReplaceInsensitive(replacementBuilder, "WHEN", " case ");
-               ReplaceInsensitive(replacementBuilder, "THEN", " : ");
-               replacementBuilder.Append(" break; ");
+               ReplaceInsensitive(replacementBuilder, "WHEN", "( " + statement + " == ");
+               ReplaceInsensitive(replacementBuilder, "THEN", ") ? ");
+               replacementBuilder.Append(" : ");
                replacementMethodExpression.Append(replacementBuilder);
             }
 
@@ -592,13 +590,15 @@ namespace EvalEngine
                ReplaceInsensitive(elseReturn, "ELSE", "");
 
 
-               ReplaceInsensitive(replacementBuilder, "ELSE", " default: ");
-               replacementBuilder.Append(" break; ");
+               ReplaceInsensitive(replacementBuilder, "ELSE", "");
                replacementMethodExpression.Append(replacementBuilder);
             }
-            replacementMethodExpression.Append(" } ");
+            if (elseBlock.Captures.Count == 0) {
+               replacementMethodExpression.Append(" ThrowNullReturnInt() ");
+            }
+            replacementMethodExpression.Append(") ");
 
-            // Resumes after the inserted switch text, so a CASE is never matched twice.
+            // Resumes after the inserted ternary text, so a CASE is never matched twice.
             searchIndex = matchSearchCase.Index + replacementMethodExpression.Length;
 
             //remove the selected portion, and insert the replacement text
@@ -636,8 +636,11 @@ namespace EvalEngine
                replacementBuilder.Append(c);
 
                // Both lookups ignore case; only the = signs before THEN, that is in the condition,
-               // get doubled.
+               // get doubled, and not those of <=, >= and != (<> becomes !=).
                int thenPos = replacementBuilder.ToString().IndexOf("THEN", System.StringComparison.CurrentCultureIgnoreCase);
+               if (thenPos > 0) {
+                  replacementBuilder.Replace("<>", "!=", 0, thenPos);
+               }
                int eqPos = replacementBuilder.ToString().IndexOf("=", System.StringComparison.CurrentCultureIgnoreCase);
 
                if (thenPos > 0) {
@@ -648,9 +651,11 @@ namespace EvalEngine
 
                      // Inserting a second = turns "=" into "==". eqPos and thenPos both shift by
                      // one, and the next search starts beyond the pair.
-                     replacementBuilder.Insert(eqPos, @"=");
-                     eqPos++;
-                     thenPos++;
+                     if ("<>!".IndexOf(replacementBuilder[eqPos - 1]) < 0) {
+                        replacementBuilder.Insert(eqPos, @"=");
+                        eqPos++;
+                        thenPos++;
+                     }
                      eqPos = replacementBuilder.ToString().IndexOf("=", eqPos + 1, System.StringComparison.CurrentCultureIgnoreCase);
                   }
 
@@ -722,7 +727,7 @@ namespace EvalEngine
             // searchIndex is not advanced after a rewrite; the rewritten CONVERT is gone, so
             // searching again from the start finds the next one.
             if (typeBlock.Captures.Count == 1 && statementBlock.Captures.Count == 1) {
-               String convertTargetType = typeBlock.Captures[0].ToString().ToUpper();
+               String convertTargetType = typeBlock.Captures[0].ToString().ToUpper().Split('(')[0];
                Capture convertSourceStatement = statementBlock.Captures[0];
                String convertSourceStatementStr = convertSourceStatement.ToString();
 
@@ -761,8 +766,14 @@ namespace EvalEngine
                   //all we care about is convert(..., 1) as we need to convert this to non-null
                   conversionString.AppendFormat("({0})", convertSourceStatementStr);
                }
-               else if (convertTargetType == "NVARCHAR") {
+               else if (convertTargetType.EndsWith("CHAR")) {
                   conversionString.AppendFormat("({0}).ToString()", convertSourceStatementStr);
+               }
+               else if (convertTargetType.EndsWith("INT")) {
+                  conversionString.AppendFormat(convertTargetType == "BIGINT" ? "Convert.ToInt64({0})" : "Convert.ToInt32({0})", convertSourceStatementStr);
+               }
+               else {
+                  conversionString.AppendFormat("({0})", convertSourceStatementStr);
                }
 
                //remove the selected portion, and insert the replacement text
@@ -791,7 +802,7 @@ namespace EvalEngine
 
          str.Append("private System.Data.SqlTypes.SqlDateTime getutcdate()\n");
          str.Append("{\n");
-         str.Append("\treturn new System.Data.SqlTypes.SqlDateTime(DateTime.Now);\n");
+         str.Append("\treturn new System.Data.SqlTypes.SqlDateTime(DateTime.UtcNow);\n");
          str.Append("}\n");
 
          // Returns a 1-based position, or 0 when the character is absent, because IndexOf gives
@@ -1024,7 +1035,7 @@ namespace EvalEngine
             copyStart += replLocation - copyStart + search.Length;
             searchIndex = replLocation + search.Length;
          }
-         if (copyStart + 1 < localString.Length) {
+         if (copyStart < localString.Length) {
             sourceText.Append(localString, copyStart, localString.Length - copyStart);
          }
       }
