@@ -125,7 +125,7 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon
         }
         
         //---------------------------------------------------------------------
-        private static List<string> fileStreamArgs;
+        private static List<string> fileStreamArgs = new List<string>();
 
         //---------------------------------------------------------------------
         public static List<string> FileStreamArgs
@@ -139,7 +139,7 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon
         }
 
         //---------------------------------------------------------------------
-        private static List<StorSimpleCLIINfo> storSimpleArgs;
+        private static List<StorSimpleCLIINfo> storSimpleArgs = new List<StorSimpleCLIINfo>();
 
         //---------------------------------------------------------------------
         public static System.Collections.ObjectModel.ReadOnlyCollection<StorSimpleCLIINfo> StorSimpleArgs
@@ -194,7 +194,7 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon
             deferredPathsForOEMCheck = new List<string>();
         }
         //---------------------------------------------------------------------
-        private static List<string> deferredPathsForOEMCheck;
+        private static List<string> deferredPathsForOEMCheck = new List<string>();
 
         public static List<string> DeferredOEMPaths
         {
@@ -208,6 +208,10 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon
             Success = 2,
             Previous = 3,
             Next = 4,
+            Unsuccessful = 5,
+            NotApplicable = 6,
+            Successful = Success,
+            Completed = Success,
         }
 
         public enum RBSPlugInConfigStatus

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon;
-using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon.RBSCommonSupport;
+using static Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon.RBSCommonSupport;
 using Valnenix.Diagnostics;
 
 namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem

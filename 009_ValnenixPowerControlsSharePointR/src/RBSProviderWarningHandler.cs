@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon;
-using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon.RBSCommonSupport;
+using static Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon.RBSCommonSupport;
 
 namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem
 {

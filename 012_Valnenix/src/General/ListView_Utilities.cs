@@ -36,7 +36,8 @@ namespace Valnenix.General
             // source with only its text adds nothing here.
             for (int i= 1; i< source.SubItems.Count; i++)
             {
-                target.SubItems.Add(source.SubItems[i]);
+                ListViewItem.ListViewSubItem subItem = source.SubItems[i];
+                target.SubItems.Add(subItem.Text, subItem.ForeColor, subItem.BackColor, subItem.Font);
             }
         }
 
