@@ -72,7 +72,7 @@ namespace AdsiPermissionTests
                             stillProcessing = false;
                         }
                     }
-                    else if (currentResult == PermissionResult.ImplicitDeny)
+                    else if (currentResult == PermissionResult.ImplicitDeny && stillProcessing)
                     {
                         LogMessage(String.Format("{0} - DeleteTree has an explicit implicit deny.  Continuing with permission processing.", methodName));
                         finalResult = currentResult;

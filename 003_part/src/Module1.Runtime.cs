@@ -1,0 +1,88 @@
+// The members of Module1 that the decompiled file names but does not hold, written from their callers.
+using System;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+	// Addresses of the native input-stream and output callbacks; the native half of the module sets them.
+	internal unsafe static void* dr, dp, dq, dn, dm, el;
+	internal static bool fa, fc, fg, fj;
+	internal static int fd;
+	internal unsafe static delegate*<void>* ft, fx;
+	internal static uint fu;
+	internal static uint __scrt_native_dllmain_reason;
+	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
+
+	internal unsafe static int iv(dtSearch.DJobBase* p, dtsErrorInfo* e)
+	{
+		return IgnoreJobError(p, *(int*)e, *(sbyte**)((byte*)e + 8), *(sbyte**)((byte*)e + 12), *(sbyte**)((byte*)e + 16));
+	}
+	internal unsafe static int iw(dtSearch.DJobBase* p, dtsMessage* msg)
+	{
+		IgnoreJobMessage(p, msg);
+		return 0;
+	}
+	internal unsafe static void gr(dtSearch.DString* p, int len)
+	{
+		ReleaseStringBuffer(p);
+		*(int*)((byte*)p + 12) = (int)AllocateMemory((uint)len + 1U);
+		*((byte*)p + 16) = 1;
+		*(int*)((byte*)p + 8) = len;
+		*(int*)((byte*)p + 4) = 0;
+	}
+	internal static bool lr() { return __scrt_is_safe_for_managed_code(); }
+	internal static bool ls() { return AppDomain.CurrentDomain.IsDefaultAppDomain(); }
+	internal static void lv()
+	{
+		isDefaultDomain = true;
+		if (CanManagedInitialize())
+		{
+			_initatexit_m();
+			fc = true;
+		}
+	}
+	internal unsafe static void mj(b.LanguageSupport* p)
+	{
+		if (AppDomain.CurrentDomain.IsDefaultAppDomain())
+			InitializeDefaultDomain(p);
+		_initatexit_app_domain();
+		RegisterUnload(p);
+		initialized = 1;
+		fa = true;
+	}
+	internal unsafe static void mm() { ExitCallback(null); }
+	internal unsafe static void mz(object value) { lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer(); }
+	internal unsafe static object na() { return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target; }
+	internal unsafe static void nb()
+	{
+		GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
+		lockHandle = null;
+	}
+	// Runs an exit list (encoded begin and end) from last to first and frees it.
+	internal unsafe static void RunExitList(delegate*<void>* begin, delegate*<void>* end)
+	{
+		if (begin == null)
+			return;
+		var first = (delegate*<void>*)DecodePointer(begin);
+		for (var f = (delegate*<void>*)DecodePointer(end); --f >= first; )
+			if (*f != null)
+				(*f)();
+		Marshal.FreeHGlobal((IntPtr)first);
+	}
+	internal unsafe static void _app_exit_callback()
+	{
+		RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
+		__onexitbegin_app_domain = __onexitend_app_domain = null;
+	}
+	internal unsafe static void _exit_callback()
+	{
+		RunExitList(ft, fx);
+		ft = fx = null;
+	}
+}
+
+namespace b
+{
+	// Names this module (GetThisModuleHandle).
+	internal class ThisModule { }
+}
