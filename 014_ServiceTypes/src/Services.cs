@@ -14,6 +14,7 @@ namespace Service.Types
     Yes,
     [EnumMember]
     No,
+    True = Yes, False = No, NotEnabled = No, // names 013 uses
   }
 
   [DataContract]
@@ -25,6 +26,9 @@ namespace Service.Types
     InvalidUser,
     [EnumMember]
     UnsupportedAuthType, //old SP claims, etc. or anything that is not claims.
+    [EnumMember]
+    Timeout,
+    Passed = ValidUser, Success = ValidUser, Failed = InvalidUser, ManageableFailure = InvalidUser, // names 013 uses
   }
 
   [DataContract]
@@ -34,7 +38,8 @@ namespace Service.Types
     [EnumMember]
     None = 0,
     [EnumMember]
-    Site = 1
+    Site = 1,
+    TargetSiteCollectionFeatures = Site // name 013 uses
   }
 
   [DataContract]
@@ -43,7 +48,8 @@ namespace Service.Types
     [EnumMember]
     Windows,
     [EnumMember]
-    Forms
+    Forms,
+    FBA = Forms, FormsBased = Forms // names 013 uses
   }
   [DataContract]
   public enum CreateSiteCollectionError
@@ -73,7 +79,17 @@ namespace Service.Types
     UnsupportedAuthenticationType,
 
     [EnumMember]
-    LanguageNotSupportedOnServer
+    LanguageNotSupportedOnServer,
+
+    [EnumMember]
+    AccessDenied,
+
+    [EnumMember]
+    SiteTemplateNotInstalled,
+
+    // names 013 uses
+    SiteExists = SiteCollectionAlreadyExists, BadOwnerLogin = LoginFailedForOwner, ConnectionProblem = Unknown, OtherError = Unknown,
+    NoContentDatabase = ContentDatabaseCapacityFull, WebAppNotFound = WebApplicationNotFound
   }
   [Serializable]
   [DataContract]
@@ -141,7 +157,8 @@ namespace Service.Types
     [EnumMember]
     ValidToken = 1,
     [EnumMember]
-    InvalidToken = 0
+    InvalidToken = 0,
+    Valid = ValidToken, Invalid = InvalidToken // names 013 uses
   }
   
   [DataContract]
@@ -152,7 +169,8 @@ namespace Service.Types
     [EnumMember]
     ExplicitInclusion,
     [EnumMember]
-    WildcardInclusion
+    WildcardInclusion,
+    Explicit = ExplicitInclusion, Wildcard = WildcardInclusion // names 013 uses
   }
 
   [DataContract]

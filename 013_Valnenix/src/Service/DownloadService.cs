@@ -67,8 +67,8 @@ namespace Service
         private static string GetSetupPath(string setupPath)
         {
             string templatePath = Path.GetFullPath(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), 
-                                            @"Common Files\Microsoft Shared\web server extensions"), string.Format("{0}", GetSharePointVersion().Major)), "TEMPLATE"));
-            string fullPath = Path.GetFullPath(Path.Combine(templatePath, setupPath));
+                                            @"Common Files\Microsoft Shared\web server extensions".Replace('\\', Path.DirectorySeparatorChar)), string.Format("{0}", GetSharePointVersion().Major)), "TEMPLATE"));
+            string fullPath = Path.GetFullPath(Path.Combine(templatePath, setupPath.Replace('\\', Path.DirectorySeparatorChar)));
             string templatePrefix = templatePath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
             if (!fullPath.StartsWith(templatePrefix, StringComparison.OrdinalIgnoreCase))

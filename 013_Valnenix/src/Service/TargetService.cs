@@ -7,7 +7,6 @@ using Microsoft.SharePoint;
 using System.ServiceModel;
 using Valnenix.PowerControls.SharePoint.Service;
 using Service.Types;
-using Microsoft.SharePoint.Utilities;
 using System.Xml;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;

@@ -52,6 +52,9 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                     this.downloadServiceHost.Close();
                 }
 
+                // the services read the SharePoint version from the loaded assemblies: load the object model first
+                Logger.Write(string.Format("{0} - SharePoint object model {1}", methodname, typeof(Microsoft.SharePoint.SPSite).Assembly.GetName().Version), TraceLevel.Info);
+
                 this.contentTransferServiceHost = new ServiceHost(typeof(ContentTransferService));
                 this.contentTransferServiceHost.Open();
                 Logger.Write(

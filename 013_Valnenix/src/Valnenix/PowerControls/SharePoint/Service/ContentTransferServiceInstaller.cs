@@ -10,7 +10,7 @@ using System.Xml;
 
 namespace Valnenix.PowerControls.SharePoint.Service {
     using Diagnostics;
-    using Branding.PCSPBrandConfig;
+    using BrandResourceWrapper = Valnenix.Branding.PCSPBrandConfig.BrandResourceWrapper;
     [RunInstaller(true)]
     public class ContentTransferServiceInstaller : Installer {
 

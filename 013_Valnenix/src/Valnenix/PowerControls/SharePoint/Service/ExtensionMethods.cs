@@ -6,8 +6,6 @@ using System.Reflection.Emit;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Deployment;
-using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebControls;
 using Valnenix.Diagnostics;
 using Service.Types;
 
@@ -24,23 +22,23 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                     case SPDeploymentStatus.Unknown:
                         result = global::Service.Types.DeploymentStatus.Unknown;
                         break;
-                    case SPDeploymentStatus.NoActionRequired:
-                        result = global::Service.Types.DeploymentStatus.NoActionRequired;
+                    case SPDeploymentStatus.Started:
+                        result = global::Service.Types.DeploymentStatus.Started;
                         break;
-                    case SPDeploymentStatus.ConflictsWithoutErrors:
-                        result = global::Service.Types.DeploymentStatus.ConflictsWithoutErrors;
+                    case SPDeploymentStatus.InProgress:
+                        result = global::Service.Types.DeploymentStatus.InProgress;
                         break;
-                    case SPDeploymentStatus.Failed:
-                        result = global::Service.Types.DeploymentStatus.Failed;
+                    case SPDeploymentStatus.Compressing:
+                        result = global::Service.Types.DeploymentStatus.Compressing;
                         break;
-                    case SPDeploymentStatus.Successful:
-                        result = global::Service.Types.DeploymentStatus.Succesful;
+                    case SPDeploymentStatus.Uncompressing:
+                        result = global::Service.Types.DeploymentStatus.Uncompressing;
                         break;
-                    case SPDeploymentStatus.SuccessfulWithNonfatalErrors:
-                        result = global::Service.Types.DeploymentStatus.SuccessfulWithNonFatalErrors;
+                    case SPDeploymentStatus.Completed:
+                        result = global::Service.Types.DeploymentStatus.Completed;
                         break;
-                    case SPDeploymentStatus.SuccessfulWithWarnings:
-                        result = global::Service.Types.DeploymentStatus.SuccesfulWithWarnings;
+                    case SPDeploymentStatus.Canceled:
+                        result = global::Service.Types.DeploymentStatus.Canceled;
                         break;
                 }
                 return result;
@@ -56,16 +54,16 @@ namespace Valnenix.PowerControls.SharePoint.Service {
             Logger.MethodStart(
                 methodName);
             try {
-                var result = global::Service.Types.ObjectType.Unknown;
+                var result = global::Service.Types.ObjectType.Invalid;
                 switch (objectType) {
                     case SPDeploymentObjectType.File:
                         result = global::Service.Types.ObjectType.File;
                         break;
                     case SPDeploymentObjectType.List:
-                        result = global::Service.Types.ObjectType.list;
+                        result = global::Service.Types.ObjectType.List;
                         break;
                     case SPDeploymentObjectType.Invalid:
-                        result = global::Service.Types.ObjectType.Unknown;
+                        result = global::Service.Types.ObjectType.Invalid;
                         break;
                     case SPDeploymentObjectType.ListItem:
                         result = global::Service.Types.ObjectType.ListItem;
@@ -95,16 +93,16 @@ namespace Valnenix.PowerControls.SharePoint.Service {
             try {
                 var result = global::Service.Types.ErrorType.FatalError;
                 switch (errorType) {
-                    case SPDeploymentErrorType.UNKNOWN:
-                        result = global::Service.Types.ErrorType.Unknown;
+                    case SPDeploymentErrorType.Information:
+                        result = global::Service.Types.ErrorType.Information;
                         break;
-                    case SPDeploymentErrorType.WARNING:
+                    case SPDeploymentErrorType.Warning:
                         result = global::Service.Types.ErrorType.Warning;
                         break;
-                    case SPDeploymentErrorType.NONFATALERROR:
-                        result = global::Service.Types.ErrorType.NonFatalError;
+                    case SPDeploymentErrorType.Error:
+                        result = global::Service.Types.ErrorType.Error;
                         break;
-                    case SPDeploymentErrorType.FATALERROR:
+                    case SPDeploymentErrorType.FatalError:
                         result = global::Service.Types.ErrorType.FatalError;
                         break;
                 }
@@ -159,8 +157,8 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                     case global::Service.Types.SPXUpdateVersions.Overwrite:
                         result = SPUpdateVersions.Overwrite;
                         break;
-                    case global::Service.Types.SPXUpdateVersions.OverwriteFile:
-                        result = SPUpdateVersions.OverwriteFile;
+                    case global::Service.Types.SPXUpdateVersions.Ignore:
+                        result = SPUpdateVersions.Ignore;
                         break;
                     default:
                         throw new ArgumentException(
@@ -184,7 +182,7 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                     case global::Service.Types.SPXImportUserInfoDateTimeOption.ImportAll:
                         result = SPImportUserInfoDateTimeOption.ImportAll;
                         break;
-                    case global::Service.Types.SPXImportUserInfoDateTimeOption.Replace:
+                    case global::Service.Types.SPXImportUserInfoDateTimeOption.ReplaceUserWithSystemAccount:
                         result = SPImportUserInfoDateTimeOption.Replace;
                         break;
                     case global::Service.Types.SPXImportUserInfoDateTimeOption.None:

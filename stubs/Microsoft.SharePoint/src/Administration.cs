@@ -1,0 +1,143 @@
+// Stand-in for the SharePoint farm administration object model (namespace Microsoft.SharePoint.Administration):
+// the local farm in memory, with its web service, web applications, content databases and feature definitions.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.Configuration;
+
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPFarm
+    {
+        private static readonly SPFarm local = new SPFarm();
+        public static SPFarm Local { get { return local; } }
+
+        private SPFarm() { Services.Add(new SPWebService()); }
+
+        /// <summary>The farm's build: the version of this assembly.</summary>
+        public Version BuildVersion { get { return typeof(SPFarm).Assembly.GetName().Version; } }
+        public List<SPService> Services { get; } = new List<SPService>();
+        public List<SPFeatureDefinition> FeatureDefinitions { get; } = new List<SPFeatureDefinition>();
+
+        public List<SPFeatureDefinition> GetFeatureDefinitionsByVersion(int compatibilityLevel)
+        {
+            return FeatureDefinitions.Where(d => d.CompatibilityLevel == compatibilityLevel).ToList();
+        }
+
+        internal IEnumerable<SPSite> AllSites()
+        {
+            return Services.OfType<SPWebService>().SelectMany(w => w.WebApplications).SelectMany(a => a.Sites).ToList();
+        }
+    }
+
+    public class SPFeatureDefinition
+    {
+        public SPFeatureDefinition(Guid id, string rootDirectory, int compatibilityLevel) { Id = id; RootDirectory = rootDirectory; CompatibilityLevel = compatibilityLevel; }
+        public Guid Id { get; private set; }
+        /// <summary>The feature's folder (holding feature.xml) in the hive's FEATURES folder.</summary>
+        public string RootDirectory { get; private set; }
+        public string DefaultResourceFile { get; set; }
+        public int CompatibilityLevel { get; private set; }
+    }
+
+    public class SPService { public string Name { get; set; } }
+
+    public class SPWebService : SPService
+    {
+        public List<SPWebApplication> WebApplications { get; } = new List<SPWebApplication>();
+    }
+
+    public enum SPUrlZone { Default, Intranet, Internet, Custom, Extranet }
+    public enum SPPrefixType { WildcardInclusion, ExplicitInclusion }
+
+    public class SPPrefix
+    {
+        public SPPrefix(string name, SPPrefixType type) { Name = name; PrefixType = type; }
+        public string Name { get; private set; }
+        public SPPrefixType PrefixType { get; private set; }
+    }
+
+    public class SPAlternateUrl
+    {
+        public SPAlternateUrl(string incomingUrl, SPUrlZone zone) { IncomingUrl = incomingUrl; UrlZone = zone; }
+        public string IncomingUrl { get; private set; }
+        public SPUrlZone UrlZone { get; private set; }
+    }
+
+    public class SPFormsAuthenticationProvider { public string MembershipProvider { get; set; } }
+    public class SPWindowsAuthenticationProvider { public string ClaimProviderName { get; set; } }
+
+    public class SPIisSettings
+    {
+        public AuthenticationMode AuthenticationMode { get; set; } = AuthenticationMode.Windows;
+        public string MembershipProvider { get; set; }
+        public SPFormsAuthenticationProvider FormsClaimsAuthenticationProvider { get; set; }
+        public SPWindowsAuthenticationProvider WindowsClaimsAuthenticationProvider { get; set; }
+    }
+
+    public class SPContentDatabase
+    {
+        public string Name { get; set; }
+        public int CurrentSiteCount { get; internal set; }
+        public int MaximumSiteCount { get; set; } = 5000;
+        public long Version { get; set; } = 16;
+    }
+
+    public class SPContentDatabaseCollection : List<SPContentDatabase> { }
+
+    public class SPWebApplication
+    {
+        public SPWebApplication(string name, Uri url)
+        {
+            Name = name;
+            AlternateUrls.Add(new SPAlternateUrl(url.GetLeftPart(UriPartial.Authority) + "/", SPUrlZone.Default));
+            Sites = new SPSiteCollection(this);
+        }
+
+        public string Name { get; set; }
+        public bool IsAdministrationWebApplication { get; set; }
+        public bool UseClaimsAuthentication { get; set; }
+        public List<SPPrefix> Prefixes { get; } = new List<SPPrefix>();
+        public List<SPAlternateUrl> AlternateUrls { get; } = new List<SPAlternateUrl>();
+        public Dictionary<SPUrlZone, SPIisSettings> IisSettings { get; } = new Dictionary<SPUrlZone, SPIisSettings>();
+        public SPContentDatabaseCollection ContentDatabases { get; } = new SPContentDatabaseCollection();
+        public SPSiteCollection Sites { get; private set; }
+
+        public Uri GetResponseUri(SPUrlZone zone)
+        {
+            var alt = AlternateUrls.FirstOrDefault(a => a.UrlZone == zone) ?? AlternateUrls.First();
+            return new Uri(alt.IncomingUrl);
+        }
+
+        /// <summary>The web application one of whose alternate URLs has the authority of <paramref name="url"/>; null if none.</summary>
+        public static SPWebApplication Lookup(Uri url)
+        {
+            return SPFarm.Local.Services.OfType<SPWebService>().SelectMany(w => w.WebApplications)
+                .FirstOrDefault(a => a.AlternateUrls.Any(u => Uri.Compare(new Uri(u.IncomingUrl), url, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0));
+        }
+    }
+
+    public class SPSiteCollection : List<SPSite>
+    {
+        private readonly SPWebApplication webApp;
+        internal SPSiteCollection(SPWebApplication webApp) { this.webApp = webApp; }
+
+        /// <summary>Creates a site collection at the server-relative url in the first content database with room.</summary>
+        public SPSite Add(string siteUrl, string title, string description, uint nLCID, int compatibilityLevel, string webTemplate,
+            string ownerLogin, string ownerName, string ownerEmail, string secondaryContactLogin, string secondaryContactName, string secondaryContactEmail)
+        {
+            var url = new Uri(webApp.GetResponseUri(SPUrlZone.Default), siteUrl);
+            if (this.Any(s => string.Equals(s.Url, url.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase)))
+                throw new SPException("Another site already exists at " + url);
+            var db = webApp.ContentDatabases.FirstOrDefault(d => d.CurrentSiteCount < d.MaximumSiteCount);
+            if (db == null) throw new SPException("No content database with room for another site.");
+            int template = 0;
+            int.TryParse((webTemplate ?? "").Split('#')[0], out template);
+            var root = new SPWeb(title, template, nLCID);
+            var site = new SPSite(webApp, db, url.AbsoluteUri, root, compatibilityLevel);
+            db.CurrentSiteCount++;
+            Add(site);
+            return site;
+        }
+    }
+}

@@ -1,0 +1,208 @@
+// Stand-in for the SharePoint server object model (namespace Microsoft.SharePoint): an in-memory
+// farm of site collections, webs, lists, features and recycle bins with the members the transfer service calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Security;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint
+{
+    public class SPException : ExternalException
+    {
+        public SPException(string message) : base(message) { }
+        public SPException(string message, int errorCode) : base(message, errorCode) { }
+    }
+
+    public class SPSite : IDisposable
+    {
+        private readonly SPSite data;
+        public SPSite(string url)
+        {
+            var u = new Uri(url);
+            data = SPFarm.Local.AllSites().Where(s => Contains(s.Url, u)).OrderByDescending(s => s.Url.Length).FirstOrDefault();
+            if (data == null)
+                throw new System.IO.FileNotFoundException("The site " + url + " could not be found in the Web application.");
+            Url = data.Url; RootWeb = data.RootWeb; CompatibilityLevel = data.CompatibilityLevel; WebApplication = data.WebApplication;
+            ContentDatabase = data.ContentDatabase; Features = data.Features; RecycleBin = data.RecycleBin;
+            ReadOnly = data.ReadOnly; ReadLocked = data.ReadLocked; WriteLocked = data.WriteLocked; AccessDenied = data.AccessDenied;
+        }
+        internal SPSite(SPWebApplication webApp, SPContentDatabase db, string url, SPWeb rootWeb, int compatibilityLevel)
+        {
+            data = this;
+            WebApplication = webApp; ContentDatabase = db; Url = url.TrimEnd('/');
+            CompatibilityLevel = compatibilityLevel;
+            RootWeb = rootWeb; rootWeb.Site = this;
+        }
+        private static bool Contains(string siteUrl, Uri u)
+        {
+            string s = u.GetLeftPart(UriPartial.Path).TrimEnd('/');
+            return s.Equals(siteUrl, StringComparison.OrdinalIgnoreCase) || s.StartsWith(siteUrl + "/", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool Exists(Uri url) { return SPFarm.Local.AllSites().Any(s => Contains(s.Url, url)); }
+
+        public string Url { get; private set; }
+        public SPWeb RootWeb { get; private set; }
+        public int CompatibilityLevel { get; private set; }
+        public SPWebApplication WebApplication { get; private set; }
+        public SPContentDatabase ContentDatabase { get; private set; }
+        public bool ReadOnly { get; set; }
+        public bool ReadLocked { get; set; }
+        public bool WriteLocked { get; set; }
+        public bool AccessDenied { get; set; }
+        public SPFeatureCollection Features { get; } = new SPFeatureCollection();
+        public SPRecycleBinItemCollection RecycleBin { get; } = new SPRecycleBinItemCollection();
+
+        public SPWeb OpenWeb() { return RootWeb; }
+
+        public void ConfirmUsage()
+        {
+            if (AccessDenied) throw new UnauthorizedAccessException("Access denied.");
+        }
+
+        public void Delete()
+        {
+            if (WriteLocked || ReadOnly) throw new SPException("The site collection is locked.");
+            if (WebApplication.Sites.Remove(data)) ContentDatabase.CurrentSiteCount--;
+        }
+
+        public SPRecycleBinItemCollection GetRecycleBinItems(SPRecycleBinQuery query)
+        {
+            int start = query.ItemCollectionPosition == null ? 0 : query.ItemCollectionPosition.Index;
+            var all = RecycleBin.Where(i => i.ItemState == query.ItemState).ToList();
+            var page = new SPRecycleBinItemCollection(RecycleBin.bin, all.Skip(start).Take(query.RowLimit));
+            if (start + query.RowLimit < all.Count) page.ItemCollectionPosition = new SPRecycleBinItemCollectionPosition(start + query.RowLimit);
+            return page;
+        }
+
+        public void Dispose() { }
+    }
+
+    public class SPWeb : IDisposable
+    {
+        public SPWeb(string title, int webTemplateId, uint language) { Title = title; WebTemplateId = webTemplateId; Language = language; }
+        public string Title { get; set; }
+        public int WebTemplateId { get; private set; }
+        public uint Language { get; private set; }
+        public SPSite Site { get; internal set; }
+        public SPWeb ParentWeb { get; set; }
+        public SPPropertyBag Properties { get; } = new SPPropertyBag();
+        public SPListCollection Lists { get; } = new SPListCollection();
+        public SPFeatureCollection Features { get; } = new SPFeatureCollection();
+        public void Dispose() { }
+    }
+
+    public class SPPropertyBag : StringDictionary { }
+
+    public class SPListCollection : List<SPList>
+    {
+        public SPList this[string title]
+        {
+            get { return this.FirstOrDefault(l => l.Title == title) ?? throw new ArgumentException("List '" + title + "' does not exist."); }
+        }
+    }
+
+    public class SPList
+    {
+        public SPList(string title) { Title = title; }
+        public string Title { get; set; }
+        public SPListItemCollection Items { get; } = new SPListItemCollection();
+    }
+
+    /// <summary>Items as field-name/value rows; Xml gives them as the rowset the list web service returns.</summary>
+    public class SPListItemCollection : List<Dictionary<string, string>>
+    {
+        public string Xml
+        {
+            get
+            {
+                var x = new System.Text.StringBuilder("<xml xmlns:s='uuid:BDC6E3F0-6DA3-11d1-A2A3-00AA00C14882' xmlns:dt='uuid:C2F41010-65B3-11d1-A29F-00AA00C14882' xmlns:rs='urn:schemas-microsoft-com:rowset' xmlns:z='#RowsetSchema'>");
+                x.AppendFormat("<rs:data ItemCount='{0}'>", Count);
+                foreach (var row in this)
+                    x.Append("<z:row").Append(string.Concat(row.Select(f => " ows_" + f.Key + "='" + SecurityElement.Escape(f.Value) + "'"))).Append(" />");
+                return x.Append("</rs:data></xml>").ToString();
+            }
+        }
+    }
+
+    public class SPFeature
+    {
+        public SPFeature(SPFeatureDefinition definition) { Definition = definition; }
+        public Guid DefinitionId { get { return Definition.Id; } }
+        public SPFeatureDefinition Definition { get; private set; }
+    }
+
+    public class SPFeatureCollection : IEnumerable<SPFeature>
+    {
+        private readonly List<SPFeature> features = new List<SPFeature>();
+        public SPFeature this[Guid id] { get { return features.FirstOrDefault(f => f.DefinitionId == id); } }
+        public SPFeature Add(SPFeatureDefinition definition) { var f = new SPFeature(definition); features.Add(f); return f; }
+        public IEnumerator<SPFeature> GetEnumerator() { return features.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    /// <summary>Content type id: a hex string where a child appends two hex digits, or "00" and a GUID, to its parent.</summary>
+    public struct SPContentTypeId
+    {
+        private readonly string id;
+        public SPContentTypeId(string id) { this.id = id.ToUpperInvariant().Replace("0X", "0x"); }
+        public SPContentTypeId Parent
+        {
+            get
+            {
+                if (id.Length <= 2) return this;
+                int cut = id.Length >= 36 && id.Substring(id.Length - 34, 2) == "00" ? 34 : 2;
+                return new SPContentTypeId(id.Substring(0, id.Length - cut));
+            }
+        }
+        public override string ToString() { return id; }
+        public override bool Equals(object o) { return o is SPContentTypeId && ((SPContentTypeId)o).id == id; }
+        public override int GetHashCode() { return id.GetHashCode(); }
+        public static bool operator ==(SPContentTypeId a, SPContentTypeId b) { return a.id == b.id; }
+        public static bool operator !=(SPContentTypeId a, SPContentTypeId b) { return a.id != b.id; }
+    }
+
+    public enum SPRecycleBinItemState { FirstStageRecycleBin = 1, SecondStageRecycleBin = 2 }
+    public enum SPRecycleBinItemType { File = 1, FileVersion, ListItem, List, Folder, FolderWithLists, Attachment }
+
+    public class SPRecycleBinItem
+    {
+        public Guid ID { get; set; } = Guid.NewGuid();
+        public SPRecycleBinItemType ItemType { get; set; }
+        public SPRecycleBinItemState ItemState { get; set; } = SPRecycleBinItemState.FirstStageRecycleBin;
+        public string DirName { get; set; }
+        public string LeafName { get; set; }
+    }
+
+    public class SPRecycleBinItemCollectionPosition
+    {
+        internal SPRecycleBinItemCollectionPosition(int index) { Index = index; }
+        internal int Index { get; private set; }
+        public static SPRecycleBinItemCollectionPosition FirstPage { get { return new SPRecycleBinItemCollectionPosition(0); } }
+    }
+
+    public class SPRecycleBinQuery
+    {
+        public int RowLimit { get; set; } = 50;
+        public SPRecycleBinItemState ItemState { get; set; } = SPRecycleBinItemState.FirstStageRecycleBin;
+        public SPRecycleBinItemCollectionPosition ItemCollectionPosition { get; set; }
+    }
+
+    /// <summary>A page of a site's recycle bin (or the whole bin); Delete removes items from the bin itself.</summary>
+    public class SPRecycleBinItemCollection : IEnumerable<SPRecycleBinItem>
+    {
+        internal readonly List<SPRecycleBinItem> bin, items;
+        public SPRecycleBinItemCollection() { bin = items = new List<SPRecycleBinItem>(); }
+        internal SPRecycleBinItemCollection(List<SPRecycleBinItem> bin, IEnumerable<SPRecycleBinItem> page) { this.bin = bin; items = page.ToList(); }
+        public SPRecycleBinItemCollectionPosition ItemCollectionPosition { get; internal set; }
+        public int Count { get { return items.Count; } }
+        public void Add(SPRecycleBinItem item) { items.Add(item); }
+        public void Delete(Guid[] ids) { bin.RemoveAll(i => ids.Contains(i.ID)); if (items != bin) items.RemoveAll(i => ids.Contains(i.ID)); }
+        public IEnumerator<SPRecycleBinItem> GetEnumerator() { return items.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
