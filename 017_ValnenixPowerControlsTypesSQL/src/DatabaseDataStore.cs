@@ -11,7 +11,6 @@ using System.ComponentModel;
 using System.Data.Common;
 using System.Linq;
 using System.Resources;
-using PostSharp.Aspects;
 using System.Collections.ObjectModel;
 using Valnenix.Data;
 using Valnenix.PowerControls.Types.Enumerations;

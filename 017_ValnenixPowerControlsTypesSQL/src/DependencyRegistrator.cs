@@ -4,7 +4,6 @@ using Valnenix.Data.MsDbFile;
 using Valnenix.Data.MsSql;
 using Valnenix.Data.Sql;
 using Valnenix.Data.SqlLib;
-using Valnenix.Data.SqlLib.Streaming;
 using Valnenix.PowerControls.IocTools.DependencyInjection;
 
 namespace Valnenix.PowerControls.Types.SQL

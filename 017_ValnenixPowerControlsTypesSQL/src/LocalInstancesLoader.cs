@@ -84,7 +84,8 @@ namespace Valnenix.PowerControls.Types.SQL
                         var currentInstanceName = Environment.MachineName;
                         if (!instanceName.Equals("MSSQLSERVER"))
                             currentInstanceName += @"\" + instanceName;
-                        localInstancesSet.Add(currentInstanceName);
+                        if (!localInstancesSet.Contains(currentInstanceName))
+                            localInstancesSet.Add(currentInstanceName);
                     }
                 }
                 this.logger.Debug("LocalInstancesLoader - Processing local instances successfully finished");

@@ -3,13 +3,11 @@
  * path and key. Its operation queries work as a set: the list overload intersects the answers for
  * each object, and the no-object overload reports only sorting. Disposing it only sets a flag.
  */
-using PostSharp.Aspects;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.Common;
 using System.Resources;
-using Valnenix.Controls.UiTools;
 using Valnenix.Data;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.Enumerations;

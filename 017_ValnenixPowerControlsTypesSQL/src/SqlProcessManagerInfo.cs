@@ -46,8 +46,8 @@ namespace Valnenix.PowerControls.Types.SQL
 	  }
 
 
-	  public ObjectCounts InitialObjectCounts { get; set; }
-	  public ObjectCounts CopiedObjectCounts { get; set; }
+	  public ObjectCounts InitialObjectCounts { get; set; } = new ObjectCounts();
+	  public ObjectCounts CopiedObjectCounts { get; set; } = new ObjectCounts();
 
 	  public Dictionary<SqlProcessStatus, int> DataStoreFailures { get { return dataStoreFailures; } }
 	  public Dictionary<SqlProcessStatus, int> TableCollectionFailures { get { return tableCollectionFailures; } }

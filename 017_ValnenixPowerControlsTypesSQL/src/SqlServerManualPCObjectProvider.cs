@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Valnenix.IocTools;
 
 namespace Valnenix.PowerControls.Types.SQL
 {

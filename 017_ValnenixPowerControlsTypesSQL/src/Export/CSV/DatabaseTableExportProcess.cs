@@ -2,7 +2,6 @@ using System;
 using Valnenix.Data;
 using Valnenix.Data.Sql;
 using Valnenix.Diagnostics;
-using Valnenix.PowerControls.Processes;
 using Valnenix.PowerControls.Types.Enumerations;
 using Valnenix.PowerControls.Types.SQL.Enumerations;
 using System.IO;
@@ -28,7 +27,7 @@ namespace Valnenix.PowerControls.Types.SQL.Export.CSV
 
         public AsyncOperationInfo AsyncOperationInfo { get; set; }
         public event EventHandler<ProcessBeginArgs> BeginEvent;
-        public event EventHandler<Valnenix.PowerControls.Processes.ProcessCompletedArgs> CompletedEvent;
+        public event EventHandler<ProcessCompletedArgs> CompletedEvent;
         public event EventHandler<ProcessUpdateArgs> UpdateEvent;
 
         private readonly Func<IDataReader, ColumnInformation, string> GetValueFunc = (IDataReader reader, ColumnInformation ci) => reader.GetValue(ci.OrdinalPosition).ToString();

@@ -18,6 +18,13 @@ namespace Valnenix.Data
             return (T)Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>As To, but a binary value read as text is decoded with the given encoding.</summary>
+        public static T To<T>(this object value, System.Text.Encoding encoding)
+        {
+            byte[] bytes = value as byte[];
+            return bytes != null && typeof(T) == typeof(string) ? (T)(object)encoding.GetString(bytes) : To<T>(value);
+        }
+
         public static T? ToNullable<T>(this object value) where T : struct
         {
             return value == null || value is DBNull ? (T?)null : To<T>(value);

@@ -47,24 +47,24 @@ namespace Valnenix.Diagnostics
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}", DateTime.Now, level, message);
             lock (syncRoot)
             {
-                Trace.WriteLine(line);
+                System.Diagnostics.Trace.WriteLine(line);
             }
         }
 
         /// <summary>Writes an error; when <paramref name="assert"/> is set the failure is also reported to the trace's Fail.</summary>
-        public static void Fail(string message, bool assert)
+        public static void Fail(string message, bool assert = false)
         {
             Write(message, TraceLevel.Error);
             if (assert)
-                Trace.TraceError(message);
+                System.Diagnostics.Trace.TraceError(message);
         }
 
         public static void Close()
         {
             lock (syncRoot)
             {
-                Trace.Flush();
-                Trace.Close();
+                System.Diagnostics.Trace.Flush();
+                System.Diagnostics.Trace.Close();
             }
         }
     }

@@ -1,0 +1,9 @@
+namespace Valnenix.Data
+{
+    /// <summary>How a database is named to the user.</summary>
+    public interface IDbDisplayProperties
+    {
+        string DisplayName { get; }
+        string FullDisplayName { get; }
+    }
+}

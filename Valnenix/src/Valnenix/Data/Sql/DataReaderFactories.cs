@@ -1,0 +1,10 @@
+namespace Valnenix.Data.Sql
+{
+    public class DbSpecificDataReaderFactory : IDbSpecificDataReaderFactory
+    {
+    }
+
+    public class DbTreatUnsupportedAsBinaryDataReaderFactory : IDbTreatUnsupportedAsBinaryDataReaderFactory
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Valnenix.PowerControls.Types
+{
+    public enum DataStoreAccessMode
+    {
+        ReadOnly
+    }
+}

@@ -1,0 +1,8 @@
+namespace Valnenix.PowerControls.Types
+{
+    /// <summary>Properties of an opened store.</summary>
+    public interface IPowerControlsDataStoreProperties
+    {
+        DataStoreType DataStoreType { get; }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using Valnenix.Controls;
+using Valnenix.PowerControls.Types.Enumerations;
+
+namespace Valnenix.PowerControls.Types
+{
+    /// <summary>Sent when a process starts: how many objects of each type it will work on.</summary>
+    public class ProcessBeginArgs : EventArgs
+    {
+        public ProcessBeginArgs(int dataStores, int tableCollections, int tables, int rows, AsyncOperationInfo asyncOperationInfo)
+        {
+            Counts[PowerControlsObjectType.DataStore] = dataStores;
+            Counts[PowerControlsObjectType.TABLECOLLECTION] = tableCollections;
+            Counts[PowerControlsObjectType.Table] = tables;
+            Counts[PowerControlsObjectType.Row] = rows;
+            AsyncOperationInfo = asyncOperationInfo;
+        }
+
+        public ObjectCounts Counts { get; } = new ObjectCounts();
+        public AsyncOperationInfo AsyncOperationInfo { get; private set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valnenix.PowerControls.Types
+{
+    public enum SortDirection
+    {
+        Unknown,
+        Ascending,
+        Descending
+    }
+}
