@@ -12,7 +12,7 @@ namespace Service.Types
 
     public static string GetCommonResourcesRootPath(int version)
     {
-      return Path.Combine(Path.Combine(Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"Common Files\Microsoft Shared\web server extensions"), string.Format("{0}", version)), @"Resources\");
+      return Path.Combine(Path.Combine(Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"Common Files\Microsoft Shared\web server extensions"), string.Format("{0}", version)), @"Resources\").Replace('\\', Path.DirectorySeparatorChar);
     }
 
     public static string GetCommonResourcesRootPath(Version version)

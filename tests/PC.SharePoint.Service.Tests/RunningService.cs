@@ -29,6 +29,7 @@ namespace PC.SharePoint.Service.Tests
             while (!Directory.Exists(Path.Combine(dir.FullName, "013_Valnenix"))) dir = dir.Parent;
             Bin = Path.Combine(dir.FullName, "013_Valnenix", "bin", configuration, "net48");
             Config = ConfigurationManager.OpenExeConfiguration(Path.Combine(Bin, "PC.SharePoint.Service.exe"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Farm.xml"), Path.Combine(Bin, Setting("FarmDescription")), true);
             string lockFile = Path.Combine(Path.GetTempPath(), "pcsvc-" + Guid.NewGuid().ToString("N") + ".lock");
             process = new Process { StartInfo = new ProcessStartInfo("mono-service", "-l:" + lockFile + " --debug PC.SharePoint.Service.exe")
                 { WorkingDirectory = Bin, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true } };

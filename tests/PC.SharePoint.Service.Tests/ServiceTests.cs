@@ -23,7 +23,7 @@ namespace PC.SharePoint.Service.Tests
         }
 
         [Theory]
-        [InlineData(@"1033\XML\WEBTEMP.XML", true)]
+        [InlineData(@"1033\XML\webtemp.xml", true)]
         [InlineData(@"1033\XML\MISSING.XML", false)]
         public void Download_ReturnsFileUnderTemplate(string setupPath, bool found)
         {

@@ -45,7 +45,7 @@ namespace Service
         /// <returns>The string name of the site template for the specified id or empty if not found.</returns>
         public string GetTemplateNameById(AuthenticationToken token, int id, int LCID)
         {
-            return GetTemplateNameByIdAndVersion(token, id, LCID, GetSharePointVersion().Major);
+            return GetTemplateNameByIdAndVersion(token, id, LCID, DefaultCompatibilityLevel());
         }
 
         public string GetTemplateNameByIdAndVersion(AuthenticationToken token, int id, int LCID, int compatibilityLevel)
@@ -422,7 +422,7 @@ namespace Service
             {
                 Version currentSharePointVersion = GetSharePointVersion();
 
-                return GetListFeatureFieldsByLanguageAndVersion(token, lcid, webTemplate, featureId, type, currentSharePointVersion.Major);
+                return GetListFeatureFieldsByLanguageAndVersion(token, lcid, webTemplate, featureId, type, DefaultCompatibilityLevel());
             }
             catch (Exception e)
             {
@@ -569,7 +569,7 @@ namespace Service
             {
                 Version currentSharePointVersion = GetSharePointVersion();
 
-                return GetListBaseTypeFieldsByLanguageAndVersion(token, lcid, type, currentSharePointVersion.Major);
+                return GetListBaseTypeFieldsByLanguageAndVersion(token, lcid, type, DefaultCompatibilityLevel());
             }
             catch (Exception e)
             {
@@ -735,7 +735,7 @@ namespace Service
                                                                     title,
                                                                     description,
                                                                     lcid,
-                                                                    GetSharePointVersion().Major,
+                                                                    DefaultCompatibilityLevel(),
                                                                     webTemplate,
                                                                     ownerLogin,
                                                                     ownerPassword,
@@ -1011,7 +1011,7 @@ namespace Service
                                                              lookupFieldIds,
                                                              url,
                                                              language,
-                                                             GetSharePointVersion().Major,
+                                                             DefaultCompatibilityLevel(),
                                                              features,
                                                              featureFlags);
         }
@@ -1175,7 +1175,7 @@ namespace Service
                                                                     url,
                                                                     features,
                                                                     featureFlags,
-                                                                    GetSharePointVersion().Major);
+                                                                    DefaultCompatibilityLevel());
         }
 
         public Dictionary<string, SortedDictionary<string, ContentTypeInformation>> GetContentTypesInformationWithFeaturesAndVersion(AuthenticationToken token,
@@ -2092,6 +2092,16 @@ namespace Service
         }
 
         /// <summary>
+        /// The compatibility level for calls that give none: the installed major version, but 15 on SharePoint 16,
+        /// whose XML and features managers are kept under 15 (see InitializeXmlManagers).
+        /// </summary>
+        private int DefaultCompatibilityLevel()
+        {
+            int major = GetSharePointVersion().Major;
+            return major == 16 ? 15 : major;
+        }
+
+        /// <summary>
         /// Validates the owner login, either against the forms based authentication providers
         /// or against the Windows domain.
         /// </summary>
@@ -2123,6 +2133,27 @@ namespace Service
                     string domain = loginSplit[0];
                     string userName = loginSplit[1];
                     Logger.Write(string.Format("{0} - Domain: {1} UserName: {2}", methodName, domain, userName), System.Diagnostics.TraceLevel.Info);
+                    if (ValidateDomainCredentials(methodName, domain, userName, password))
+                    {
+                        return CBAValidationResult.Passed;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Write(string.Format("{0} - An exeption was caught: {1}", methodName, e.Message), System.Diagnostics.TraceLevel.Error);
+            }
+
+            Logger.MethodEnd(methodName);
+            return CBAValidationResult.Failed;
+        }
+
+        /// <summary>
+        /// Checks a Windows login against its domain (plain, then Negotiate). A method of its own so that ValidateUser
+        /// still runs where System.DirectoryServices.AccountManagement is absent (Mono): there this call fails and is caught.
+        /// </summary>
+        private static bool ValidateDomainCredentials(string methodName, string domain, string userName, string password)
+        {
                     try
                     {
                         using (PrincipalContext domainAccountStore = new PrincipalContext(ContextType.Domain, domain))
@@ -2130,7 +2161,7 @@ namespace Service
                             if (domainAccountStore.ValidateCredentials(userName, password))
                             {
                                 Logger.Write("PrincipalContext was successful", System.Diagnostics.TraceLevel.Info);
-                                return CBAValidationResult.Passed;
+                                return true;
                             }
                         }
                     }
@@ -2147,7 +2178,7 @@ namespace Service
                             if (domainAccountStore.ValidateCredentials(userName, password, ContextOptions.Negotiate))
                             {
                                 Logger.Write("PrincipalContext with Negotiate was successful", System.Diagnostics.TraceLevel.Info);
-                                return CBAValidationResult.Passed;
+                                return true;
                             }
                         }
                     }
@@ -2155,15 +2186,7 @@ namespace Service
                     {
                         Logger.Write(string.Format("{0} - An exeption was caught calling ValidateCredentials with Negotiate: {1}", methodName, e2.Message), System.Diagnostics.TraceLevel.Error);
                     }
-                }
-            }
-            catch (Exception e)
-            {
-                Logger.Write(string.Format("{0} - An exeption was caught: {1}", methodName, e.Message), System.Diagnostics.TraceLevel.Error);
-            }
-
-            Logger.MethodEnd(methodName);
-            return CBAValidationResult.Failed;
+            return false;
         }
 
 
@@ -2308,10 +2331,11 @@ namespace Service
 
                     if (matchedItem != null)
                     {
-                        Logger.Write(string.Format("{0} - Found item {1} {2} in site recycle bin stage 2.",
+                        Logger.Write(string.Format("{0} - Found item {1} {2} in site recycle bin stage {3}.",
                                                     methodName,
                                                     matchedItem.DirName,
-                                                    matchedItem.LeafName),
+                                                    matchedItem.LeafName,
+                                                    (int)state),
                                                     System.Diagnostics.TraceLevel.Info);
 
                         item = new RecycleBinItem(matchedItem.DirName, matchedItem.LeafName, matchedItem.ID, matchedItem.ItemType.ConvertToSPXSPRecycleBinItemType());

@@ -12,21 +12,16 @@ namespace Microsoft.SharePoint.Administration
         private static readonly SPFarm local = new SPFarm();
         public static SPFarm Local { get { return local; } }
 
-        private SPFarm() { Services.Add(new SPWebService()); }
+        private SPFarm() { Services.Add(new SPWebService()); FarmDescription.Load(this); }
 
-        /// <summary>The farm's build: the version of this assembly.</summary>
-        public Version BuildVersion { get { return typeof(SPFarm).Assembly.GetName().Version; } }
+        /// <summary>The farm's build: the farm description's, else the version of this assembly.</summary>
+        public Version BuildVersion { get; internal set; } = typeof(SPFarm).Assembly.GetName().Version;
         public List<SPService> Services { get; } = new List<SPService>();
         public List<SPFeatureDefinition> FeatureDefinitions { get; } = new List<SPFeatureDefinition>();
 
         public List<SPFeatureDefinition> GetFeatureDefinitionsByVersion(int compatibilityLevel)
         {
             return FeatureDefinitions.Where(d => d.CompatibilityLevel == compatibilityLevel).ToList();
-        }
-
-        internal IEnumerable<SPSite> AllSites()
-        {
-            return Services.OfType<SPWebService>().SelectMany(w => w.WebApplications).SelectMany(a => a.Sites).ToList();
         }
     }
 
@@ -90,7 +85,7 @@ namespace Microsoft.SharePoint.Administration
         public SPWebApplication(string name, Uri url)
         {
             Name = name;
-            AlternateUrls.Add(new SPAlternateUrl(url.GetLeftPart(UriPartial.Authority) + "/", SPUrlZone.Default));
+            AlternateUrls.Add(new SPAlternateUrl(url.GetLeftPart(UriPartial.Authority), SPUrlZone.Default));
             Sites = new SPSiteCollection(this);
         }
 
@@ -115,6 +110,24 @@ namespace Microsoft.SharePoint.Administration
             return SPFarm.Local.Services.OfType<SPWebService>().SelectMany(w => w.WebApplications)
                 .FirstOrDefault(a => a.AlternateUrls.Any(u => Uri.Compare(new Uri(u.IncomingUrl), url, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0));
         }
+
+        /// <summary>
+        /// The server-relative path (no slashes at the ends) of the site collection that holds <paramref name="url"/>: the longest
+        /// explicit managed path it lies in, or a wildcard managed path and the next segment, else the root.
+        /// </summary>
+        internal string SitePath(Uri url)
+        {
+            string path = Uri.UnescapeDataString(url.AbsolutePath).Trim('/'), best = "";
+            foreach (var p in Prefixes)
+            {
+                string n = p.Name.Trim('/');
+                if (n.Length == 0 || !(path + "/").StartsWith(n + "/", StringComparison.OrdinalIgnoreCase)) continue;
+                string next = path.Substring(n.Length).TrimStart('/').Split('/')[0];
+                string site = p.PrefixType == SPPrefixType.ExplicitInclusion ? path.Substring(0, n.Length) : next.Length == 0 ? null : path.Substring(0, n.Length + 1 + next.Length);
+                if (site != null && site.Length > best.Length) best = site;
+            }
+            return best;
+        }
     }
 
     public class SPSiteCollection : List<SPSite>
@@ -127,12 +140,11 @@ namespace Microsoft.SharePoint.Administration
             string ownerLogin, string ownerName, string ownerEmail, string secondaryContactLogin, string secondaryContactName, string secondaryContactEmail)
         {
             var url = new Uri(webApp.GetResponseUri(SPUrlZone.Default), siteUrl);
-            if (this.Any(s => string.Equals(s.Url, url.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase)))
+            if (SPSite.Exists(url))
                 throw new SPException("Another site already exists at " + url);
             var db = webApp.ContentDatabases.FirstOrDefault(d => d.CurrentSiteCount < d.MaximumSiteCount);
             if (db == null) throw new SPException("No content database with room for another site.");
-            int template = 0;
-            int.TryParse((webTemplate ?? "").Split('#')[0], out template);
+            int template = FarmDescription.TemplateId(webTemplate, nLCID);
             var root = new SPWeb(title, template, nLCID);
             var site = new SPSite(webApp, db, url.AbsoluteUri, root, compatibilityLevel);
             db.CurrentSiteCount++;

@@ -20,10 +20,12 @@ namespace Microsoft.SharePoint
     public class SPSite : IDisposable
     {
         private readonly SPSite data;
+        private readonly Uri requested;
+        /// <summary>Opens the site collection that holds <paramref name="url"/>, found through its web application's managed paths.</summary>
         public SPSite(string url)
         {
-            var u = new Uri(url);
-            data = SPFarm.Local.AllSites().Where(s => Contains(s.Url, u)).OrderByDescending(s => s.Url.Length).FirstOrDefault();
+            requested = new Uri(url);
+            data = Find(requested);
             if (data == null)
                 throw new System.IO.FileNotFoundException("The site " + url + " could not be found in the Web application.");
             Url = data.Url; RootWeb = data.RootWeb; CompatibilityLevel = data.CompatibilityLevel; WebApplication = data.WebApplication;
@@ -37,13 +39,15 @@ namespace Microsoft.SharePoint
             CompatibilityLevel = compatibilityLevel;
             RootWeb = rootWeb; rootWeb.Site = this;
         }
-        private static bool Contains(string siteUrl, Uri u)
+        internal string Path { get { return new Uri(Url).AbsolutePath.Trim('/'); } }
+        private static SPSite Find(Uri u)
         {
-            string s = u.GetLeftPart(UriPartial.Path).TrimEnd('/');
-            return s.Equals(siteUrl, StringComparison.OrdinalIgnoreCase) || s.StartsWith(siteUrl + "/", StringComparison.OrdinalIgnoreCase);
+            var app = SPWebApplication.Lookup(u);
+            string path = app == null ? null : app.SitePath(u);
+            return app == null ? null : app.Sites.FirstOrDefault(s => string.Equals(s.Path, path, StringComparison.OrdinalIgnoreCase));
         }
 
-        public static bool Exists(Uri url) { return SPFarm.Local.AllSites().Any(s => Contains(s.Url, url)); }
+        public static bool Exists(Uri url) { return Find(url) != null; }
 
         public string Url { get; private set; }
         public SPWeb RootWeb { get; private set; }
@@ -57,7 +61,18 @@ namespace Microsoft.SharePoint
         public SPFeatureCollection Features { get; } = new SPFeatureCollection();
         public SPRecycleBinItemCollection RecycleBin { get; } = new SPRecycleBinItemCollection();
 
-        public SPWeb OpenWeb() { return RootWeb; }
+        /// <summary>The deepest web whose URL holds the URL this site was opened with.</summary>
+        public SPWeb OpenWeb()
+        {
+            var web = RootWeb;
+            foreach (var name in requested.AbsolutePath.Trim('/').Substring(data.Path.Length).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var sub = web.Webs.FirstOrDefault(w => string.Equals(w.Name, Uri.UnescapeDataString(name), StringComparison.OrdinalIgnoreCase));
+                if (sub == null) break;
+                web = sub;
+            }
+            return web;
+        }
 
         public void ConfirmUsage()
         {
@@ -86,10 +101,13 @@ namespace Microsoft.SharePoint
     {
         public SPWeb(string title, int webTemplateId, uint language) { Title = title; WebTemplateId = webTemplateId; Language = language; }
         public string Title { get; set; }
+        /// <summary>The web's URL segment below its parent ("" for a root web).</summary>
+        public string Name { get; set; } = "";
         public int WebTemplateId { get; private set; }
         public uint Language { get; private set; }
         public SPSite Site { get; internal set; }
         public SPWeb ParentWeb { get; set; }
+        public List<SPWeb> Webs { get; } = new List<SPWeb>();
         public SPPropertyBag Properties { get; } = new SPPropertyBag();
         public SPListCollection Lists { get; } = new SPListCollection();
         public SPFeatureCollection Features { get; } = new SPFeatureCollection();
@@ -201,7 +219,12 @@ namespace Microsoft.SharePoint
         public SPRecycleBinItemCollectionPosition ItemCollectionPosition { get; internal set; }
         public int Count { get { return items.Count; } }
         public void Add(SPRecycleBinItem item) { items.Add(item); }
-        public void Delete(Guid[] ids) { bin.RemoveAll(i => ids.Contains(i.ID)); if (items != bin) items.RemoveAll(i => ids.Contains(i.ID)); }
+        public void Delete(Guid[] ids)
+        {
+            var missing = ids.FirstOrDefault(id => !bin.Any(i => i.ID == id));
+            if (missing != Guid.Empty) throw new ArgumentException("Item " + missing + " is not in the recycle bin.");
+            bin.RemoveAll(i => ids.Contains(i.ID)); if (items != bin) items.RemoveAll(i => ids.Contains(i.ID));
+        }
         public IEnumerator<SPRecycleBinItem> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

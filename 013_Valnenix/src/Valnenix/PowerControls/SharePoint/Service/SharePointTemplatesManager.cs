@@ -126,7 +126,7 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                             subPath)),
                     string.Format(
                         @"TEMPLATE\{0}\XML",
-                        LCID));
+                        LCID)).Replace('\\', Path.DirectorySeparatorChar);
                 foreach (var file in Directory.GetFiles(
                     searchPath,
                     "webtemp*.xml",
@@ -142,7 +142,7 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                         if (templates.Name == "Templates")
                         {
                             // enumerate available web templates
-                            foreach (XmlNode template in templates.ChildNodes)
+                            foreach (XmlNode template in templates.SelectNodes("Template"))
                             {
                                 var nameAttr = template.Attributes["Name"];
                                 var setupPathAttr = template.Attributes["SetupPath"];
@@ -181,7 +181,7 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                     setupPath);
                 targetFile = Path.Combine(
                     targetFile,
-                    @"XML\ONET.XML");
+                    @"XML\ONET.XML").Replace('\\', Path.DirectorySeparatorChar);
                 if (File.Exists(targetFile)) {
                     Logger.Write(
                         string.Format(
@@ -260,7 +260,7 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                 }
                 targetFile = Path.Combine(
                     targetFile,
-                    "SCHEMA.XML");
+                    "SCHEMA.XML").Replace('\\', Path.DirectorySeparatorChar);
                 if (File.Exists(targetFile)) {
                     Logger.Write(
                         string.Format(
