@@ -13,7 +13,7 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem
     {
         private readonly string path;
         private readonly bool deleteOnClose;
-        private FileStream stream;
+        private Valnenix.Shredded.ShreddedStorage.ColumnStream stream;
         private int rowsRead;
         private bool closed;
 
@@ -23,11 +23,11 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem
             this.deleteOnClose = deleteOnClose;
         }
 
-        public Stream GetColumnStream(int columnIndex)
+        public Valnenix.Shredded.ShreddedStorage.ColumnStream GetColumnStream(int columnIndex)
         {
             CheckColumn(columnIndex);
             if (stream == null)
-                stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                stream = new Valnenix.Shredded.ShreddedStorage.ColumnStream(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read));
             return stream;
         }
 

@@ -15,6 +15,7 @@ namespace Service.Types
     [EnumMember]
     No,
     True = Yes, False = No, NotEnabled = No, // names 013 uses
+    Supported = Yes, // name 016 uses
   }
 
   [DataContract]
@@ -39,7 +40,8 @@ namespace Service.Types
     None = 0,
     [EnumMember]
     Site = 1,
-    TargetSiteCollectionFeatures = Site // name 013 uses
+    TargetSiteCollectionFeatures = Site, // name 013 uses
+    Web = None // name 016 uses: a web's own features, no site collection features added
   }
 
   [DataContract]
@@ -224,6 +226,7 @@ namespace Service.Types
     FolderWithLists = 6,
     [EnumMember]
     Attachment = 7,
+    Item = ListItem, SubWeb = FolderWithLists, // names 016 uses
   }
 
   // Contract for the target service, which runs on the SharePoint machine

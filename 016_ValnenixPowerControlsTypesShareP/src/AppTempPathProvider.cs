@@ -3,10 +3,8 @@ using System.Configuration;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
-using Valnenix.Branding.PCSPBrandConfig.BrandResourceWrapper;
+using BrandResourceWrapper = Valnenix.Branding.PCSPBrandConfig.BrandResourceWrapper;
 using Valnenix.Config.ConfigLoader.Types;
-using Valnenix.FileContentExtractor;
-using Valnenix.Utilities.Controls;
 
 namespace Valnenix.PowerControls.Types.SharePoint
 {

@@ -5,7 +5,6 @@ namespace Valnenix.PowerControls.Types.SharePoint
     using System.Data;
     using System.Linq;
     using Valnenix.Diagnostics;
-    using Valnenix.PowerControls.Utility;
     using System.Text;
 
     /// <summary>

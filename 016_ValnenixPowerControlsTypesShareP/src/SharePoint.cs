@@ -13,7 +13,6 @@ using Valnenix.Data.SharePoint;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
-using Valnenix.SharePoint.Configuration;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Text.RegularExpressions;
@@ -21,6 +20,7 @@ using System.Windows.Forms;
 
 namespace Valnenix.PowerControls.Types.SharePoint
 {
+#if WS_FAMILY // the web-service site: brought in with the SharePointWS* family
     public class SharePointWSSite : IPowerControlsObject
     {
         private ISharePointWSDataProvider sharePointWSDataStoreDataProvider;
@@ -346,7 +346,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                 {
                     List<IPowerControlsObject> sharePointWSLists = new List<IPowerControlsObject>();
 
-                    XmlNodeList listNodes = sharePointWSDataStoreDataProvider.GetLists();
+                    XmlNode listNodes = sharePointWSDataStoreDataProvider.GetLists();
 
                     foreach (XmlNode listElement in listNodes)
                     {
@@ -493,9 +493,46 @@ namespace Valnenix.PowerControls.Types.SharePoint
             throw new NotSupportedException();
         }
 
+        /// <summary>
+        /// Adds the sub-sites, lists and hidden lists (which GetChildren gives for Subsite) and what
+        /// they hold, as the content-database site does.
+        /// </summary>
         public void GetPowerControlsObjectCounts(int? maxLevel, int currentLevel, PowerControlsObjectTypes types, bool includeDiscussionFolderAsItem, ref PowerControlsObjectCounts counts)
         {
-            throw new NotSupportedException();
+            currentLevel++;
+            if (maxLevel.HasValue && currentLevel >= maxLevel.Value)
+            {
+                return;
+            }
+
+            if ((types & PowerControlsObjectTypes.Site) == PowerControlsObjectTypes.Site)
+            {
+                int sites = AddChildCounts(PowerControlsObjectTypes.Site, maxLevel, currentLevel, types, includeDiscussionFolderAsItem, ref counts);
+                counts.NumberOfSites += sites;
+            }
+
+            if ((types & PowerControlsObjectTypes.List) == PowerControlsObjectTypes.List)
+            {
+                int lists = AddChildCounts(PowerControlsObjectTypes.List, maxLevel, currentLevel, types, includeDiscussionFolderAsItem, ref counts);
+                counts.NumberOfLists += lists;
+            }
+
+            if ((types & PowerControlsObjectTypes.HiddenList) == PowerControlsObjectTypes.HiddenList)
+            {
+                int hiddenLists = AddChildCounts(PowerControlsObjectTypes.Subsite, maxLevel, currentLevel, types, includeDiscussionFolderAsItem, ref counts);
+                counts.NumberOfHiddenLists += hiddenLists;
+            }
+        }
+
+        private int AddChildCounts(PowerControlsObjectTypes childTypes, int? maxLevel, int currentLevel, PowerControlsObjectTypes types, bool includeDiscussionFolderAsItem, ref PowerControlsObjectCounts counts)
+        {
+            ReadOnlyCollection<IPowerControlsObject> children = GetChildren(childTypes);
+            foreach (IPowerControlsObject child in children)
+            {
+                child.GetPowerControlsObjectCounts(maxLevel, currentLevel, types, includeDiscussionFolderAsItem, ref counts);
+            }
+
+            return children.Count;
         }
 
         public string DisplayName
@@ -530,6 +567,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
             set { ((Controls.ISupportAsyncOperationInfo)sharePointWSDataStoreDataProvider).AsyncOperationInfo = value; }
         }
     }
+#endif
 
     public static class StringExtensions
     {
@@ -538,7 +576,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
         /// </summary>
         /// <param name="source">The byte-data</param>
         /// <returns>Returns a continous hex-string</returns>
-        public static string ByteArrayToHexString(byte[] source)
+        public static string ByteArrayToHexString(this byte[] source)
         {
             return BitConverter.ToString(source).Replace("-", "");
         }

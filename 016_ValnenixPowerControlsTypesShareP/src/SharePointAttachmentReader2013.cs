@@ -2,7 +2,6 @@ namespace Valnenix.PowerControls.Types.SharePoint
 {
 	using Valnenix.Diagnostics;
 	using Valnenix.Data.SharePoint;
-	using PC.SharePoint.RBS.Framework.RBSCommon;
 
 	/// <summary>
 	///  The implementation of IAttachmentReader for reading attachment data from a SharePoint site database.

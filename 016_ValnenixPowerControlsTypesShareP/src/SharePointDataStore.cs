@@ -23,7 +23,6 @@ namespace Valnenix.PowerControls.Types.SharePoint
     using Valnenix.Controls;
     using Valnenix.Data;
     using Valnenix.Data.SharePoint;
-    using Valnenix.Data.SharePoint.PropertyReaders;
     using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon;
     using Valnenix.PowerControls.Types.Enumerations;
     using Valnenix.PowerControls.Types.SharePoint.Enumerations;

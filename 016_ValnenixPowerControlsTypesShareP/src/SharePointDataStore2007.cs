@@ -120,6 +120,8 @@ namespace Valnenix.PowerControls.Types.SharePoint
             //At this point, we have a list of root webs, by SiteID, and a list of nested webs
             //(with their ParentWebID) by siteID.
 
+            rootWebList = PrepareSetOfValidSiteCollections(provider, rootWebList);
+
             //Add all root sites.
             foreach (KeyValuePair<Guid, HashSet<Guid>> siteid in rootWebList)
             {
@@ -438,7 +440,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                             string leafName = reader.GetString(leafNameId);
                             Guid siteGuid = reader.GetGuid(siteId);
 
-                            if (selectedSiteIdList.Contains(siteGuid))
+                            if (selectedSiteIdList.Contains(siteGuid) && IsSideValid(reader, selectedSiteIdList))
                             {
                                 byte[] contentTypeIdBytes = DbConvert.To<byte[]>(reader["tp_ContentTypeId"]);
 
@@ -481,6 +483,24 @@ namespace Valnenix.PowerControls.Types.SharePoint
             };
         }
 
+        /// <summary>The site collections (site id -> root web ids) that are counted; all of them by default.</summary>
+        protected virtual Dictionary<Guid, HashSet<Guid>> PrepareSetOfValidSiteCollections(ISharePointContentDatabaseDataProvider provider, Dictionary<Guid, HashSet<Guid>> sitesToValidate)
+        {
+            return sitesToValidate;
+        }
+
+        /// <summary>Whether the item row of the reader belongs to a counted site collection; true by default.</summary>
+        protected virtual bool IsSideValid(IDataReader readerToGetSiteIdToCheck, HashSet<Guid> validSiteIds)
+        {
+            return true;
+        }
+
+        /// <summary>The web UI version of a Webs row; 2007 has none and uses the product version.</summary>
+        protected virtual int GetWebUiVersion(IDataRecord dr, int productVersion)
+        {
+            return productVersion;
+        }
+
         protected override SharePointSite CreateSiteFromDataReader(ISharePointContentDatabaseDataProvider dataProvider, IDataReader dr)
         {
             SharePointSite site = null;
@@ -501,7 +521,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                 int provisionConfig = DbConvert.To<Int16>(dr["ProvisionConfig"]);
                 int productVersion = DbConvert.To<Int16>(dr["ProductVersion"]);
 
-                site = this.CreateSite(title, dirName, DisplayName, webId, siteId, webTemplateEnum, siteDataProvider, key, parentWebId, languageId, provisionConfig, productVersion, productVersion);
+                site = this.CreateSite(title, dirName, DisplayName, webId, siteId, webTemplateEnum, siteDataProvider, key, parentWebId, languageId, provisionConfig, productVersion, GetWebUiVersion(dr, productVersion));
 
                 string logText = "Found site '{0}'.  WebID: {1}";
                 Logger.Write(string.Format(CultureInfo.InvariantCulture, logText, title, webId.ToString("B")));
@@ -544,7 +564,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
             }
             if (IsExtractorAvailable)
             {
-                SharePointSite newRow = this.CreateSite(title, dirName, DisplayName, webId, siteId, webTemplateEnum, siteDataProvider, key, parentWebId, languageId, provisionConfig, productVersion, productVersion);
+                SharePointSite newRow = this.CreateSite(title, dirName, DisplayName, webId, siteId, webTemplateEnum, siteDataProvider, key, parentWebId, languageId, provisionConfig, productVersion, GetWebUiVersion(dr, productVersion));
                 sites.Add(newRow);
             }
 

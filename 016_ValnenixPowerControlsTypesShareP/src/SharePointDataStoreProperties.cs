@@ -23,7 +23,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
     internal SharePointDataStoreProperties(ContentDatabaseProperties properties, ulong totalFileStreamContentFileSize)
     {
       this.Initialize(properties);
-      this.values.Add(DataStoreProperties.TotalFileStreamFileSize.ToString(), totalFileStreamContentFileSize);
+      this.values[DataStoreProperties.TotalFileStreamFileSize.ToString()] = totalFileStreamContentFileSize;
     }
 
     DataStoreType IPowerControlsDataStoreProperties.DataStoreType

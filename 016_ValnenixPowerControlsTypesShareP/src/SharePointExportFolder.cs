@@ -51,7 +51,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			throw new NotSupportedException();
 		}
 
-		Enumerations.Operations IPowerControlsObject.GetOperationsAllowed(Valnenix.PowerControls.Types.Enumerations.Operations operations)
+		Types.Enumerations.Operations IPowerControlsObject.GetOperationsAllowed(Valnenix.PowerControls.Types.Enumerations.Operations operations)
 		{
 			throw new NotSupportedException();
 		}

@@ -979,7 +979,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 							{
 								do
 								{
-									using (tempObject)
+									using (tempObject as IDisposable)
 									{
 										counts.NumberOfItems++;
 									}
@@ -987,7 +987,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 							}
 							else
 							{
-								using (tempObject)
+								using (tempObject as IDisposable)
 								{ }
 							}
 						}
@@ -1012,7 +1012,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 							{
 								do
 								{
-									using (tempObject)
+									using (tempObject as IDisposable)
 									{
 										counts.NumberOfHiddenItems++;
 									}
@@ -1020,7 +1020,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 							}
 							else
 							{
-								using (tempObject)
+								using (tempObject as IDisposable)
 								{ }
 							}
 						}
@@ -1056,7 +1056,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 						{
 							foreach (IPowerControlsObject child in children)
 							{
-								using (child)
+								using (child as IDisposable)
 								{ }
 							}
 						}
@@ -1080,7 +1080,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 						{
 							foreach (IPowerControlsObject child in children)
 							{
-								using (child)
+								using (child as IDisposable)
 								{ }
 							}
 						}

@@ -159,14 +159,14 @@ namespace Valnenix.PowerControls.Types.SharePoint
 					
                     int authorId = DbConvert.To<int>(row["tp_Author"]);
 					SharePointUserInformation authorInformation = default(SharePointUserInformation);
-                    if (dataProvider.TryGetUserInformation(this.siteId, authorId, ref authorInformation))
+                    if (dataProvider.TryGetUserInformation(this.siteId, authorId, out authorInformation))
                     {
 						row["_tp_Author"] = authorInformation.Title;
                     }
 
                     int editorId = DbConvert.To<int>(row["tp_Editor"]);
 					SharePointUserInformation lastUserInformation = default(SharePointUserInformation);
-                    if (dataProvider.TryGetUserInformation(this.SiteId, editorId, ref lastUserInformation))
+                    if (dataProvider.TryGetUserInformation(this.SiteId, editorId, out lastUserInformation))
                     {
 						row["_tp_Editor"] = lastUserInformation.Title;
                     }
@@ -379,7 +379,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 				{
 					int authorId = DbConvert.To<int>(reader[i]);
 					SharePointUserInformation authorInformation = default(SharePointUserInformation);
-					if (dataProvider.TryGetUserInformation(this.siteId, authorId, ref authorInformation))
+					if (dataProvider.TryGetUserInformation(this.siteId, authorId, out authorInformation))
 					{
 						itemData.Add(name, authorInformation.Title);
 					}
@@ -388,7 +388,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 				{
 					int lastUserId = DbConvert.To<int>(reader[i]);
 					SharePointUserInformation lastUserInformation = default(SharePointUserInformation);
-					if (dataProvider.TryGetUserInformation(this.siteId, lastUserId, ref lastUserInformation))
+					if (dataProvider.TryGetUserInformation(this.siteId, lastUserId, out lastUserInformation))
 					{
 						itemData.Add(name, lastUserInformation.Title);
 					}
@@ -602,7 +602,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			{
 				string itemFullDirName = SharePointStaticFunctions.CombineSharePointPaths(fullDirName, leafName);
 				if (childItemInfo.ContainsKey(itemFullDirName)
-					&& childItemInfo[itemFullDirName].type == (byte)FileTypes.Folder)
+					&& childItemInfo[itemFullDirName].type == (byte)AllDocsType.Folder)
 				{
 					isFolderRow = true;
 				}
@@ -642,7 +642,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 				{
 					ItemInfo info;
 					info.leafName = this.leafName;
-					info.type = (byte)FileTypes.File;
+					info.type = (byte)AllDocsType.Item;
 					childItemInfo.Add(childFldFullDirName, info);
 				}
 			}

@@ -765,7 +765,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                 {
                     // use the name of the most specific known content type id,
                     // falling back to the list title.
-                    ContentTypeIdInfo id = SharePointStaticFunctions.GetContentTypeIdInfo(contentTypeId);
+                    CopyManager.ContentTypeIdInfo id = SharePointStaticFunctions.GetContentTypeIdInfo(contentTypeId);
 
                     if (id.ListContentTypeId.GetLength(0) > 0 && contentTypes.ContainsKey(id.ListContentTypeId))
                     {

@@ -22,12 +22,9 @@ using System.Xml;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.IO;
-using Valnenix.BinaryReader;
 using System.Linq;
-using Valnenix.PowerControls.Types.SharePoint.SPUling;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
-using Valnenix.XML;
 using System.Collections.ObjectModel;
 
 namespace Valnenix.PowerControls.Types.SharePoint
@@ -1903,6 +1900,11 @@ namespace Valnenix.PowerControls.Types.SharePoint
         public void CloseItemGet()
         {
             // intentional blank-out.
+        }
+
+        public void GetPowerControlsObjectCounts(int? maxLevel, int currentLevel, PowerControlsObjectTypes types, bool includeDiscussionFolderAsItem, ref PowerControlsObjectCounts counts)
+        {
+            // The parent folder counts the item; its revisions are not counted as objects.
         }
         public ReadOnlyCollection<IPowerControlsObject> GetChildren(PowerControlsObjectTypes types)
         {

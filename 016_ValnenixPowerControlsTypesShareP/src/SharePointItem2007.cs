@@ -9,7 +9,6 @@ namespace Valnenix.PowerControls.Types.SharePoint
     using Valnenix.Data;
     using Valnenix.Data.SharePoint;
     using Valnenix.Diagnostics;
-    using Valnenix.Extensions;
     using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007;
     using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007.Tables;
     using Valnenix.PowerControls.Types.SharePoint.Enumerations;
@@ -117,7 +116,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 
             wroteToFile = false;
             int fileSize = 0;
-            IAttachmentReader fileReader = new SharePointAttachmentReader2007(this.ValidateArgsAndGetAttachment(name, 0, out fileSize), this.dataProvider, out openedOkay);
+            IAttachmentReader fileReader = new SharePointAttachmentReader2007(this.ValidateArgsAndGetAttachment(name, 0, ref fileSize), this.dataProvider, out openedOkay);
             if (!openedOkay)
             {
                 Logger.Write(ClassMethod + " : failed to open the attachment for reading.");

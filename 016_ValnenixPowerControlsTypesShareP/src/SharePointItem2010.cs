@@ -120,7 +120,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                     {
                         try
                         {
-                            this.revisionData = morder.MergeItemsFromOrdinalRowsIntoSingleEntry(aud, fieldsColumns, isItem: true);
+                            this.revisionData = morder.MergeItemsFromOrdinalRowsIntoSingleEntry(aud, fieldsColumns, processAllRevisions: true);
                         }
                         catch (Exception ex)
                         {
@@ -230,8 +230,8 @@ namespace Valnenix.PowerControls.Types.SharePoint
             string METHOD_NAME = "SharePointItem2010.GetAttachmentReader";
             Logger.MethodStart(METHOD_NAME, name);
 
-            int attachCount;
-            SharePointAttachment attachment = ValidateArgsAndGetAttachment(name, attachmentVersion: 0, attachCount: out attachCount);
+            int attachCount = 0;
+            SharePointAttachment attachment = ValidateArgsAndGetAttachment(name, 0, ref attachCount);
             wroteToFile = false;
             IAttachmentReader attachmentReader = new SharePointAttachmentReader2010(attachment, dataProvider, outputFilename, out openedOkay, out wroteToFile);
             if (openedOkay == false)

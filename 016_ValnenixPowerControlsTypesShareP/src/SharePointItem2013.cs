@@ -126,8 +126,8 @@ namespace Valnenix.PowerControls.Types.SharePoint
             Logger.MethodStart(METHOD_NAME, name);
 
             wroteToFile = false;
-            int attachCount;
-            IAttachmentReader attachmentReader = new SharePointAttachmentReader2013(ValidateArgsAndGetAttachment(name, 0, out attachCount),
+            int attachCount = 0;
+            IAttachmentReader attachmentReader = new SharePointAttachmentReader2013(ValidateArgsAndGetAttachment(name, 0, ref attachCount),
                 dataProvider, outputFilename, out openedOkay, out wroteToFile);
             if (openedOkay == false)
             {

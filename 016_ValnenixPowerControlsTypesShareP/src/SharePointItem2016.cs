@@ -8,7 +8,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 
 	using System;
 	using Valnenix.Diagnostics;
-	using Valnenix.PowerControls.Types.SharePoint.Enumerations.ListFlags;
+	using static Valnenix.PowerControls.Types.SharePoint.Enumerations.ListFlags;
 
 	internal class SharePointItem2016 : SharePointItem2013
 	{
@@ -69,9 +69,9 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			{
 				SharePointDatabaseVersion databaseVersion = (this.dataProvider as ISharePointContentDatabaseDataProvider).GetSharePointVersion();
 				if (databaseVersion == SharePointDatabaseVersion.SP16)
-					return SharePointVersion.vSubscriptionEdition;
-				if (databaseVersion == SharePointDatabaseVersion.SPSE)
 					return SharePointVersion.v2019;
+				if (databaseVersion == SharePointDatabaseVersion.SPSE)
+					return SharePointVersion.vSubscriptionEdition;
 				return SharePointVersion.v2016;
 			}
 		}

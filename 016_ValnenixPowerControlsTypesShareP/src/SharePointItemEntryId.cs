@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using Valnenix.Data;
 using Valnenix.Data.SharePoint;
-using Valnenix.PowerControls.Extensibility;
-using Valnenix.PowerControls.Extensibility.Interfaces;
 
 namespace Valnenix.PowerControls.Types.SharePoint
 {

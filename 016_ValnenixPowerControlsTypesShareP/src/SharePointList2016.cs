@@ -7,7 +7,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 	using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
 
 	using Valnenix.Diagnostics;
-	using Valnenix.PowerControls.Types.SharePoint.Enumerations.ListFlags;
+	using static Valnenix.PowerControls.Types.SharePoint.Enumerations.ListFlags;
 
 	internal class SharePointList2016 : SharePointList2013
 	{
@@ -26,9 +26,9 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			{
 				SharePointDatabaseVersion databaseVersion = (this.dataProvider as ISharePointContentDatabaseDataProvider).GetSharePointVersion();
 				if (databaseVersion == SharePointDatabaseVersion.SP16)
-					return SharePointVersion.vSubscriptionEdition;
-				if (databaseVersion == SharePointDatabaseVersion.SPSE)
 					return SharePointVersion.v2019;
+				if (databaseVersion == SharePointDatabaseVersion.SPSE)
+					return SharePointVersion.vSubscriptionEdition;
 				return SharePointVersion.v2016;
 			}
 		}

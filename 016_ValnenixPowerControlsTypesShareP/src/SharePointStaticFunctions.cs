@@ -742,7 +742,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
          return (b == 0);
       }
 
-      public static void LogAndThrow(string methodName, string errorMessage, bool includeStackTrace)
+      public static void LogAndThrow(string methodName, string errorMessage, bool includeStackTrace = false)
       {
          string message = string.Format("{0} - {1}", 
             (string.IsNullOrEmpty(methodName))? "UnknownFunction" : methodName,

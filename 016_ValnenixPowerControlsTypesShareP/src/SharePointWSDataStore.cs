@@ -23,8 +23,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Web;
 using Valnenix.Data.SqlLib;
-using Valnenix.PowerControls.SharePoint.RBS.Framework.Plugin;
-using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon.RBSCommonSupport;
+using static Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon.RBSCommonSupport;
 using Valnenix.Shredded.ShreddedStorage;
 
 namespace Valnenix.PowerControls.Types.SharePoint
@@ -242,6 +241,107 @@ namespace Valnenix.PowerControls.Types.SharePoint
 		public RBSConfigurationResult ConfigureRBSProviders(IRBSConfiguratorUIHelper rbsConfigurationUIHelper)
 		{
 			return RBSConfigurationResult.NotApplicable;
+		}
+
+		public void Open(DbConnectionStringBuilder connectionStringBuilder)
+		{
+			this.Open(connectionStringBuilder, null);
+		}
+
+		/// <summary>
+		/// The constructor opens the store; Open takes new settings for it (such as another lookup
+		/// threshold), used by the sites that GetChildren makes from then on. Evaluators are not used.
+		/// </summary>
+		public void Open(DbConnectionStringBuilder connectionStringBuilder, EvaluatorContainer evaluators)
+		{
+			if (this.disposed)
+			{
+				Logger.Write("this.disposed", TraceLevel.Error);
+				throw new ObjectDisposedException("SharePointWSDataStore");
+			}
+
+			var builder = connectionStringBuilder as SharePointWSConnectionStringBuilder;
+			if (builder == null)
+			{
+				Logger.Write("connectionStringBuilder is not a SharePointWSConnectionStringBuilder", TraceLevel.Error);
+				throw new ArgumentNullException("connectionStringBuilder");
+			}
+
+			this.connectionStringBuilder = builder;
+			this.opened = true;
+		}
+
+		public IPowerControlsDataStoreProperties GetProperties()
+		{
+			return this.GetProperties(DataStoreProperties.All & ~DataStoreProperties.CalculateSizeOnDisk);
+		}
+
+		/// <summary>
+		/// A web-service store has no database or blob files, so flags add nothing: the values are
+		/// the connection's.
+		/// </summary>
+		public IPowerControlsDataStoreProperties GetProperties(DataStoreProperties flags)
+		{
+			if (this.disposed)
+			{
+				Logger.Write("this.disposed", TraceLevel.Error);
+				throw new ObjectDisposedException("SharePointWSDataStore");
+			}
+
+			return new Properties(new Dictionary<string, object> {
+				{ "ConnectionString", this.connectionStringBuilder.ConnectionString },
+				{ "DataSource", this.connectionStringBuilder.Url },
+				{ "LookupThreshold", this.connectionStringBuilder.LookupThreshold } });
+		}
+
+		private class Properties : IPowerControlsDataStoreProperties
+		{
+			private readonly Dictionary<string, object> values;
+
+			internal Properties(Dictionary<string, object> values)
+			{
+				this.values = values;
+			}
+
+			public DataStoreType DataStoreType { get { return DataStoreType.SharePoint; } }
+			public object GetValue(string keyName) { return this.values[keyName]; }
+			public Type GetValueType(string keyName) { return this.values[keyName].GetType(); }
+			public ReadOnlyCollection<string> GetKeys() { return new List<string>(this.values.Keys).AsReadOnly(); }
+		}
+
+		/// <summary>
+		/// Adds the store's site and what it holds, as the content-database store does: the level is
+		/// raised first, so maxLevel 1 counts nothing.
+		/// </summary>
+		public void GetPowerControlsObjectCounts(int? maxLevel, int currentLevel, PowerControlsObjectTypes types, bool includeDiscussionFolderAsItem, ref PowerControlsObjectCounts counts)
+		{
+			if (this.disposed)
+			{
+				Logger.Write("this.disposed", TraceLevel.Error);
+				throw new ObjectDisposedException("SharePointWSDataStore");
+			}
+
+			++currentLevel;
+			if ((!maxLevel.HasValue || currentLevel < maxLevel.Value) && (types & PowerControlsObjectTypes.Site) == PowerControlsObjectTypes.Site)
+			{
+				ReadOnlyCollection<IPowerControlsObject> sites = GetChildren(PowerControlsObjectTypes.Site);
+				counts.NumberOfSites += sites.Count;
+				foreach (IPowerControlsObject site in sites)
+				{
+					site.GetPowerControlsObjectCounts(maxLevel, currentLevel, types, includeDiscussionFolderAsItem, ref counts);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Opening the entry id opens the same web again, on a provider of its own.
+		/// </summary>
+		public IEntryId<IPowerControlsObject> GetEntryId()
+		{
+			var provider = this.sharePointWSDataStoreDataProvider;
+			var builder = new SharePointWSConnectionStringBuilder { ConnectionString = this.connectionStringBuilder.ConnectionString };
+			string storeKey = this.key;
+			return new SharePointWSEntryId(() => new SharePointWSDataStore(provider.GetSiteDataProvider(new Uri(builder.Url)), builder) { Key = storeKey });
 		}
 
 		#endregion Open

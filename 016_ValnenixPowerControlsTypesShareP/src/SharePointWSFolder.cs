@@ -98,6 +98,11 @@ namespace Valnenix.PowerControls.Types.SharePoint
         /// </summary>
         int lookupFieldThreshold = 8;
 
+        /// <summary>
+        /// Next DefaultView row for GetNextItem; GetFirstItem and CloseItemGet reset it to 0.
+        /// </summary>
+        int itemIterator = 0;
+
 		/// <summary>
 		/// Validates the required arguments, copies the site, list and web identity from the parent
 		/// list, and builds the absolute folder address; displayPath and rootFolderUrl are stored
@@ -1810,6 +1815,112 @@ namespace Valnenix.PowerControls.Types.SharePoint
             }
 
             return columnName;
+        }
+
+        /// <summary>
+        /// Resolves the display name through the column definitions, then reads the view row like
+        /// GetValue.
+        /// </summary>
+        public object GetValueByDisplayName(int rowIndex, string displayName)
+        {
+            string columnName;
+            if (!TryGetColumnNameByDisplayName(displayName, out columnName))
+            {
+                Logger.Write("columnName == null", TraceLevel.Error);
+                throw new ArgumentException(string.Format("Column '{0}' does not exist.", displayName), "displayName");
+            }
+
+            return GetValue(rowIndex, columnName);
+        }
+
+        public bool TryGetColumnNameByDisplayName(string displayName, out string columnName)
+        {
+            if (this.disposed)
+            {
+                Logger.Write("this.disposed", TraceLevel.Error);
+                throw new ObjectDisposedException("SharePointWSFolder");
+            }
+
+            // GetColumnNameByDisplayName reads the cached definitions, so they are built first.
+            GetColumnDefinitions();
+            columnName = GetColumnNameByDisplayName(displayName);
+            return columnName != null;
+        }
+
+        /// <summary>
+        /// Keeps the order of rowIndexes; the first invalid index throws.
+        /// </summary>
+        public ReadOnlyCollection<IPowerControlsObject> GetItems(int[] rowIndexes)
+        {
+            List<IPowerControlsObject> items = new List<IPowerControlsObject>();
+            foreach (int rowIndex in rowIndexes)
+            {
+                items.Add(GetItem(rowIndex));
+            }
+
+            return items.AsReadOnly();
+        }
+
+        /// <summary>
+        /// Walks the rows that Load fetched, one item per row. Load already returns a discussion
+        /// thread's own folder row, so includeDiscussionFolderAsItem changes nothing here.
+        /// </summary>
+        public bool GetFirstItem(out IPowerControlsObject childObject, bool includeDiscussionFolderAsItem)
+        {
+            this.itemIterator = 0;
+            Load();
+            return GetNextItem(out childObject);
+        }
+
+        public bool GetNextItem(out IPowerControlsObject childObject)
+        {
+            childObject = this.itemIterator < GetRowCount() ? GetItem(this.itemIterator++) : null;
+            return childObject != null;
+        }
+
+        public void CloseItemGet()
+        {
+            this.itemIterator = 0;
+        }
+
+        /// <summary>
+        /// Adds this folder's items, then its subfolders and what they hold, down to maxLevel (null:
+        /// no limit), as the content-database folder does; in a hidden list they count as hidden.
+        /// </summary>
+        public void GetPowerControlsObjectCounts(int? maxLevel, int currentLevel, PowerControlsObjectTypes types, bool includeDiscussionFolderAsItem, ref PowerControlsObjectCounts counts)
+        {
+            bool hidden = this.parentList.Hidden;
+            if (maxLevel != null && currentLevel >= maxLevel)
+            {
+                return;
+            }
+
+            if ((types & (hidden ? PowerControlsObjectTypes.ItemInHiddenList : PowerControlsObjectTypes.Item)) != 0)
+            {
+                Load();
+                if (hidden) counts.NumberOfHiddenItems += GetRowCount(); else counts.NumberOfItems += GetRowCount();
+            }
+
+            currentLevel++;
+            if ((maxLevel == null || currentLevel < maxLevel) &&
+                (types & (hidden ? PowerControlsObjectTypes.FolderInHiddenList : PowerControlsObjectTypes.Folder)) != 0)
+            {
+                ReadOnlyCollection<IPowerControlsObject> children = GetChildren(PowerControlsObjectTypes.Folder);
+                if (hidden) counts.NumberOfHiddenFolders += children.Count; else counts.NumberOfFolders += children.Count;
+                foreach (IPowerControlsObject child in children)
+                {
+                    child.GetPowerControlsObjectCounts(maxLevel, currentLevel, types, includeDiscussionFolderAsItem, ref counts);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opening the entry id builds the folder again on the same list and provider.
+        /// </summary>
+        public IEntryId<IPowerControlsObject> GetEntryId()
+        {
+            return new SharePointWSEntryId(() => new SharePointWSFolder(this.parentList, this.folderUrl, this.displayName, this.displayPath,
+                this.sharePointWSDataStoreDataProvider, this.key, this.serverTemplate, this.rootFolder, this.rootFolderUrl, this.lookupFieldThreshold));
         }
 
 		/// <summary>

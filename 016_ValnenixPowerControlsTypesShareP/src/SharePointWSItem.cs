@@ -2,25 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
 using Valnenix.Controls;
-using Valnenix.Core;
-using Valnenix.Core.Configuration.Types;
-using Valnenix.Core.Diagnostics;
-using Valnenix.Core.Helpers;
-using Valnenix.DataPlugInSystem.Types.TypeConverters;
-using Valnenix.Extensions.SharePoint.ClientSideObjectModel.Types;
-using Valnenix.Extensions.SharePoint.ClientSideObjectModel.Types.Services.Enumerations;
-using Valnenix.Media.ContentIndexing.ExtractorLib.TypeData.Extractors.ContentExtractor.Types;
-using Valnenix.Media.ContentIndexing.TextExtractor;
-using Valnenix.Media.FileTypeRecognition;
-using Valnenix.Media.ImageConversion;
+using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using System.Diagnostics;
 using System.Xml;
 using System.ComponentModel;
 using Valnenix.Data.SharePoint;
-using Valnenix.Extensions.SharePoint.Types.TypeData;
 
 namespace Valnenix.PowerControls.Types.SharePoint
 { 
@@ -130,7 +123,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 
                 foreach (ColumnInfo colrow in parentListColumnDefs)
                 {
-                    if ((colrow.flags & Column.Flags.Indexed) == Column.Flags.Indexed || displayNameMapping.ContainsKey(colrow.name))
+                    if ((colrow.flags & ColumnInfoFlags.IsAField) == ColumnInfoFlags.IsAField || displayNameMapping.ContainsKey(colrow.name))
                     {
                         DataRow dr = dataTable.NewRow();
                         dr["field"] = colrow.name;
@@ -575,5 +568,157 @@ namespace Valnenix.PowerControls.Types.SharePoint
                 Logger.MethodEnd(methodName);
             }
         }
+
+        /// <summary>
+        /// A value of the item's row, or defaultValue when the row lacks it or holds nothing.
+        /// </summary>
+        private T GetItemValue<T>(string columnName, T defaultValue)
+        {
+            object value;
+            return GetFieldValueFromItemData(columnName, out value) && !(value is DBNull) && value.ToString().Length > 0
+                ? (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture) : defaultValue;
+        }
+
+        /// <summary>
+        /// Downloads to outputFilename, or to a temporary file when it is empty, and opens a reader
+        /// on the file; null when nothing was downloaded.
+        /// </summary>
+        private IAttachmentReader OpenDownload(string outputFilename, SharePointAttachment attachment, Action<string> download, out bool openedOkay, out bool wroteToFile)
+        {
+            bool temporary = String.IsNullOrEmpty(outputFilename);
+            string path = temporary ? Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) : outputFilename;
+            download(path);
+            openedOkay = File.Exists(path);
+            wroteToFile = openedOkay && !temporary;
+            return openedOkay ? new SharePointWSFileReader(path, temporary, attachment) : null;
+        }
+
+        #region ISharePointItem members read from the item's row
+
+        // The web services serve the current version of an item only.
+        public bool IsCurrentVersion { get { return true; } }
+        public int GetRevisionCount() { return 0; }
+
+        public int Id { get { return GetItemValue("ID", 0); } }
+        public Guid ItemId { get { return new Guid(GetItemValue("ows_UniqueId", Guid.Empty.ToString())); } }
+        public Guid ParentId { get { return new Guid(GetItemValue("ows_ParentUniqueId", Guid.Empty.ToString())); } }
+        public Guid SiteId { get { return this.siteCollectionId; } }
+        public string DirName { get { return GetItemValue("tp_DirName", String.Empty); } }
+        public string ListDirName { get { return this.parentList.AbsolutePath.TrimStart('/'); } }
+        public byte Level { get { return GetItemValue("ows__Level", (byte)1); } }
+        // 512 is version 1.0.
+        public int UIVersion { get { return GetItemValue("ows__UIVersion", 512); } }
+        public SharePointListServerTemplate ListServerTemplate { get { return this.parentList.ListServerTemplate; } }
+        public SharePointSiteWebTemplate SiteWebTemplate { get { return SharePointSiteWebTemplate.Unknown; } }
+
+        public byte[] ContentTypeId
+        {
+            get
+            {
+                string contentTypeId = GetItemValue<string>("ows_ContentTypeId", null);
+                return contentTypeId == null ? null : contentTypeId.HexStringToByteArray();
+            }
+        }
+
+        public string GetAllUserDataColumnNamesString()
+        {
+            return string.Join(", ", this.parentListColumnDefs.Select(column => column.name));
+        }
+
+        /// <summary>
+        /// Writes "Display name: value" lines ordered by display name, as the content-database item
+        /// does; an existing file is not overwritten.
+        /// </summary>
+        public void ExportMetadataFile(string metadataFile, Dictionary<string, string> displayNameMapping)
+        {
+            const string methodName = "SharePointWSItem.ExportMetadataFile";
+            Logger.MethodStart(methodName, metadataFile);
+            try
+            {
+                using (DataTable metadataTable = GetMetadataForItem(displayNameMapping))
+                using (DataView metadataView = new DataView(metadataTable) { Sort = "displayName ASC" })
+                using (StreamWriter writer = new StreamWriter(new FileStream(metadataFile, FileMode.CreateNew), Encoding.Unicode))
+                {
+                    foreach (DataRowView metadata in metadataView)
+                    {
+                        object value = metadata["value"];
+                        writer.Write(string.Format("{0}: {1}\r\n", metadata["displayName"], value is DateTime ? ((DateTime)value).ToLocalTime().ToString() : value.ToString()));
+                    }
+                }
+            }
+            finally
+            {
+                Logger.MethodEnd(methodName);
+            }
+        }
+
+        /// <summary>
+        /// Only the current file can be downloaded, so an older version opens nothing.
+        /// </summary>
+        public ISharePointDataReader GetDocStreamReader(int? version, bool isCurrentVersion, byte level, string outputFilename, out bool openedOkay, out bool wroteToFile)
+        {
+            openedOkay = wroteToFile = false;
+            return HasStream && isCurrentVersion ? OpenDownload(outputFilename, default(SharePointAttachment), ExportNativeFile, out openedOkay, out wroteToFile) : null;
+        }
+
+        public IAttachmentReader GetAttachmentReader(string name, string outputFilename, out bool openedOkay, out bool wroteToFile)
+        {
+            SharePointAttachment attachment = new SharePointAttachment(Guid.Empty, this.siteCollectionId, DirName, name, 0, Level, ItemId, null, DateTime.MinValue, DateTime.MinValue);
+            return OpenDownload(outputFilename, attachment, path => SaveAttachment(name, path), out openedOkay, out wroteToFile);
+        }
+
+        /// <summary>
+        /// The web services give attachment addresses only, so the size is that of the download.
+        /// </summary>
+        public int GetAttachmentSize(string name)
+        {
+            bool openedOkay, wroteToFile;
+            using (IAttachmentReader reader = GetAttachmentReader(name, null, out openedOkay, out wroteToFile))
+            {
+                if (reader == null)
+                {
+                    throw new ArgumentException("Could not find attachment \"" + name + "\".");
+                }
+
+                return (int)reader.Size.Value;
+            }
+        }
+
+        #endregion
+
+        #region IPowerControlsObject item enumeration: an item has no children
+
+        public bool GetFirstItem(out IPowerControlsObject childObject, bool includeDiscussionFolderAsItem)
+        {
+            return GetNextItem(out childObject);
+        }
+
+        public bool GetNextItem(out IPowerControlsObject childObject)
+        {
+            childObject = null;
+            return false;
+        }
+
+        public void CloseItemGet()
+        {
+            // intentional blank-out, as in the content-database item.
+        }
+
+        public void GetPowerControlsObjectCounts(int? maxLevel, int currentLevel, PowerControlsObjectTypes types, bool includeDiscussionFolderAsItem, ref PowerControlsObjectCounts counts)
+        {
+            // The parent folder counts the item; it has nothing below it to add.
+        }
+
+        /// <summary>
+        /// Opening the entry id builds the item again from the same row.
+        /// </summary>
+        public IEntryId<IPowerControlsObject> GetEntryId()
+        {
+            Dictionary<string, object> data = GetDetails();
+            return new SharePointWSEntryId(() => new SharePointWSItem(this.parentList, this.listId, data, this.folderUrl, this.fileTypeColName,
+                this.sharePointWSDataStoreDataProvider, this.key, this.siteCollectionUrl, this.siteCollectionId, this.webId, this.parentListColumnDefs, this.lookupFieldThreshold));
+        }
+
+        #endregion
     }
 }

@@ -1113,6 +1113,23 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			}
 		}
 
+		/// <summary>
+		/// Items and folders are counted by the root folder, as the other item members are.
+		/// </summary>
+		public void GetPowerControlsObjectCounts(int? maxLevel, int currentLevel, PowerControlsObjectTypes types, bool includeDiscussionFolderAsItem, ref PowerControlsObjectCounts counts)
+		{
+			this.RootFolder.GetPowerControlsObjectCounts(maxLevel, currentLevel, types, includeDiscussionFolderAsItem, ref counts);
+		}
+
+		/// <summary>
+		/// Opening the entry id reads the list's schema from the server again.
+		/// </summary>
+		public IEntryId<IPowerControlsObject> GetEntryId()
+		{
+			return new SharePointWSEntryId(() => new SharePointWSList(this.siteUrl, this.sharePointWSDataStoreDataProvider.GetList(this.listId.ToString()),
+				this.sharePointWSDataStoreDataProvider, this.key, this.siteCollectionUrl, this.siteCollectionId, this.displayPath, this.lookupFieldThreshold));
+		}
+
 		public string DisplayName
 		{
 			get

@@ -50,7 +50,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager
         /// <param name="copyStatus">status of the update<br></br></param>
         /// <param name="formatInserts">Array of strings to insert info<br></br></param>
         /// <returns> CopyErrorAction to telll the provider if we need to not overwrite or cancel<br></br></returns>
-        CopyErrorActions OnCopyUpdateProgress(string dirName, string leafName, Guid id, PowerControlsObjectType copyObjectType, SharePointProcessStatus copyStatus, string[] formatInserts);
+        CopyErrorActions OnCopyUpdateProgress(string dirName, string leafName, Guid id, PowerControlsObjectType copyObjectType, SharePointProcessStatus copyStatus, params string[] formatInserts);
 
         /// <summary>
         /// Update the progress

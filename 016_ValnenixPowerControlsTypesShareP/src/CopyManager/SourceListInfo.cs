@@ -7,7 +7,6 @@ using System.Xml;
 using Valnenix.Data;
 using Valnenix.Data.SharePoint;
 using Valnenix.Diagnostics;
-using Valnenix.Interfaces;
 using Valnenix.PowerControls;
 using Valnenix.PowerControls.Types.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint;

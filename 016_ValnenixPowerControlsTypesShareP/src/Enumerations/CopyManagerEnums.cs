@@ -113,7 +113,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.Enumerations
 
     #region enum FieldsToSearch
 
-    public enum FieldsToSearch { ItemData,ItemFileData, All }
+    public enum FieldsToSearch { ItemData,ItemFileData, All, None = ItemData }
 
     #endregion
 

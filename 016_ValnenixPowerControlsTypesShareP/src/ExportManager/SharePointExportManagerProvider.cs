@@ -322,7 +322,6 @@ namespace Valnenix.PowerControls.Types.SharePoint.ExportManager
                         dirName = spf.DirName; leafName = spf.LeafName; id = spf.Id;
                         break;
                     case PowerControlsObjectType.Item:
-                    case PowerControlsObjectType.File:
                         SharePointItem spi = powerControlsObject as SharePointItem;
                         dirName = spi.DirName; leafName = spi.LeafName; id = spi.ItemId;
                         break;

@@ -5,12 +5,11 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using Microsoft.SqlServer.Types;
 using Valnenix.Data.SharePoint;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007.Tables;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
-using Valnenix.PowerControls.Types.SharePoint.Service.Types;
+using Service.Types;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment
 {

@@ -186,7 +186,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
 
 					if (!builder.AddContentTypeFromListOfContentTypes(sourceFolder.ContentTypeId, sourceFileName))
 					{
-						using (DataTable dtContentTypeInformation = masterCopyManager.SourceDataProvider.GetContentTypeInformation(sourceFolder.SiteId, PublishedStatusOption.Published, sourceFolderContentTypeIdInfo.BaseContentTypeId))
+						using (DataTable dtContentTypeInformation = masterCopyManager.SourceDataProvider.GetContentTypeInformation(sourceFolder.SiteId, (int)PublishedStatusOption.Published, sourceFolderContentTypeIdInfo.BaseContentTypeId))
 						{
 							if (dtContentTypeInformation != null && dtContentTypeInformation.Rows.Count > 0)
 							{

@@ -27,7 +27,6 @@ using Valnenix.PowerControls.Types.SharePoint.CopyManager;
 using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007.Tables;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
-using PCWebSvc = Valnenix.PowerControls.Providers.SharePoint.WebSvcService.COM.SoapClient;
 using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007;
 
 namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
@@ -714,7 +713,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 if (!string.IsNullOrEmpty(this.sourceItem.SetupPathUser))
                 {
                     SharePointUserInformation userInfo = null;
-                    this.masterCopyManager.SourceDataProvider.TryGetUserInformationByLogin(this.sourceItem.SiteId, this.sourceItem.SetupPathUser, ref userInfo);
+                    this.masterCopyManager.SourceDataProvider.TryGetUserInformationByLogin(this.sourceItem.SiteId, this.sourceItem.SetupPathUser, out userInfo);
                     if (userInfo != null)
                     {
                         setupPathUserId = userInfo.Id;
@@ -2937,7 +2936,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                                 if (type == "LookupMulti")
                                 {
                                     //if target webservices are new enough to support this
-                                    if (masterCopyManager.TargetInformation.SharePointBuildVersion.Major >= PCWebSvc.SoapWebSvcClient.SPS15BuildMajorVer ||
+                                    if (masterCopyManager.TargetInformation.SharePointBuildVersion.Major >= (int)SharePointVersion.v2013 ||
                                         !list.Contains("Self"))
                                     {
                                         // A List attribute containing '-' is taken as a GUID, and
@@ -3024,7 +3023,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                         {
                             // On a target at or above that build major, a single self-lookup is
                             // recorded against the item's own list in the same 'id;listId' form.
-                            if (masterCopyManager.TargetInformation.SharePointBuildVersion.Major >= PCWebSvc.SoapWebSvcClient.SPS15BuildMajorVer &&
+                            if (masterCopyManager.TargetInformation.SharePointBuildVersion.Major >= (int)SharePointVersion.v2013 &&
                                 list != null && list.Contains("Self"))
                             {
                                 LookupListMapType llMapType;

@@ -215,7 +215,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 // The lookup list ids are read from the builder after AddFields has given it the
                 // field collection. Each id is mapped to a target URL by the master, and the last
                 // argument is true when the lookup points back at this same list.
-                Guid[] lookupListIDs = builder.GetLookupLists();
+                var lookupListIDs = builder.GetLookupLists();
                 foreach (Guid lookupListID in lookupListIDs)
                 {
                     string lookupListURL = masterCopyManager.GetTargetLookupListUrl(sourceList.SiteId, sourceList.WebId, lookupListID, this.targetDirName);

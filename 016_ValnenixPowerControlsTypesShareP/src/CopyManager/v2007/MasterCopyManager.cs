@@ -27,8 +27,6 @@ using Valnenix.PowerControls.Types.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
 using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007.Tables;
-using Valnenix.PowerControls.Types.SharePoint.DataTransAggregate;
-using Valnenix.PowerControls.Types.SharePoint.DataImport;
 using System.Web;
 
 namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007

@@ -40,5 +40,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
         private SharePointConstants()
         {
         }
+
+        /// <summary>AllUserData column names.</summary>
+        internal static class AllUserDataColumns
+        {
+            internal const string TP_AUTHOR = Tables.AllUserData.TP_AUTHOR;
+            internal const string TP_EDITOR = Tables.AllUserData.TP_EDITOR;
+        }
     }
 }

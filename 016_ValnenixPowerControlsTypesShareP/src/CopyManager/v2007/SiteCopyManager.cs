@@ -21,7 +21,7 @@ using Valnenix.Data;
 using Valnenix.Diagnostics;
 using CTypes = Valnenix.PowerControls.Types;
 using MyProviders = Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007;
-using PCSPService = Valnenix.PowerControls.Types.SharePoint.Service.Types;
+using PCSPService = Service.Types;
 using SPDeployment = Valnenix.PowerControls.Types.SharePoint.SPDeployment;
 using SharePointEnumTypes = Valnenix.PowerControls.Types.SharePoint.Enumerations;
 
@@ -2472,7 +2472,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                         // and 40 with sizes 20, 20 and 5.
                         int loadSize = loadBatches < numberToCopy ? loadBatches : numberToCopy;
                         List<Guid> processIDs = sourceFieldIds.GetRange(loadCount, loadSize);
-                        Dictionary<Guid, CTypes.SharePoint.Service.Types.PCSPFieldType> targetFieldTypes = null;
+                        Dictionary<Guid, PCSPService.PCSPFieldType> targetFieldTypes = null;
                         if (compatibilityLevel == 0)
                         {
                             targetFieldTypes = this.masterCopyManager.TargetDataProvider.GetFieldsByLanguage(processIDs, siteCollectionUri, language, sourceFeatureIDs, existersFilterFlags);
@@ -2482,10 +2482,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                             targetFieldTypes = this.masterCopyManager.TargetDataProvider.GetFieldsByLanguageAndVersion(processIDs, siteCollectionUri, language, compatibilityLevel, sourceFeatureIDs, existersFilterFlags);
                         }
 
-                        foreach (KeyValuePair<Guid, CTypes.SharePoint.Service.Types.PCSPFieldType> targetFieldTypeItem in targetFieldTypes)
+                        foreach (KeyValuePair<Guid, PCSPService.PCSPFieldType> targetFieldTypeItem in targetFieldTypes)
                         {
                             Guid fieldId = targetFieldTypeItem.Key;
-                            CTypes.SharePoint.Service.Types.PCSPFieldType targetType = targetFieldTypeItem.Value;
+                            PCSPService.PCSPFieldType targetType = targetFieldTypeItem.Value;
 
                             if (targetType != null)
                             {
@@ -3298,7 +3298,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
 
                         List<string> contentTypeIds = sourceContentTypeIds.Keys.ToList().GetRange(loadCount, loadSize);
 
-                        Dictionary<string, Dictionary<string, CTypes.SharePoint.Service.Types.ContentTypeInformation>> targetTypesDics = null;
+                        Dictionary<string, Dictionary<string, PCSPService.ContentTypeInformation>> targetTypesDics = null;
                         // Level 0 selects the lookup without version, as for templates and fields.
                         int compatibilityLevel = this.GetSourceSiteCompatibilityLevel();
                         if (compatibilityLevel == 0)
@@ -3310,14 +3310,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                             targetTypesDics = this.masterCopyManager.TargetDataProvider.GetContentTypesInformationWithVersion(contentTypeIds, siteCollectionUri, sourceFeatureIDs, existersFilterFlags, compatibilityLevel);
                         }
 
-                        foreach (KeyValuePair<string, Dictionary<string, CTypes.SharePoint.Service.Types.ContentTypeInformation>> targetTypesDictKvp in targetTypesDics)
+                        foreach (KeyValuePair<string, Dictionary<string, PCSPService.ContentTypeInformation>> targetTypesDictKvp in targetTypesDics)
                         {
                             string contentTypeIdString = targetTypesDictKvp.Key;
-                            Dictionary<string, CTypes.SharePoint.Service.Types.ContentTypeInformation> siteCollectionCTypesDic = targetTypesDictKvp.Value;
+                            Dictionary<string, PCSPService.ContentTypeInformation> siteCollectionCTypesDic = targetTypesDictKvp.Value;
 
                             if (siteCollectionCTypesDic != null)
                             {
-                                CTypes.SharePoint.Service.Types.ContentTypeInformation targetType = this.CompileContentType(
+                                PCSPService.ContentTypeInformation targetType = this.CompileContentType(
                                                                                                         contentTypeIdString,
                                                                                                         siteCollectionCTypesDic);
                                 // The merged definition carries the source's version, next child
@@ -3434,7 +3434,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
         /// <param name="contentTypeId"></param>
         /// <param name="dictionary"></param>
         /// <returns></returns>
-        private CTypes.SharePoint.Service.Types.ContentTypeInformation CompileContentType(string contentTypeId, Dictionary<string, CTypes.SharePoint.Service.Types.ContentTypeInformation> dictionary)
+        private PCSPService.ContentTypeInformation CompileContentType(string contentTypeId, Dictionary<string, PCSPService.ContentTypeInformation> dictionary)
         {
             // Builds the content type to write from the target's definitions for one id. When the
             // lower-case id is among them, a new object keeping the id's given case merges every
@@ -3452,16 +3452,16 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 throw new ArgumentNullException("dictionary");
             }
 
-            CTypes.SharePoint.Service.Types.ContentTypeInformation rv = null;
+            PCSPService.ContentTypeInformation rv = null;
 
             string contentTypeIdLower = contentTypeId.ToLower();
             if (dictionary.ContainsKey(contentTypeIdLower))
             {
-                rv = new CTypes.SharePoint.Service.Types.ContentTypeInformation();
+                rv = new PCSPService.ContentTypeInformation();
                 rv.ID = contentTypeId;
                 rv.FeatureId = dictionary[contentTypeIdLower].FeatureId;
 
-                foreach (KeyValuePair<string, CTypes.SharePoint.Service.Types.ContentTypeInformation> item in dictionary)
+                foreach (KeyValuePair<string, PCSPService.ContentTypeInformation> item in dictionary)
                 {
                     string sourceContentTypeDefinition = this.sourceSite.GetContentTypeDefinition(item.Value.ID.ToLower());
                     if (!string.IsNullOrEmpty(sourceContentTypeDefinition))

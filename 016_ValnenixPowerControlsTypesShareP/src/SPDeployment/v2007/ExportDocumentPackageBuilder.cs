@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Valnenix.Diagnostics;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Manifest;
+using Manifest = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
 using File = System.IO.File;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.Service.Types;
+using Service.Types;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 {

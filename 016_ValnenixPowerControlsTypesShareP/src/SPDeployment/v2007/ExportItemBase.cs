@@ -7,7 +7,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
     using System.IO;
     using System.Globalization;
     using Valnenix.Diagnostics;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Manifest;
+    using Manifest = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
 
 
     ///<summary>

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Xml;
 using System.IO;
 using Valnenix.Diagnostics;
+using Manifest = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007 
 {
@@ -11,7 +12,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
     {
         #region Protected Attributes
 		
-        protected List<Manifest.SPEventReceiverDefinition> EventReceivers = new List<Manifest.SPEventReceiverDefinition>();
+        protected List<v2013.Manifest.SPEventReceiverDefinition> EventReceivers = new List<v2013.Manifest.SPEventReceiverDefinition>();
 		
         #endregion
 
@@ -24,7 +25,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
             DateTime timeLastModified, ModerationStatusType moderationStatus, string groupName, IManifestObjectCache cache)
             : base(targetInformation, temporaryFolder, siteUrl, parentWebUrl,parentWebId, parentListId, parentFolderId, dirName, name, webRelativePath, intId, docId, contentTypeId, version, 
             parentListFieldsXml, fieldValueMap, targetLinks, authorId, modifiedById, timeCreated, timeLastModified, DeploymentObjectType.ListItem, 
-            Manifest.ListItemDocType.File, moderationStatus, cache)
+            ListItemDocType.File, moderationStatus, cache)
         {
             const string FUNCTION = "v2007.ExportItemPackageBuilder.CTOR";
             Logger.MethodStart(FUNCTION);
@@ -51,14 +52,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 
         public void AddEventReceiver(Guid id, string name, Guid webId, Guid hostId, int hostType, int synchronization, int type, int sequenceNumber, string assembly, string className, string data, string filter, int credential, string url)
         {
-            Manifest.SPEventReceiverDefinition eventReceiver = new Manifest.SPEventReceiverDefinition();
+            v2013.Manifest.SPEventReceiverDefinition eventReceiver = new v2013.Manifest.SPEventReceiverDefinition();
 
             eventReceiver.Id = id.ToString();
             eventReceiver.Name = name;
             eventReceiver.WebId = webId.ToString();
             eventReceiver.HostId = hostId.ToString();
-            eventReceiver.HostType = (Manifest.SPEventHostType)(hostType);
-            eventReceiver.Type = (Manifest.SPEventReceiverType)(type);
+            eventReceiver.HostType = (SPEventHostType)(hostType);
+            eventReceiver.Type = (SPEventReceiverType)(type);
             eventReceiver.SequenceNumber = sequenceNumber;
             eventReceiver.Assembly = assembly;
             eventReceiver.Class = className;
@@ -90,9 +91,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 // Add any attachments
                 if (this.attachments.Count > 0)
                 {
-                    Manifest.SPAttachmentCollection attachmentCollection = new Manifest.SPAttachmentCollection();
+                    SPAttachmentCollection attachmentCollection = new SPAttachmentCollection();
 
-                    Manifest.SPAttachment[] buffer = new Manifest.SPAttachment[this.attachments.Count];
+                    SPAttachment[] buffer = new SPAttachment[this.attachments.Count];
                     
                     this.attachments.Values.CopyTo(buffer, 0);
                     
@@ -104,9 +105,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 // Add any event receiver.
                 if (this.EventReceivers.Count > 0)
                 {
-                    Manifest.SPEventReceiverDefinitionCollection evenReceiverCollection = new Manifest.SPEventReceiverDefinitionCollection();
+                    v2013.Manifest.SPEventReceiverDefinitionCollection evenReceiverCollection = new v2013.Manifest.SPEventReceiverDefinitionCollection();
                     
-                    Manifest.SPEventReceiverDefinition[] buffer = new Manifest.SPEventReceiverDefinition[this.EventReceivers.Count];
+                    v2013.Manifest.SPEventReceiverDefinition[] buffer = new v2013.Manifest.SPEventReceiverDefinition[this.EventReceivers.Count];
 
                     this.EventReceivers.CopyTo(buffer, 0);
 
@@ -117,17 +118,17 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 
                 if (this.itemVersions.Count > 1)
                 {
-                    List<Manifest.SPListItem> versions = new List<Manifest.SPListItem>(this.itemVersions.Values);
+                    List<SPListItem> versions = new List<SPListItem>(this.itemVersions.Values);
 
                     versions.Sort(ExportItemBase.CompareItemVersion);
 
-                    foreach (Manifest.SPListItem item in versions)
+                    foreach (SPListItem item in versions)
                     {
                         List<object> versionItems = new List<object>();
 
                         if (this.itemVersionFields.ContainsKey(item.Version))
                         {
-                            Manifest.SPFieldCollection fieldCollection = new Manifest.SPFieldCollection();
+                            v2013.Manifest.SPFieldCollection fieldCollection = new v2013.Manifest.SPFieldCollection();
                     
                             fieldCollection.Field = this.itemVersionFields[item.Version].ToArray();
 
@@ -137,7 +138,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                         item.Items = versionItems.ToArray();
                     }
 
-                    Manifest.SPListItemVersionCollection itemVersionCollection = new Manifest.SPListItemVersionCollection();
+                    SPListItemVersionCollection itemVersionCollection = new SPListItemVersionCollection();
 
                     itemVersionCollection.ListItem = versions.ToArray();
                     
@@ -146,7 +147,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 
                 // Add the fields collection item.
                 
-                Manifest.SPFieldCollection spFieldCollection = new Manifest.SPFieldCollection();
+                v2013.Manifest.SPFieldCollection spFieldCollection = new v2013.Manifest.SPFieldCollection();
 
                 spFieldCollection.Field = this.itemVersionFields[this.listItem.Version].ToArray();
 
@@ -166,7 +167,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 Manifest.SPGenericObject listItemObject = new Manifest.SPGenericObject();
 
                 listItemObject.Id = this.listItem.Id;
-                listItemObject.ObjectType = Manifest.SPObjectType.SPListItem;
+                listItemObject.ObjectType = SPObjectType.SPListItem;
                 listItemObject.ObjectTypeSpecified = true;
                 listItemObject.ParentId = this.listItem.ParentListId;
                 listItemObject.ParentWebId = this.listItem.ParentWebId;
@@ -181,12 +182,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 {
                     Manifest.SPGenericObject rolesObject = new Manifest.SPGenericObject();
                     rolesObject.Id = Guid.NewGuid().ToString();
-                    rolesObject.ObjectType = Manifest.SPObjectType.DeploymentRoles;
+                    rolesObject.ObjectType = SPObjectType.DeploymentRoles;
                     rolesObject.ObjectTypeSpecified = true;
                     rolesObject.ParentId = this.listItem.ParentWebId;
                     rolesObject.ParentWebId = this.listItem.ParentWebId;
                     rolesObject.ParentWebUrl = parentWebUrl;
-                    Manifest.DeploymentRoles rolesGrp = new Manifest.DeploymentRoles();
+                    DeploymentRoles rolesGrp = new DeploymentRoles();
                     rolesGrp.Role = this.roles.ToArray();
                     rolesObject.Item = rolesGrp;
 
@@ -198,12 +199,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 {
                     Manifest.SPGenericObject assignmentsObject = new Manifest.SPGenericObject();
                     assignmentsObject.Id = Guid.NewGuid().ToString();
-                    assignmentsObject.ObjectType = Manifest.SPObjectType.DeploymentRoleAssignments;
+                    assignmentsObject.ObjectType = SPObjectType.DeploymentRoleAssignments;
                     assignmentsObject.ObjectTypeSpecified = true;
                     assignmentsObject.ParentId = this.listItem.ParentWebId;
                     assignmentsObject.ParentWebId = this.listItem.ParentWebId;
                     assignmentsObject.ParentWebUrl = this.parentWebUrl;
-                    Manifest.DeploymentRoleAssignments assignmentsGrp = new Manifest.DeploymentRoleAssignments();
+                    DeploymentRoleAssignments assignmentsGrp = new DeploymentRoleAssignments();
                     assignmentsGrp.RoleAssignment = this.roleAssignments.ToArray();
                     assignmentsObject.Item = assignmentsGrp;
 

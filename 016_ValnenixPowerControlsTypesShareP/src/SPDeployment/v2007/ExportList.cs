@@ -7,10 +7,10 @@ using System.Xml;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.Properties;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.MetaInfo;
-using Valnenix.Shredded.VersionedBlobStorage;
-using Valnenix.Utility;
+using Manifest = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPList;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 {
@@ -880,5 +880,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
         #endregion
 
         #endregion
+
+        /// <summary>
+        /// The 2007 package schema has no user resources (they came with 2010), so the resource rows stay out of the package.
+        /// </summary>
+        public void AddCustomResource(System.Data.IDataReader reader)
+        {
+            Logger.Write("v2007.ExportList.AddCustomResource - a 2007 package holds no user resources; skipped", System.Diagnostics.TraceLevel.Info);
+        }
     }
 }

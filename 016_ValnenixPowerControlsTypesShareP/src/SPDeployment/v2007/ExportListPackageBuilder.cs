@@ -5,9 +5,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 {
 	using System.Collections.Generic;
 	using Valnenix.PowerControls.Types.SharePoint.Enumerations;
-	using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Manifest;
+	using Manifest = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+	using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 	using Valnenix.Diagnostics;
-	using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Package;
+	using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
 
 	internal class ExportListPackageBuilder : ExportList, IExportListPackageBuilder
 	{
@@ -16,7 +17,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 			Service.Types.TargetInformation targetInformation, string temporaryFolder, Guid listId, Guid rootFolderId,
 			Guid parentFolderId, string title, Guid parentWebId, string parentWebUrl, string leafName,
 			SharePointListServerTemplate baseTemplate, string siteUrl, Guid? templateFeatureId, string imageUrl,
-			Manifest.SPBaseType listBaseType, long flags, string dirLocationName, DateTime timeCreated, int? authorId,
+			SPBaseType listBaseType, long flags, string dirLocationName, DateTime timeCreated, int? authorId,
 			int listDirection, string listDescription, int listReadSecurity, int listWriteSecurity,	
 			int listVersion, string welcomePageUrl, 
 			string metaInfo, int? maxMajorVersions, int? maxMajorWithMinorVersions,
@@ -95,7 +96,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 {
 					var installedPageField = new Manifest.SPField();
 					installedPageField.Name = GetListFieldPlaceHolder(this.fileId);
-					var pcPageField = new Manifest.SPFieldCollection();
+					var pcPageField = new v2013.Manifest.SPFieldCollection();
 					pcPageField.Field = new Manifest.SPField[] { installedPageField };
 					listItems.Add(pcPageField);
 				}
@@ -113,13 +114,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 				}
 				if (forms.Count > 0)
 				{
-					Manifest.SPFormCollection pcForms = new Manifest.SPFormCollection();
+					SPFormCollection pcForms = new SPFormCollection();
 					pcForms.Form = forms.ToArray();
 					listItems.Add(pcForms);
 				}
 				if (eventReceivers.Count > 0)
 				{
-					Manifest.SPEventReceiverDefinitionCollection pcEvents = new Manifest.SPEventReceiverDefinitionCollection();
+					v2013.Manifest.SPEventReceiverDefinitionCollection pcEvents = new v2013.Manifest.SPEventReceiverDefinitionCollection();
 					pcEvents.EventReceiver = eventReceivers.ToArray();
 					listItems.Add(pcEvents);
 				}
@@ -128,7 +129,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 				foreach (SPFolder folder in folders.Values)
 				{
 					Manifest.SPGenericObject pco = new Manifest.SPGenericObject();
-					pco.ObjectType = Manifest.SPObjectType.SPFolder;
+					pco.ObjectType = SPObjectType.SPFolder;
 					pco.ObjectTypeSpecified = true;
 					pco.Id = folder.Id;
 					pco.ParentId = folder.ParentFolderId;
@@ -141,7 +142,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 				foreach (SPFile file in files.Values)
 				{
 					Manifest.SPGenericObject pco = new Manifest.SPGenericObject();
-					pco.ObjectType = Manifest.SPObjectType.SPFile;
+					pco.ObjectType = SPObjectType.SPFile;
 					pco.ObjectTypeSpecified = true;
 					pco.Id = file.Id;
 					pco.ParentId = file.ParentId;
@@ -155,7 +156,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 				Manifest.SPGenericObject pc;
 				pc = new Manifest.SPGenericObject();
 				pc.Id = list.Id;
-				pc.ObjectType = Manifest.SPObjectType.SPList;
+				pc.ObjectType = SPObjectType.SPList;
 				pc.ObjectTypeSpecified = true;
 				pc.ParentId = list.ParentWebId;
 				pc.ParentWebId = list.ParentWebId;
@@ -167,12 +168,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 				{
 					Manifest.SPGenericObject pcr = new Manifest.SPGenericObject();
 					pcr.Id = Guid.NewGuid().ToString();
-					pcr.ObjectType = Manifest.SPObjectType.DeploymentRoles;
+					pcr.ObjectType = SPObjectType.DeploymentRoles;
 					pcr.ObjectTypeSpecified = true;
 					pcr.ParentId = this.parentWebId.ToString();
 					pcr.ParentWebId = this.parentWebId.ToString();
 					pcr.ParentWebUrl = this.parentWebUrl;
-					Manifest.DeploymentRoles pcrs = new Manifest.DeploymentRoles();
+					DeploymentRoles pcrs = new DeploymentRoles();
 					pcrs.Role = roles.ToArray();
 					pcr.Item = pcrs;
 					manifestObjects.Add(cache.AddItem(pcr));
@@ -181,12 +182,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 				{
 					Manifest.SPGenericObject pca = new Manifest.SPGenericObject();
 					pca.Id = Guid.NewGuid().ToString();
-					pca.ObjectType = Manifest.SPObjectType.DeploymentRoleAssignments;
+					pca.ObjectType = SPObjectType.DeploymentRoleAssignments;
 					pca.ObjectTypeSpecified = true;
 					pca.ParentId = this.parentWebId.ToString();
 					pca.ParentWebId = this.parentWebId.ToString();
 					pca.ParentWebUrl = this.parentWebUrl;
-					Manifest.DeploymentRoleAssignments pcas = new Manifest.DeploymentRoleAssignments();
+					DeploymentRoleAssignments pcas = new DeploymentRoleAssignments();
 					pcas.RoleAssignment = roleAssignments.ToArray();
 					pca.Item = pcas;
 					manifestObjects.Add(cache.AddItem(pca));

@@ -7,14 +7,18 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
     using System.Linq;
     using Valnenix.Diagnostics;
     using Valnenix.PowerControls.Types.SharePoint.Enumerations;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.ExportSettings;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.LookupListMap;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Manifest;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Requirements;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.RootObjectMap;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.SystemData;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.UserGroupMap;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.ViewFormsList;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ExportSettings;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.LookupListMap;
+    using Manifest = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Requirements;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.RootObjectMap;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.SystemData;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.UserGroupMap;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ViewFormsList;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016;
+    using SPGenericObjectCollection1 = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObjectCollection1;
     internal abstract class ExportPackageBuilder : ExportPackageBuilderBase, IExportPackageBuilder
     {
         protected ManifestObjectCache cache;
@@ -305,24 +309,24 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
             }
         }
 
-        protected static RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
+        protected static v2016.RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
         {
-            return (RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(RootObjectMap.SPDeploymentObjectType), type.ToString());
+            return (v2016.RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(v2016.RootObjectMap.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static v2007.SystemData.SPDeploymentObjectType GetSystemDataObjectType(DeploymentObjectType type)
+        protected static v2016.SystemData.SPDeploymentObjectType GetSystemDataObjectType(DeploymentObjectType type)
         {
-            return (v2007.SystemData.SPDeploymentObjectType)Enum.Parse(typeof(v2007.SystemData.SPDeploymentObjectType), type.ToString());
+            return (v2016.SystemData.SPDeploymentObjectType)Enum.Parse(typeof(v2016.SystemData.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
+        protected static v2016.ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
         {
-            return (ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(ExportSettings.SPDeploymentObjectType), type.ToString());
+            return (v2016.ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(v2016.ExportSettings.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static Requirements.SPRequirementObjectType GetRequirementsObjectType(RequirementObjectType type)
+        protected static v2016.Requirements.SPRequirementObjectType GetRequirementsObjectType(RequirementObjectType type)
         {
-            return (Requirements.SPRequirementObjectType)Enum.Parse(typeof(Requirements.SPRequirementObjectType), type.ToString());
+            return (v2016.Requirements.SPRequirementObjectType)Enum.Parse(typeof(v2016.Requirements.SPRequirementObjectType), type.ToString());
         }
 
         protected static SPDictionaryEntryAccess GetManifestDictionaryEntryAccess(DictionaryEntryAccess access)
@@ -330,9 +334,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
             return (SPDictionaryEntryAccess)Enum.Parse(typeof(SPDictionaryEntryAccess), access.ToString());
         }
 
-        protected static v2007.Manifest.SPModerationStatusType GetManifestModerationStatusType(ModerationStatusType status)
+        protected static SPModerationStatusType GetManifestModerationStatusType(ModerationStatusType status)
         {
-            return (v2007.Manifest.SPModerationStatusType)Enum.Parse(typeof(v2007.Manifest.SPModerationStatusType), status.ToString());
+            return (SPModerationStatusType)Enum.Parse(typeof(SPModerationStatusType), status.ToString());
         }
 
         protected static SPView CreateView(Guid? webPartTypeId, string webPartZoneId, int? flags, byte? baseViewId, string contentTypeId, string tpView)
@@ -564,19 +568,19 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 for (int i = 0; i < manifestObjects.Count; i++)
                 {
                     SPGenericObjectFlyweight manifestObject = manifestObjects[i];
-                    if (manifestObject.ObjectType == Manifest.SPObjectType.Unknown)
+                    if (manifestObject.ObjectType == SPObjectType.Unknown)
                     {
                         // Unknown objects are placed at the start of the sorted list
                         sortedObjects.Add(manifestObject);
                         manifestObjects.Remove(manifestObject);
                         i--;    // since we removed the most recent iteration, we need to be able to evaluate the next item
                     }
-                    else if (manifestObject.ObjectType == Manifest.SPObjectType.SPWeb && string.Compare(manifestObject.ParentWebId, manifestObject.Id, true) == 0)
+                    else if (manifestObject.ObjectType == SPObjectType.SPWeb && string.Compare(manifestObject.ParentWebId, manifestObject.Id, true) == 0)
                     {
                         // This is the root web object (it will not have a parent by definition)
                         continue;
                     }
-                    else if (manifestObject.ObjectType == Manifest.SPObjectType.SPFeature)
+                    else if (manifestObject.ObjectType == SPObjectType.SPFeature)
                     {
                         // Features are added at the very end
                         featureIndex.Add(manifestObject);
@@ -614,15 +618,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 for (int i = 0; i < parentlessObjects.Count; i++)
                 {
                     SPGenericObjectFlyweight manifestObject = parentlessObjects[i];
-                    if (manifestObject.ObjectType == Manifest.SPObjectType.SPDocumentLibrary ||
-                        manifestObject.ObjectType == Manifest.SPObjectType.SPList ||
-                        manifestObject.ObjectType == Manifest.SPObjectType.SPPictureLibrary)
+                    if (manifestObject.ObjectType == SPObjectType.SPDocumentLibrary ||
+                        manifestObject.ObjectType == SPObjectType.SPList ||
+                        manifestObject.ObjectType == SPObjectType.SPPictureLibrary)
                     {
                         listsAndLibraries.Add(manifestObject);
                         parentlessObjects.Remove(manifestObject);
                         i--;
                     }
-                    else if (manifestObject.ObjectType == Manifest.SPObjectType.SPListItem)
+                    else if (manifestObject.ObjectType == SPObjectType.SPListItem)
                     {
                         itemsPage5.Add(manifestObject);
                         parentlessObjects.Remove(manifestObject);
@@ -636,10 +640,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                     SPGenericObjectFlyweight manifestObject = parentlessObjects[0];
                     switch (manifestObject.ObjectType)
                     {
-                        case Manifest.SPObjectType.SPWeb:
+                        case SPObjectType.SPWeb:
                             unparentedWebs.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.SPFolder:
+                        case SPObjectType.SPFolder:
                             {
                                 // A folder belongs with the lists if its library and its list item are both in the package
                                 SPFolderFlyweight folder = manifestObject as SPFolderFlyweight;
@@ -672,7 +676,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                                 }
                                 break;
                             }
-                        case Manifest.SPObjectType.SPFile:
+                        case SPObjectType.SPFile:
                             {
                                 // A file belongs with the lists if its list and its list item are both in the package
                                 SPFileFlyweight file = manifestObject as SPFileFlyweight;
@@ -705,16 +709,16 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                                 }
                                 break;
                             }
-                        case Manifest.SPObjectType.DeploymentRoles:
+                        case SPObjectType.DeploymentRoles:
                             rolesIndex.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.DeploymentRoleAssignments:
+                        case SPObjectType.DeploymentRoleAssignments:
                             roleAssignmentsIndex.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.DeploymentFieldTemplate:
+                        case SPObjectType.DeploymentFieldTemplate:
                             fieldTemplatesIndex.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.SPContentType:
+                        case SPObjectType.SPContentType:
                             contentTypeTempalteIndex.Add(manifestObject);
                             break;
                         default:
@@ -768,21 +772,21 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 for (int i = 0; i < manifestObjects.Count; i++)
                 {
                     SPGenericObjectFlyweight manifestObject = manifestObjects[i];
-                    if (manifestObject.ObjectType == Manifest.SPObjectType.SPWeb)
+                    if (manifestObject.ObjectType == SPObjectType.SPWeb)
                     {
                         unparentedWebs.Add(manifestObject);
                         manifestObjects.Remove(manifestObject);
                         i--;
                     }
-                    else if (manifestObject.ObjectType == Manifest.SPObjectType.SPDocumentLibrary ||
-                        manifestObject.ObjectType == Manifest.SPObjectType.SPList ||
-                        manifestObject.ObjectType == Manifest.SPObjectType.SPPictureLibrary)
+                    else if (manifestObject.ObjectType == SPObjectType.SPDocumentLibrary ||
+                        manifestObject.ObjectType == SPObjectType.SPList ||
+                        manifestObject.ObjectType == SPObjectType.SPPictureLibrary)
                     {
                         listsAndLibraries.Add(manifestObject);
                         manifestObjects.Remove(manifestObject);
                         i--;
                     }
-                    else if (manifestObject.ObjectType == Manifest.SPObjectType.SPListItem)
+                    else if (manifestObject.ObjectType == SPObjectType.SPListItem)
                     {
                         itemsPage5.Add(manifestObject);
                         manifestObjects.Remove(manifestObject);
@@ -796,7 +800,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                     SPGenericObjectFlyweight manifestObject = manifestObjects[0];
                     switch (manifestObject.ObjectType)
                     {
-                        case Manifest.SPObjectType.SPFolder:
+                        case SPObjectType.SPFolder:
                             {
                                 SPFolderFlyweight folder = manifestObject as SPFolderFlyweight;
                                 bool itemIdentifiedInList = false;
@@ -828,7 +832,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                                 }
                                 break;
                             }
-                        case Manifest.SPObjectType.SPFile:
+                        case SPObjectType.SPFile:
                             {
                                 SPFileFlyweight file = manifestObject as SPFileFlyweight;
                                 bool itemIdentifiedInList = false;
@@ -860,19 +864,19 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                                 }
                                 break;
                             }
-                        case Manifest.SPObjectType.DeploymentRoles:
+                        case SPObjectType.DeploymentRoles:
                             rolesIndex.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.DeploymentRoleAssignments:
+                        case SPObjectType.DeploymentRoleAssignments:
                             roleAssignmentsIndex.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.DeploymentWebStructure:
+                        case SPObjectType.DeploymentWebStructure:
                             webStructuresIndex.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.DeploymentFieldTemplate:
+                        case SPObjectType.DeploymentFieldTemplate:
                             fieldTemplatesIndex.Add(manifestObject);
                             break;
-                        case Manifest.SPObjectType.SPContentType:
+                        case SPObjectType.SPContentType:
                             contentTypeTempalteIndex.Add(manifestObject);
                             break;
                         default:
@@ -1712,14 +1716,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 
             foreach (SPGenericObjectFlyweight manifestObject in manifestObjects)
             {
-                if (manifestObject.ObjectType == Manifest.SPObjectType.SPDocumentLibrary ||
-                    manifestObject.ObjectType == Manifest.SPObjectType.SPList ||
-                    manifestObject.ObjectType == Manifest.SPObjectType.SPPictureLibrary)
+                if (manifestObject.ObjectType == SPObjectType.SPDocumentLibrary ||
+                    manifestObject.ObjectType == SPObjectType.SPList ||
+                    manifestObject.ObjectType == SPObjectType.SPPictureLibrary)
                 {
                     // Add this type to the dictionary
                     potentModifiedListsById.Add(new Guid(manifestObject.Id), manifestObject);
                 }
-                else if (manifestObject.ObjectType == Manifest.SPObjectType.SPListItem)
+                else if (manifestObject.ObjectType == SPObjectType.SPListItem)
                 {
                     // Add this list item to the dictionary
                     SPListItemFlyweight li = manifestObject as SPListItemFlyweight;
@@ -1834,7 +1838,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 {
                     foreach (SPGenericObjectFlyweight gf in manifestObjects)
                     {
-                        if (gf.ObjectType == Manifest.SPObjectType.SPListItem)
+                        if (gf.ObjectType == SPObjectType.SPListItem)
                         {
                             SPListItemFlyweight li = gf as SPListItemFlyweight;
                             if (string.Compare(idString, li.DocId, true) == 0)

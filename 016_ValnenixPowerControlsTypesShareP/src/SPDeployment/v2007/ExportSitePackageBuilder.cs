@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007.Manifest;
+using Manifest = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 using Valnenix.Data;
 using System.Data;
 using System.IO;
 using System.Xml;
 using Valnenix.Diagnostics;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPWeb = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPWeb;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 {
@@ -836,5 +840,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
         }
 
         #endregion Methods
+
+        /// <summary>
+        /// The 2007 package schema has no user resources (they came with 2010), so the resource rows stay out of the package.
+        /// </summary>
+        public void AddCustomResource(System.Data.IDataReader reader)
+        {
+            Logger.Write("v2007.ExportSitePackageBuilder.AddCustomResource - a 2007 package holds no user resources; skipped", System.Diagnostics.TraceLevel.Info);
+        }
     }
 }

@@ -1,16 +1,14 @@
 using System;
+using Service.Types;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using Valnenix.PowerControls.Types.SharePoint.SharePointService.v2010;
+using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
-using SPApplicationRBS;
-using SPApplicationRBS.ExportInterface;
-using PC.Types;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
-using Valnenix.PowerControls.Types.SharePoint.Service.v2010;
-using File=Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.File;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
 {

@@ -15,15 +15,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
     internal abstract class ExportItemBase : ExportPackageBuilder, IExportItemBase
     {
         protected List<TargetLinkInfo> targetLinks;
-        protected Manifest.SPListItem listItem = new Manifest.SPListItem();
+        protected SPListItem listItem = new SPListItem();
         protected Guid itemId = Guid.NewGuid();
-        protected Dictionary<string, Manifest.SPListItem> itemVersions = new Dictionary<string, Manifest.SPListItem>();
+        protected Dictionary<string, SPListItem> itemVersions = new Dictionary<string, SPListItem>();
         protected Dictionary<string, List<Manifest.SPField>> itemVersionFields = new Dictionary<string, List<Manifest.SPField>>();
         protected string parentWebUrl = string.Empty;
         protected Manifest.SPContentType contentType = new Manifest.SPContentType();
-        protected Dictionary<string, Manifest.SPAttachment> attachments = new Dictionary<string, Manifest.SPAttachment>();
+        protected Dictionary<string, SPAttachment> attachments = new Dictionary<string, SPAttachment>();
 
-        internal ExportItemBase(Service.Types.TargetInformation targetInformation, string temporaryFolder, string siteUrl, string parentWebUrl, Guid parentWebId, Guid parentListId, Guid parentFolderId, string dirName, string name, string webRelativePath, int intId, Guid docId, byte[] contentTypeId, string version, XmlNode parentListFieldsXml, Dictionary<string, string> fieldValueMap, List<TargetLinkInfo> targetLinks, int? authorId, int? modifiedById, DateTime timeCreated, DateTime timeLastModified, DeploymentObjectType objectType, Manifest.ListItemDocType docType, ModerationStatusType moderationStatus, IManifestObjectCache cache)
+        internal ExportItemBase(Service.Types.TargetInformation targetInformation, string temporaryFolder, string siteUrl, string parentWebUrl, Guid parentWebId, Guid parentListId, Guid parentFolderId, string dirName, string name, string webRelativePath, int intId, Guid docId, byte[] contentTypeId, string version, XmlNode parentListFieldsXml, Dictionary<string, string> fieldValueMap, List<TargetLinkInfo> targetLinks, int? authorId, int? modifiedById, DateTime timeCreated, DateTime timeLastModified, DeploymentObjectType objectType, ListItemDocType docType, ModerationStatusType moderationStatus, IManifestObjectCache cache)
             : base(targetInformation, temporaryFolder, objectType, siteUrl, cache)
         {
             string methodName = "v2010.ExportItemBase.CTOR";
@@ -40,7 +40,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                 listItem.IntId = intId;
                 listItem.IntIdSpecified = true;
                 listItem.FileUrl = SharePointStaticFunctions.CombineSharePointPaths(webRelativePath, name);
-                listItem.DocType = Manifest.ListItemDocType.File;
+                listItem.DocType = ListItemDocType.File;
                 if (docId != Guid.Empty)
                 {
                     listItem.DocId = docId.ToString();
@@ -74,7 +74,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
             }
         }
 
-        internal static int CompareItemVersion(Manifest.SPListItem item1, Manifest.SPListItem item2)
+        internal static int CompareItemVersion(SPListItem item1, SPListItem item2)
         {
             string methodName = "v2010.ExportItemBase.CompareItemVersion";
             Logger.MethodStart(methodName, new object[0]);
@@ -93,7 +93,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
             }
         }
 
-        internal static int CompareFileVersion(Manifest.SPFile file1, Manifest.SPFile file2)
+        internal static int CompareFileVersion(v2013.Manifest.SPFile file1, v2013.Manifest.SPFile file2)
         {
             string methodName = "v2010.ExportItemBase.CompareFileVersion";
             Logger.MethodStart(methodName, new object[0]);
@@ -326,10 +326,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                         contentType.NextChildByteSpecified = false;
                     }
                     bool readOnly = ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("ReadOnly"), false);
-                    contentType.ReadOnly = readOnly ? Manifest.TRUEFALSE.TRUE : Manifest.TRUEFALSE.FALSE;
+                    contentType.ReadOnly = readOnly ? TRUEFALSE.TRUE : TRUEFALSE.FALSE;
                     contentType.ReadOnlySpecified = readOnly;
                     bool hidden = ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("Hidden"), false);
-                    contentType.Hidden = hidden ? Manifest.TRUEFALSE.TRUE : Manifest.TRUEFALSE.FALSE;
+                    contentType.Hidden = hidden ? TRUEFALSE.TRUE : TRUEFALSE.FALSE;
                     contentType.HiddenSpecified = hidden;
                     XmlNodeList childNodes = contentTypeNode.ChildNodes;
                     contentType.Any = new XmlElement[childNodes.Count];
@@ -352,7 +352,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
             Logger.MethodStart(methodName, new object[0]);
             try
             {
-                Manifest.SPAttachment attachment = new Manifest.SPAttachment();
+                SPAttachment attachment = new SPAttachment();
                 attachment.Url = url;
                 attachment.Id = Guid.NewGuid().ToString();
                 attachment.ParentWebId = listItem.ParentWebId;
@@ -398,7 +398,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                     Logger.Write(string.Format("{0} - Fields for version {1} have already been added.", methodName, version));
                     return;
                 }
-                Manifest.SPListItem versionItem = new Manifest.SPListItem();
+                SPListItem versionItem = new SPListItem();
                 versionItem.Id = listItem.Id;
                 versionItem.ParentWebId = listItem.ParentWebId;
                 versionItem.ParentListId = listItem.ParentListId;
@@ -452,7 +452,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                     }
                     return;
                 }
-                foreach (Manifest.SPListItem versionItem in itemVersions.Values)
+                foreach (SPListItem versionItem in itemVersions.Values)
                 {
                     if (!itemVersionFields.ContainsKey(versionItem.Version))
                     {

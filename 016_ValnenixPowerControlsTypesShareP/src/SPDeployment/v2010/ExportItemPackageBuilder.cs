@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Data.SqlLib;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.Utility;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
 {

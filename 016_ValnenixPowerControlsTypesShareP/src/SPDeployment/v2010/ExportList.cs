@@ -11,6 +11,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
     using Valnenix.Diagnostics;
     using Valnenix.PowerControls.Types.SharePoint.Enumerations;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+    using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPList;
+    using SPUserResourceDefinition = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPUserResourceDefinition;
+    using SPUserResourceValues = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPUserResourceValues;
 
     internal abstract class ExportList : ExportPackageBuilder, IExportList
     {

@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.Utility;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010;
 using Valnenix.Diagnostics;
-using Valnenix.PowerControls.Types.SharePoint.Service.Types;
+using Service.Types;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPList;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObject;
+using SPUserResourceCollection = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPUserResourceCollection;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
 {

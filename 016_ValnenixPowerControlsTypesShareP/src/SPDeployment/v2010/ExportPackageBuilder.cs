@@ -7,20 +7,22 @@ using System.Diagnostics;
 using System.Linq;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.ExportSettings;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ExportSettings;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.LookupListMap;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.RootObjectMap;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Requirements;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.SystemData;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.UserGroupMap;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.ViewFormsList;
-using Valnenix.PowerControls.Types.SharePoint.Service.Types;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.RootObjectMap;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Requirements;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.SystemData;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.UserGroupMap;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ViewFormsList;
+using Service.Types;
 using System.IO;
 using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007;
 using System.Text.RegularExpressions;
 using System.Xml;
-using Valnenix.PowerControls.Types.SharePoint.Encoding;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016;
+using SPGenericObjectCollection1 = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObjectCollection1;
 
 #endregion
 
@@ -289,22 +291,22 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
             }
         }
 
-        protected static RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
+        protected static v2016.RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
         {
-            return (RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(RootObjectMap.SPDeploymentObjectType), type.ToString());
+            return (v2016.RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(v2016.RootObjectMap.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.SystemData.SPDeploymentObjectType 
+        protected static v2016.SystemData.SPDeploymentObjectType 
             GetSystemDataObjectType(DeploymentObjectType type)
         {
-            return (Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.SystemData.SPDeploymentObjectType)
-                Enum.Parse(typeof(Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.SystemData.SPDeploymentObjectType), 
+            return (v2016.SystemData.SPDeploymentObjectType)
+                Enum.Parse(typeof(v2016.SystemData.SPDeploymentObjectType), 
                     type.ToString());
         }
 
-        protected static ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
+        protected static v2016.ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
         {
-            return (ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(ExportSettings.SPDeploymentObjectType), type.ToString());
+            return (v2016.ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(v2016.ExportSettings.SPDeploymentObjectType), type.ToString());
         }
 
         protected static SPRequirementObjectType GetRequirementsObjectType(RequirementObjectType type)

@@ -6,6 +6,11 @@ using System.Linq;
 using System.IO;
 
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPWeb = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPWeb;
+using SPUserResourceDefinition = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPUserResourceDefinition;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObject;
+using SPUserResourceValues = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPUserResourceValues;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
 {

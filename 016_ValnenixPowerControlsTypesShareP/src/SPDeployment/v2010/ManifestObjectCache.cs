@@ -14,6 +14,9 @@ using System.Data.SqlTypes;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.CopyManager.FixedDiskCache;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
 {

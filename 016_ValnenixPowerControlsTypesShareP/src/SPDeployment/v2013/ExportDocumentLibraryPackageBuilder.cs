@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using SPDocumentLibrary = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPDocumentLibrary;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 {
@@ -23,7 +26,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 			string siteUrl,
 			Guid? templateFeatureId,
 			string imageUrl,
-			v2013.Manifest.SPBaseType listBaseType,
+			SPBaseType listBaseType,
 			long flags,
 			string dirLocationName,
 			DateTime timeCreated,
@@ -86,7 +89,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 				}
 
 				// COPY ROOT FOLDER URL
-				this.documentLibrary.RootFolderUrl = Types.SharePoint.SPDeployment.SharePointStaticFunctions.CombineSharePointPaths(
+				this.documentLibrary.RootFolderUrl = Types.SharePoint.SharePointStaticFunctions.CombineSharePointPaths(
 														parentWebUrl, dirLocationName, leafName);
 
 				// COPY PARENT WEB ID
@@ -232,12 +235,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 				if (TempExportFileExists(GetTempExportFilePath(this.fileId.ToString())))
 				{
 					// Recreate the field place holder
-					v2013.Manifest.SPField field = new v2013.Manifest.SPField();
+					v2010.Manifest.SPField field = new v2010.Manifest.SPField();
 					field.Name = GetListFieldPlaceHolder(this.fileId);
 
 					// Return the collection
 					SPFieldCollection fields = new SPFieldCollection();
-					fields.Field = new v2013.Manifest.SPField[] { field };
+					fields.Field = new v2010.Manifest.SPField[] { field };
 					items.Add(fields);
 				}
 
@@ -267,7 +270,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 				// Add form list
 				if (this.forms.Count > 0)
 				{
-					v2013.Manifest.SPFormCollection formCollection = new v2013.Manifest.SPFormCollection();
+					SPFormCollection formCollection = new SPFormCollection();
 					formCollection.Form = this.forms.ToArray();
 					items.Add(formCollection);
 				}
@@ -311,7 +314,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 					genericWebFolder.ParentId = item.ParentFolderId;
 					genericWebFolder.ParentWebId = item.ParentWebId;
 					genericWebFolder.ParentWebUrl = item.ParentWebUrl;
-					genericWebFolder.Url = Valnenix.PowerControls.Types.SharePoint.SPDeployment.SharePointStaticFunctions.CombineSharePointPaths(item.ParentWebUrl, item.Url);
+					genericWebFolder.Url = Valnenix.PowerControls.Types.SharePoint.SharePointStaticFunctions.CombineSharePointPaths(item.ParentWebUrl, item.Url);
 
 					genericWebFolder.Item = item;
 					manifestObjects.Add(this.cache.AddItem(genericWebFolder));
@@ -327,7 +330,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                     genericWebFile.ParentId = item.ParentId;
 					genericWebFile.ParentWebId = item.ParentWebId;
 					genericWebFile.ParentWebUrl = item.ParentWebUrl;
-					genericWebFile.Url = Valnenix.PowerControls.Types.SharePoint.SPDeployment.SharePointStaticFunctions.CombineSharePointPaths(item.ParentWebUrl, item.Url);
+					genericWebFile.Url = Valnenix.PowerControls.Types.SharePoint.SharePointStaticFunctions.CombineSharePointPaths(item.ParentWebUrl, item.Url);
 
 					genericWebFile.Item = item;
                     manifestObjects.Add(this.cache.AddItem(genericWebFile));

@@ -43,7 +43,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
             base(targetInformation, temporaryFolder, siteUrl, parentWebUrl, parentWebId, parentListId, parentFolderId,
                 dirName, fileName, webRelativePath, intId, docId, contentTypeId, version, parentListFieldsXml, fieldValueMap,
                 targetLinks, authorId, modifiedById, timeCreated, timeLastModified, 
-                DeploymentObjectType.File, Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.ListItemDocType.File, moderationStatus, cache)
+                DeploymentObjectType.File, ListItemDocType.File, moderationStatus, cache)
         {
             const string methodname = "v2013.ExportDocumentPackageBuilder.CTOR";
             Logger.MethodStart(methodname);
@@ -80,7 +80,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 // Root objects
                 AddRootObject(DeploymentObjectType.ListItem, this.itemId, SharePointStaticFunctions.CombineSharePointPaths
                     (parentWebUrl, webRelativePath, fileName),
-                    this.parentListId, this.parentWebUrl);
+                    parentListId, this.parentWebUrl);
 
                 AddFileVersion(this.initialFilePath, file.Version, file.TimeCreated, file.TimeLastModified, 
                     this.listItem.Author, this.listItem.ModifiedBy, checkinComment, properties, ghosted, setupPath, setupPathVersion, setupPathUserId);
@@ -119,11 +119,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 if (itemVersions.Count > 1)
                 {
                     // Create sorted list
-                    List<Manifest.SPListItem> versions = new List<Manifest.SPListItem>(itemVersions.Values);
+                    List<SPListItem> versions = new List<SPListItem>(itemVersions.Values);
                     versions.Sort(ExportItemBase.CompareItemVersion);
 
                     // Add fields
-                    foreach (Manifest.SPListItem spListItem in versions)
+                    foreach (SPListItem spListItem in versions)
                     {
                         List<object> m = new List<object>();
 
@@ -137,7 +137,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                         spListItem.Items = m.ToArray();
                     }
 
-                    Manifest.SPListItemVersionCollection spListItemVersionCollection = new Manifest.SPListItemVersionCollection();
+                    SPListItemVersionCollection spListItemVersionCollection = new SPListItemVersionCollection();
                     spListItemVersionCollection.ListItem = versions.ToArray();
                     items.Add(spListItemVersionCollection);
                 }
@@ -216,7 +216,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 
                 Manifest.SPGenericObject listItemGenericObject = new Manifest.SPGenericObject();
                 listItemGenericObject.Id = listItem.Id;
-                listItemGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.SPListItem;
+                listItemGenericObject.ObjectType = SPObjectType.SPListItem;
                 listItemGenericObject.ObjectTypeSpecified = true;
                 listItemGenericObject.ParentId = listItem.ParentListId;
                 listItemGenericObject.ParentWebId = listItem.ParentWebId;
@@ -230,7 +230,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 {
                     Manifest.SPGenericObject ctGenericObject = new Manifest.SPGenericObject();
                     ctGenericObject.Id = Guid.NewGuid().ToString();
-                    ctGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.SPContentType;
+                    ctGenericObject.ObjectType = SPObjectType.SPContentType;
                     ctGenericObject.ObjectTypeSpecified = true;
                     ctGenericObject.ParentId = contentType.ListId;
                     ctGenericObject.ParentWebId = contentType.ParentWebId;
@@ -248,13 +248,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 {
                     Manifest.SPGenericObject rolesGenericObject = new Manifest.SPGenericObject();
                     rolesGenericObject.Id = Guid.NewGuid().ToString();
-                    rolesGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.DeploymentRoles;
+                    rolesGenericObject.ObjectType = SPObjectType.DeploymentRoles;
                     rolesGenericObject.ObjectTypeSpecified = true;
                     rolesGenericObject.ParentId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebUrl = parentWebUrl;
 
-                    Manifest.DeploymentRoles deploymentRoles = new Manifest.DeploymentRoles();
+                    DeploymentRoles deploymentRoles = new DeploymentRoles();
                     deploymentRoles.Role = this.roles.ToArray();
                     rolesGenericObject.Item = deploymentRoles;
 
@@ -265,13 +265,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 {
                     Manifest.SPGenericObject rolesGenericObject = new Manifest.SPGenericObject();
                     rolesGenericObject.Id = Guid.NewGuid().ToString();
-                    rolesGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.DeploymentRoleAssignments;
+                    rolesGenericObject.ObjectType = SPObjectType.DeploymentRoleAssignments;
                     rolesGenericObject.ObjectTypeSpecified = true;
                     rolesGenericObject.ParentId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebUrl = parentWebUrl;
 
-                    Manifest.DeploymentRoleAssignments deploymentRoleAssignments = new Manifest.DeploymentRoleAssignments();
+                    DeploymentRoleAssignments deploymentRoleAssignments = new DeploymentRoleAssignments();
                     deploymentRoleAssignments.RoleAssignment = roleAssignments.ToArray();
                     rolesGenericObject.Item = deploymentRoleAssignments;
 

@@ -28,7 +28,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
             base(targetInformation, temporaryFolder, siteUrl, parentWebUrl, parentWebId, parentListId, parentFolderId,
                 dirName, name, webRelativePath, listItemIntId, folderId, contentTypeId, version, parentListFieldsXml, fieldValueMap,
                 targetLinks, authorId, modifiedById, timeCreated, timeLastModified, 
-                DeploymentObjectType.Folder, Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.ListItemDocType.Folder, moderationStatus, cache)
+                DeploymentObjectType.Folder, ListItemDocType.Folder, moderationStatus, cache)
         {
             const string methodname = "v2013.ExportFolderPackageBuilder.CTOR";
             Logger.MethodStart(methodname);
@@ -74,8 +74,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                     return;
                 }
 
-                Manifest.SPFolder spFolder = null;
-                foreach (Manifest.SPFolder folder in folders.Values)
+                SPFolder spFolder = null;
+                foreach (SPFolder folder in folders.Values)
                 {
                     spFolder = folder;
                 }
@@ -85,7 +85,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                     SPGenericObject ctGenericObject = null;
                     ctGenericObject = new SPGenericObject();
                     ctGenericObject.Id = Guid.NewGuid().ToString();
-                    ctGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.SPContentType;
+                    ctGenericObject.ObjectType = SPObjectType.SPContentType;
                     ctGenericObject.ObjectTypeSpecified = true;
                     ctGenericObject.ParentId = contentType.ListId;
                     ctGenericObject.ParentWebId = contentType.ParentWebId;
@@ -101,11 +101,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 if (itemVersions.Count > 1)
                 {
                     // Create sorted list
-                    List<Manifest.SPListItem> versions = new List<Manifest.SPListItem>(itemVersions.Values);
+                    List<SPListItem> versions = new List<SPListItem>(itemVersions.Values);
                     versions.Sort(ExportItemBase.CompareItemVersion);
 
                     // Add fields
-                    foreach (Manifest.SPListItem spListItem in versions)
+                    foreach (SPListItem spListItem in versions)
                     {
                         List<object> m = new List<object>();
 
@@ -119,7 +119,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                         spListItem.Items = m.ToArray();
                     }
 
-                    Manifest.SPListItemVersionCollection spListItemVersionCollection = new Manifest.SPListItemVersionCollection();
+                    SPListItemVersionCollection spListItemVersionCollection = new SPListItemVersionCollection();
                     spListItemVersionCollection.ListItem = versions.ToArray();
                     items.Add(spListItemVersionCollection);
                 }
@@ -127,8 +127,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 // Add attachments
                 if (this.attachments.Count > 0)
                 {
-                    Manifest.SPAttachmentCollection spAttachmentCollection = new Manifest.SPAttachmentCollection();
-                    Manifest.SPAttachment[] attachments = new Manifest.SPAttachment[this.attachments.Count];
+                    SPAttachmentCollection spAttachmentCollection = new SPAttachmentCollection();
+                    SPAttachment[] attachments = new SPAttachment[this.attachments.Count];
                     this.attachments.Values.CopyTo(attachments, 0);
                     spAttachmentCollection.Attachment = attachments;
                     items.Add(spAttachmentCollection);
@@ -150,7 +150,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 
                 Manifest.SPGenericObject spFolderGenericObject = new Manifest.SPGenericObject();
                 spFolderGenericObject.Id = spFolder.Id;
-                spFolderGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.SPFolder;
+                spFolderGenericObject.ObjectType = SPObjectType.SPFolder;
                 spFolderGenericObject.ObjectTypeSpecified = true;
                 spFolderGenericObject.ParentId = spFolder.ParentFolderId;
                 spFolderGenericObject.ParentWebId = spFolder.ParentWebId;
@@ -164,7 +164,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 {
                     Manifest.SPGenericObject listItemGenericObject = new Manifest.SPGenericObject();
                     listItemGenericObject.Id = listItem.Id;
-                    listItemGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.SPListItem;
+                    listItemGenericObject.ObjectType = SPObjectType.SPListItem;
                     listItemGenericObject.ObjectTypeSpecified = true;
                     listItemGenericObject.ParentId = listItem.ParentListId;
                     listItemGenericObject.ParentWebId = listItem.ParentWebId;
@@ -179,13 +179,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 {
                     Manifest.SPGenericObject rolesGenericObject = new Manifest.SPGenericObject();
                     rolesGenericObject.Id = Guid.NewGuid().ToString();
-                    rolesGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.DeploymentRoles;
+                    rolesGenericObject.ObjectType = SPObjectType.DeploymentRoles;
                     rolesGenericObject.ObjectTypeSpecified = true;
                     rolesGenericObject.ParentId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebUrl = parentWebUrl;
 
-                    Manifest.DeploymentRoles deploymentRoles = new Manifest.DeploymentRoles();
+                    DeploymentRoles deploymentRoles = new DeploymentRoles();
                     deploymentRoles.Role = this.roles.ToArray();
                     rolesGenericObject.Item = deploymentRoles;
 
@@ -196,13 +196,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                 {
                     Manifest.SPGenericObject rolesGenericObject = new Manifest.SPGenericObject();
                     rolesGenericObject.Id = Guid.NewGuid().ToString();
-                    rolesGenericObject.ObjectType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPObjectType.DeploymentRoleAssignments;
+                    rolesGenericObject.ObjectType = SPObjectType.DeploymentRoleAssignments;
                     rolesGenericObject.ObjectTypeSpecified = true;
                     rolesGenericObject.ParentId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebId = this.listItem.ParentWebId;
                     rolesGenericObject.ParentWebUrl = parentWebUrl;
 
-                    Manifest.DeploymentRoleAssignments deploymentRoleAssignments = new Manifest.DeploymentRoleAssignments();
+                    DeploymentRoleAssignments deploymentRoleAssignments = new DeploymentRoleAssignments();
                     deploymentRoleAssignments.RoleAssignment = roleAssignments.ToArray();
                     rolesGenericObject.Item = deploymentRoleAssignments;
 

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Xml;
-using Valnenix.Media;
 using Valnenix.Diagnostics;
-using Valnenix.BlobStorage.Types;
-using Valnenix.PowerControls.Types.SharePoint.ListDataLib;
-using Valnenix.PowerControls.Types.SharePoint.SPListItemConstraintLib.Recorder;
-using Valnenix.SharePoint.Types;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 {

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.SPServices;
 using Diag = Valnenix.Diagnostics.Logger;
-using PowerControls.Common;
-using PowerControls.Controls.SPStaticFunctions;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 {

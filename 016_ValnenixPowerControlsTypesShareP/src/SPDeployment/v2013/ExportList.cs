@@ -12,7 +12,10 @@ using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
 using Service.Types;
-using DraftVisibilityType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.DraftVisibilityType;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPList;
+using SPUserResourceDefinition = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceDefinition;
+using SPUserResourceValues = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceValues;
 
 #endregion
 

@@ -5,7 +5,11 @@ using System.Linq;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.Service.Types;
+using Service.Types;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPList;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPGenericObject;
+using SPUserResourceCollection = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceCollection;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 {

@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.RootObjectMap;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.ExportSettings;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.SystemData;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.UserGroupMap;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Requirements;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.ViewFormsList;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.RootObjectMap;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ExportSettings;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.SystemData;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.UserGroupMap;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Requirements;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ViewFormsList;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.LookupListMap;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.LookupListMap;
 using System.Collections.ObjectModel;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016;
+using SPGenericObjectCollection1 = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPGenericObjectCollection1;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 {
@@ -36,7 +39,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
         protected HashSet<Guid> lookupLists = new HashSet<Guid>();
 
         protected ExportPackageBuilder(
-            Valnenix.PowerControls.Types.SharePoint.Service.Types.TargetInformation targetInformation,
+            Service.Types.TargetInformation targetInformation,
             string temporaryFolder, 
             DeploymentObjectType type, 
             string siteUrl, 
@@ -45,8 +48,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
             temporaryFolder, 
             type, 
             new Version(15, 0, 0, 0), 
-            (int)targetInformation.SharePointBuildVersion,
-            (int)targetInformation.SharePointDataBaseVersion, 
+            targetInformation.SharePointBuildVersion,
+            targetInformation.SharePointDataBaseVersion, 
             siteUrl)
         {
             this.cache = cache as ManifestObjectCache;
@@ -272,24 +275,24 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
             }
         }
         
-        protected static Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
+        protected static v2016.RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
         {
-            return (Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.RootObjectMap.SPDeploymentObjectType), type.ToString());
+            return (v2016.RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(v2016.RootObjectMap.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.SystemData.SPDeploymentObjectType GetSystemDataObjectType(DeploymentObjectType type)
+        protected static v2016.SystemData.SPDeploymentObjectType GetSystemDataObjectType(DeploymentObjectType type)
         {
-            return (Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.SystemData.SPDeploymentObjectType)Enum.Parse(typeof(Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.SystemData.SPDeploymentObjectType), type.ToString());
+            return (v2016.SystemData.SPDeploymentObjectType)Enum.Parse(typeof(v2016.SystemData.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
+        protected static v2016.ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
         {
-            return (Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.ExportSettings.SPDeploymentObjectType), type.ToString());
+            return (v2016.ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(v2016.ExportSettings.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Requirements.SPRequirementObjectType GetRequirementsObjectType(RequirementObjectType type)
+        protected static v2016.Requirements.SPRequirementObjectType GetRequirementsObjectType(RequirementObjectType type)
         {
-            return (Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Requirements.SPRequirementObjectType)Enum.Parse(typeof(Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Requirements.SPRequirementObjectType), type.ToString());
+            return (v2016.Requirements.SPRequirementObjectType)Enum.Parse(typeof(v2016.Requirements.SPRequirementObjectType), type.ToString());
         }
 
         protected static SPDictionaryEntryAccess GetManifestDictionaryEntryAccess(DictionaryEntryAccess access)

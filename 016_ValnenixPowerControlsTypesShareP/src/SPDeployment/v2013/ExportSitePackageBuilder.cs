@@ -7,7 +7,11 @@ using System.Text;
 using Valnenix.Data;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
-using Valnenix.Shredded.ShreddedStorage.v2013;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using SPWeb = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPWeb;
+using SPUserResourceDefinition = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceDefinition;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPGenericObject;
+using SPUserResourceValues = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceValues;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 {

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using Valnenix.PowerControls.Types.SharePoint.CopyManager.FixedDiskCache;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 {

@@ -13,7 +13,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
         private Manifest.SPDocumentLibrary documentLibrary = new Manifest.SPDocumentLibrary();
 
         internal ExportDocumentLibraryPackageBuilder(Service.Types.TargetInformation targetInformation, string temporaryFolder, Guid listId, Guid rootFolderId, Guid parentFolderId, string title, Guid parentWebId, string parentWebUrl, string leafName, Enumerations.SharePointListServerTemplate baseTemplate,
-            string siteUrl, Guid? templateFeatureId, string imageUrl, Manifest.SPBaseType listBaseType, long flags, long? flags2, string dirLocationName, DateTime timeCreated, int? authorId, int listDirection, string listDescription, int listReadSecurity, int listWriteSecurity, int listVersion,
+            string siteUrl, Guid? templateFeatureId, string imageUrl, SPBaseType listBaseType, long flags, long? flags2, string dirLocationName, DateTime timeCreated, int? authorId, int listDirection, string listDescription, int listReadSecurity, int listWriteSecurity, int listVersion,
             Guid? origTemplateId, string welcomePageUrl, string metaInfo, string titleResource, string descriptionResource, string dataSource, string validationFormula, string validationMessage, bool followable, int? maxMajorVersions, int? maxMajorWithMinorVersions, IManifestObjectCache cache)
             : base(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate,
             siteUrl, imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId, welcomePageUrl, metaInfo, cache)
@@ -128,20 +128,20 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                 if (TempExportFileExists(GetTempExportFilePath(fileId.ToString())))
                 {                            
-                    Manifest.SPField field = new Manifest.SPField();
+                    v2010.Manifest.SPField field = new v2010.Manifest.SPField();
 
                     field.Name = GetListFieldPlaceHolder(fileId);
 
-                    Manifest.SPFieldCollection fieldCollection = new Manifest.SPFieldCollection();
+                    v2013.Manifest.SPFieldCollection fieldCollection = new v2013.Manifest.SPFieldCollection();
 
-                    fieldCollection.Field = new Manifest.SPField[] { field };
+                    fieldCollection.Field = new v2010.Manifest.SPField[] { field };
 
                     items.Add(fieldCollection);
                 }
 
                 if (this.fieldIndexes.Count > 0)
                 {
-                    Manifest.SPFieldIndexCollection fieldIndexCollection = new Manifest.SPFieldIndexCollection();
+                    SPFieldIndexCollection fieldIndexCollection = new SPFieldIndexCollection();
 
                     fieldIndexCollection.Index = this.fieldIndexes.ToArray();
 
@@ -155,7 +155,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                 if (this.views.Count > 0)
                 {
-                    Manifest.SPViewCollection1 viewCollection = new Manifest.SPViewCollection1();
+                    v2010.Manifest.SPViewCollection1 viewCollection = new v2010.Manifest.SPViewCollection1();
 
                     viewCollection.View = this.views.ToArray();
 
@@ -164,7 +164,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                 if (this.forms.Count > 0)
                 {
-                    Manifest.SPFormCollection formCollection = new Manifest.SPFormCollection();
+                    SPFormCollection formCollection = new SPFormCollection();
 
                     formCollection.Form = this.forms.ToArray();
 
@@ -173,8 +173,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                 if (this.eventReceivers.Count > 0)
                 {
-                    Manifest.SPEventReceiverDefinitionCollection eventReceiverCollection = new Manifest.SPEventReceiverDefinitionCollection();
-                    Manifest.SPEventReceiverDefinition[] arr = new Manifest.SPEventReceiverDefinition[this.eventReceivers.Count];
+                    v2013.Manifest.SPEventReceiverDefinitionCollection eventReceiverCollection = new v2013.Manifest.SPEventReceiverDefinitionCollection();
+                    v2013.Manifest.SPEventReceiverDefinition[] arr = new v2013.Manifest.SPEventReceiverDefinition[this.eventReceivers.Count];
 
                     this.eventReceivers.CopyTo(arr, 0);
                     
@@ -185,8 +185,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                 if (this.userResourceValues.Count > 0)
                 {
-                    Manifest.SPUserResourceCollection userResourceCollection = new Manifest.SPUserResourceCollection();
-                    Manifest.SPUserResourceDefinition[] arr = new Manifest.SPUserResourceDefinition[this.userResourceValues.Count];
+                    v2013.Manifest.SPUserResourceCollection userResourceCollection = new v2013.Manifest.SPUserResourceCollection();
+                    v2013.Manifest.SPUserResourceDefinition[] arr = new v2013.Manifest.SPUserResourceDefinition[this.userResourceValues.Count];
 
                     this.userResourceValues.CopyTo(arr, 0);
 
@@ -197,7 +197,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                 documentLibrary.Items = items.ToArray();
 
-                foreach (Manifest.SPFolder folder in this.folders.Values)
+                foreach (SPFolder folder in this.folders.Values)
                 {
                     Manifest.SPGenericObject folderInfo = new Manifest.SPGenericObject();
 
@@ -214,7 +214,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                     this.manifestObjects.Add(this.cache.AddItem(folderInfo));
                 }
 
-                foreach (Manifest.SPFile listItem in this.files.Values)
+                foreach (v2013.Manifest.SPFile listItem in this.files.Values)
                 {
                     Manifest.SPGenericObject listItemInfo = new Manifest.SPGenericObject();
 
@@ -256,7 +256,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                     roleDefs.ParentWebId = this.parentWebId.ToString();
                     roleDefs.ParentWebUrl = this.parentWebUrl;
 
-                    Manifest.DeploymentRoles item = new Manifest.DeploymentRoles();
+                    DeploymentRoles item = new DeploymentRoles();
 
                     item.Role = this.roles.ToArray();
 
@@ -276,7 +276,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                     roleAssignments.ParentWebId = this.parentWebId.ToString();
                     roleAssignments.ParentWebUrl = this.parentWebUrl;
 
-                    Manifest.DeploymentRoleAssignments item = new Manifest.DeploymentRoleAssignments();
+                    DeploymentRoleAssignments item = new DeploymentRoleAssignments();
 
                     item.RoleAssignment = this.roleAssignments.ToArray();
 

@@ -14,21 +14,21 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
         
         protected System.Collections.Generic.List<TargetLinkInfo> targetLinks;
         
-        protected Manifest.SPListItem listItem = new Manifest.SPListItem();
+        protected SPListItem listItem = new SPListItem();
         
         protected System.Guid itemId = System.Guid.NewGuid();
         
-        protected System.Collections.Generic.Dictionary<string, Manifest.SPListItem> itemVersions = new System.Collections.Generic.Dictionary<string, Manifest.SPListItem>();
+        protected System.Collections.Generic.Dictionary<string, SPListItem> itemVersions = new System.Collections.Generic.Dictionary<string, SPListItem>();
         
-        protected System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Manifest.SPField>> itemVersionFields = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Manifest.SPField>>();
+        protected System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<v2010.Manifest.SPField>> itemVersionFields = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<v2010.Manifest.SPField>>();
         
         protected string parentWebUrl = string.Empty;
         
-        protected Manifest.SPContentType contentType = new Manifest.SPContentType();
+        protected v2010.Manifest.SPContentType contentType = new v2010.Manifest.SPContentType();
         
-        protected System.Collections.Generic.Dictionary<string, Manifest.SPAttachment> attachments = new System.Collections.Generic.Dictionary<string, Manifest.SPAttachment>();
+        protected System.Collections.Generic.Dictionary<string, SPAttachment> attachments = new System.Collections.Generic.Dictionary<string, SPAttachment>();
         
-        internal ExportItemBase(Service.Types.TargetInformation targetInformation, string temporaryFolder, string siteUrl, string parentWebUrl, System.Guid parentWebId, System.Guid parentListId, System.Guid parentFolderId, string dirName, string name, string webRelativePath, int intId, System.Guid docId, byte[] contentTypeId, string version, System.Xml.XmlNode parentListFieldsXml, System.Collections.Generic.Dictionary<string, string> fieldValueMap, System.Collections.Generic.List<TargetLinkInfo> targetLinks, System.Nullable<int> authorId, System.Nullable<int> modifiedById, System.DateTime timeCreated, System.DateTime timeLastModified, DeploymentObjectType objectType, Manifest.ListItemDocType docType, ModerationStatusType moderationStatus, IManifestObjectCache cache) : 
+        internal ExportItemBase(Service.Types.TargetInformation targetInformation, string temporaryFolder, string siteUrl, string parentWebUrl, System.Guid parentWebId, System.Guid parentListId, System.Guid parentFolderId, string dirName, string name, string webRelativePath, int intId, System.Guid docId, byte[] contentTypeId, string version, System.Xml.XmlNode parentListFieldsXml, System.Collections.Generic.Dictionary<string, string> fieldValueMap, System.Collections.Generic.List<TargetLinkInfo> targetLinks, System.Nullable<int> authorId, System.Nullable<int> modifiedById, System.DateTime timeCreated, System.DateTime timeLastModified, DeploymentObjectType objectType, ListItemDocType docType, ModerationStatusType moderationStatus, IManifestObjectCache cache) : 
                 base(targetInformation, temporaryFolder, objectType, siteUrl, cache) {
             string methodName;
             methodName = "v2013.ExportItemBase.CTOR";
@@ -44,7 +44,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
                 this.listItem.IntId = intId;
                 this.listItem.IntIdSpecified = true;
                 this.listItem.FileUrl = SharePointStaticFunctions.CombineSharePointPaths(webRelativePath, name);
-                this.listItem.DocType = Manifest.ListItemDocType.File;
+                this.listItem.DocType = ListItemDocType.File;
                 if ((docId != System.Guid.Empty)) {
                     this.listItem.DocId = docId.ToString();
                 }
@@ -74,7 +74,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
             }
         }
         
-        internal static int CompareItemVersion(Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPListItem item1, Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPListItem item2) {
+        internal static int CompareItemVersion(SPListItem item1, SPListItem item2) {
             string methodName;
             methodName = "v2013.ExportItemBase.CompareItemVersion";
             Logger.MethodStart(methodName);
@@ -90,7 +90,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
             }
         }
         
-        internal static int CompareFileVersion(Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPFile file1, Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPFile file2) {
+        internal static int CompareFileVersion(v2013.Manifest.SPFile file1, v2013.Manifest.SPFile file2) {
             string methodName;
             methodName = "v2013.ExportItemBase.CompareFileVersion";
             Logger.MethodStart(methodName);
@@ -106,12 +106,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
             }
         }
         
-        private static Manifest.SPField CloneField(Manifest.SPField field) {
+        private static v2010.Manifest.SPField CloneField(v2010.Manifest.SPField field) {
             string methodName;
             methodName = "v2013.ExportItemBase.CloneField";
             Logger.MethodStart(methodName);
             try {
-                Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPField outputField = new Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPField();
+                v2010.Manifest.SPField outputField = new v2010.Manifest.SPField();
                 if ((field.Any != null)) {
                     System.Collections.Generic.List<System.Xml.XmlElement> elements = new System.Collections.Generic.List<System.Xml.XmlElement>();
                     foreach (XmlElement node in field.Any) {
@@ -168,12 +168,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
             }
         }
         
-        private List<Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPField> ProcessFields(System.Xml.XmlNode parentListFieldsXml, System.Collections.Generic.Dictionary<string, string> fieldValueMap) {
+        private List<v2010.Manifest.SPField> ProcessFields(System.Xml.XmlNode parentListFieldsXml, System.Collections.Generic.Dictionary<string, string> fieldValueMap) {
             string methodName;
             methodName = "v2013.ExportItemBase.ProcessFields";
             Logger.MethodStart(methodName);
             try {
-                System.Collections.Generic.List<Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPField> fields = new System.Collections.Generic.List<Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPField>();
+                System.Collections.Generic.List<v2010.Manifest.SPField> fields = new System.Collections.Generic.List<v2010.Manifest.SPField>();
                 if ((parentListFieldsXml != null)) {
                     AddUnsupportedFieldTypesToBaseSet(new System.Collections.Generic.List<string>() {
                                 "Geolocation"});
@@ -194,7 +194,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
                                         && fieldName.StartsWith("Workflow"))) {
                                 continue;
                             }
-                            Manifest.SPField fld = new Manifest.SPField();
+                            v2010.Manifest.SPField fld = new v2010.Manifest.SPField();
                             fld.Name = fieldName;
                             fld.FieldId = new Guid(node.Attributes["ID"].Value).ToString();
                             if ((node.Attributes["RowOrdinal"] != null)) {
@@ -287,11 +287,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
                     else {
                         this.contentType.NextChildByteSpecified = false;
                     }
-                    bool boolValue = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("ReadOnly"), false);
-                    this.contentType.ReadOnly = (boolValue ? Manifest.TRUEFALSE.TRUE : Manifest.TRUEFALSE.FALSE);
+                    bool boolValue = Valnenix.PowerControls.Types.SharePoint.SPDeployment.ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("ReadOnly"), false);
+                    this.contentType.ReadOnly = (boolValue ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                     this.contentType.ReadOnlySpecified = boolValue;
-                    boolValue = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("Hidden"), false);
-                    this.contentType.Hidden = (boolValue ? Manifest.TRUEFALSE.TRUE : Manifest.TRUEFALSE.FALSE);
+                    boolValue = Valnenix.PowerControls.Types.SharePoint.SPDeployment.ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("Hidden"), false);
+                    this.contentType.Hidden = (boolValue ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                     this.contentType.HiddenSpecified = boolValue;
                     System.Xml.XmlNodeList nodeList = contentTypeNode.ChildNodes;
                     this.contentType.Any = new XmlElement[nodeList.Count];
@@ -311,7 +311,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
             methodName = "v2013.ExportItemBase.AddAttachment";
             Logger.MethodStart(methodName);
             try {
-                Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPAttachment file = new Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPAttachment();
+                SPAttachment file = new SPAttachment();
                 file.Url = url;
                 file.Id = System.Guid.NewGuid().ToString();
                 file.ParentWebId = this.listItem.ParentWebId;
@@ -351,7 +351,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
                     Logger.Write(string.Format("{0} - Fields for version {1} have already been added.", methodName, version));
                     return;
                 }
-                Manifest.SPListItem versionItem = new Manifest.SPListItem();
+                SPListItem versionItem = new SPListItem();
                 versionItem.Id = this.listItem.Id;
                 versionItem.ParentWebId = this.listItem.ParentWebId;
                 versionItem.ParentListId = this.listItem.ParentListId;
@@ -386,11 +386,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
             Logger.MethodStart(methodName);
             try {
                 if (string.IsNullOrEmpty(versionToAddFieldTo)) {
-                    foreach (Manifest.SPListItem versionItem in this.itemVersions.Values) {
+                    foreach (SPListItem versionItem in this.itemVersions.Values) {
                         if ((this.itemVersionFields.ContainsKey(versionItem.Version) == false)) {
-                            this.itemVersionFields.Add(versionItem.Version, new System.Collections.Generic.List<Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPField>());
+                            this.itemVersionFields.Add(versionItem.Version, new System.Collections.Generic.List<v2010.Manifest.SPField>());
                         }
-                        Manifest.SPField fld = new Manifest.SPField();
+                        v2010.Manifest.SPField fld = new v2010.Manifest.SPField();
                         fld.Name = name;
                         fld.FieldId = fieldId;
                         fld.Value = value;
@@ -399,7 +399,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
                 }
                 else {
                     if (this.itemVersionFields.ContainsKey(versionToAddFieldTo)) {
-                        Manifest.SPField fld = new Manifest.SPField();
+                        v2010.Manifest.SPField fld = new v2010.Manifest.SPField();
                         fld.Name = name;
                         fld.FieldId = fieldId;
                         fld.Value = value;

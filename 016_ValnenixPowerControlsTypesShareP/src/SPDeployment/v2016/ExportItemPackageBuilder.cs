@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using v2013 = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest;
 using Valnenix.Diagnostics;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
@@ -12,7 +11,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
     class ExportItemPackageBuilder : ExportItemBase, IExportItemPackageBuilder
     {
         // event receivers attached to the list item
-        protected List<v2013.SPEventReceiverDefinition> EventReceivers = new List<v2013.SPEventReceiverDefinition>();
+        protected List<v2013.Manifest.SPEventReceiverDefinition> EventReceivers = new List<v2013.Manifest.SPEventReceiverDefinition>();
 
         internal ExportItemPackageBuilder(
             Service.Types.TargetInformation targetInformation,
@@ -65,7 +64,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 timeLastModified,
             // export specific parameters
                 DeploymentObjectType.ListItem,
-                v2013.ListItemDocType.File,
+                ListItemDocType.File,
                 moderationStatus,
                 cache)
         {
@@ -111,8 +110,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 // Extract Attachments
                 if (attachments.Count > 0)
                 {
-                    v2013.SPAttachmentCollection attachmentColl = new v2013.SPAttachmentCollection();
-                    v2013.SPAttachment[] attachmentArray = new v2013.SPAttachment[attachments.Count];
+                    SPAttachmentCollection attachmentColl = new SPAttachmentCollection();
+                    SPAttachment[] attachmentArray = new SPAttachment[attachments.Count];
 
                     attachments.Values.CopyTo(attachmentArray, 0);
                     attachmentColl.Attachment = attachmentArray;
@@ -122,8 +121,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 // Extract Event Receivers
                 if (EventReceivers.Count > 0)
                 {
-                    v2013.SPEventReceiverDefinitionCollection EventReceiverColl = new v2013.SPEventReceiverDefinitionCollection();
-                    v2013.SPEventReceiverDefinition[] EventReceiverArray = new v2013.SPEventReceiverDefinition[EventReceivers.Count];
+                    v2013.Manifest.SPEventReceiverDefinitionCollection EventReceiverColl = new v2013.Manifest.SPEventReceiverDefinitionCollection();
+                    v2013.Manifest.SPEventReceiverDefinition[] EventReceiverArray = new v2013.Manifest.SPEventReceiverDefinition[EventReceivers.Count];
 
                     EventReceivers.CopyTo(EventReceiverArray, 0);
                     EventReceiverColl.EventReceiver = EventReceiverArray;
@@ -133,30 +132,30 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 // Extract ListItemVersions
                 if (itemVersions.Count > 1)
                 {
-                    List<v2013.SPListItem> versions = new List<v2013.SPListItem>(itemVersions.Values);
+                    List<SPListItem> versions = new List<SPListItem>(itemVersions.Values);
 
                     // Sort the versions
-                    versions.Sort(delegate(v2013.SPListItem spf1, v2013.SPListItem spf2) { return ExportItemBase.CompareItemVersion(spf1, spf2); });
+                    versions.Sort(delegate(SPListItem spf1, SPListItem spf2) { return ExportItemBase.CompareItemVersion(spf1, spf2); });
 
-                    foreach (v2013.SPListItem digItem in versions)
+                    foreach (SPListItem digItem in versions)
                     {
                         List<Object> versionItems = new List<Object>();
                         if (itemVersionFields.ContainsKey(digItem.Version))
                         {
-                            v2013.SPFieldCollection fieldColl = new v2013.SPFieldCollection();
+                            v2013.Manifest.SPFieldCollection fieldColl = new v2013.Manifest.SPFieldCollection();
                             fieldColl.Field = itemVersionFields[digItem.Version].ToArray();
                             versionItems.Add(fieldColl);
                         }
                         digItem.Items = versionItems.ToArray();
                     }
 
-                    v2013.SPListItemVersionCollection listItemVersionColl = new v2013.SPListItemVersionCollection();
+                    SPListItemVersionCollection listItemVersionColl = new SPListItemVersionCollection();
                     listItemVersionColl.ListItem = versions.ToArray();
                     ListItemObjects.Add(listItemVersionColl);
                 }
 
                 // fields
-                v2013.SPFieldCollection listItemFieldsColl = new v2013.SPFieldCollection();
+                v2013.Manifest.SPFieldCollection listItemFieldsColl = new v2013.Manifest.SPFieldCollection();
                 listItemFieldsColl.Field = this.itemVersionFields[listItem.Version].ToArray();
                 ListItemObjects.Add(listItemFieldsColl);
 
@@ -171,9 +170,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 }
 
                 // wrap List in Generic object
-                v2013.SPGenericObject manifestObject = new v2013.SPGenericObject();
+                Manifest.SPGenericObject manifestObject = new Manifest.SPGenericObject();
                 manifestObject.Id = listItem.Id;
-                manifestObject.ObjectType = v2013.SPObjectType.SPListItem;
+                manifestObject.ObjectType = SPObjectType.SPListItem;
                 manifestObject.ObjectTypeSpecified = true;
                 manifestObject.ParentId = listItem.ParentListId;
                 manifestObject.ParentWebId = listItem.ParentWebId;
@@ -186,14 +185,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 // Roles
                 if (this.roles.Count > 0)
                 {
-                    v2013.SPGenericObject roleObject = new v2013.SPGenericObject();
+                    Manifest.SPGenericObject roleObject = new Manifest.SPGenericObject();
                     roleObject.Id = Guid.NewGuid().ToString();
-                    roleObject.ObjectType = v2013.SPObjectType.DeploymentRoles;
+                    roleObject.ObjectType = SPObjectType.DeploymentRoles;
                     roleObject.ObjectTypeSpecified = true;
                     roleObject.ParentId = listItem.ParentWebId;
                     roleObject.ParentWebId = listItem.ParentWebId;
                     roleObject.ParentWebUrl = parentWebUrl;
-                    v2013.DeploymentRoles newDeploymentRoles = new v2013.DeploymentRoles();
+                    DeploymentRoles newDeploymentRoles = new DeploymentRoles();
                     newDeploymentRoles.Role = roles.ToArray();
                     roleObject.Item = newDeploymentRoles;
 
@@ -203,14 +202,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 // Role Assignments
                 if (this.roleAssignments.Count > 0)
                 {
-                    v2013.SPGenericObject roleAssignmentObject = new v2013.SPGenericObject();
+                    Manifest.SPGenericObject roleAssignmentObject = new Manifest.SPGenericObject();
                     roleAssignmentObject.Id = Guid.NewGuid().ToString();
-                    roleAssignmentObject.ObjectType = v2013.SPObjectType.DeploymentRoleAssignments;
+                    roleAssignmentObject.ObjectType = SPObjectType.DeploymentRoleAssignments;
                     roleAssignmentObject.ObjectTypeSpecified = true;
                     roleAssignmentObject.ParentId = listItem.ParentWebId;
                     roleAssignmentObject.ParentWebId = listItem.ParentWebId;
                     roleAssignmentObject.ParentWebUrl = parentWebUrl;
-                    v2013.DeploymentRoleAssignments newDeploymentRoleAssignments = new v2013.DeploymentRoleAssignments();
+                    DeploymentRoleAssignments newDeploymentRoleAssignments = new DeploymentRoleAssignments();
                     newDeploymentRoleAssignments.RoleAssignment = roleAssignments.ToArray();
                     roleAssignmentObject.Item = newDeploymentRoleAssignments;
 
@@ -241,15 +240,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
             int credential,
             string url)
         {
-            v2013.SPEventReceiverDefinition newSPEventReceiverDefinition = new v2013.SPEventReceiverDefinition();
+            v2013.Manifest.SPEventReceiverDefinition newSPEventReceiverDefinition = new v2013.Manifest.SPEventReceiverDefinition();
             newSPEventReceiverDefinition.Id = id.ToString();
             newSPEventReceiverDefinition.Name = name;
             newSPEventReceiverDefinition.WebId = webId.ToString();
             newSPEventReceiverDefinition.HostId = hostId.ToString();
-            newSPEventReceiverDefinition.HostType = (v2013.SPEventHostType) hostType;
-            newSPEventReceiverDefinition.Synchronization = (v2013.SPEventReceiverSynchronization)synchronization;
+            newSPEventReceiverDefinition.HostType = (SPEventHostType) hostType;
+            newSPEventReceiverDefinition.Synchronization = (SPEventReceiverSynchronization)synchronization;
             newSPEventReceiverDefinition.SynchronizationSpecified = true;
-            newSPEventReceiverDefinition.Type = (v2013.SPEventReceiverType) type;
+            newSPEventReceiverDefinition.Type = (SPEventReceiverType) type;
             newSPEventReceiverDefinition.SequenceNumber = sequenceNumber;
 
             if (!string.IsNullOrEmpty(url))

@@ -11,6 +11,11 @@ using Valnenix.Diagnostics;
 
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPList;
+using SPUserResourceDefinition = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceDefinition;
+using SPUserResourceValues = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceValues;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 {
@@ -888,7 +893,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
             list.DisableGridEditing = ListFlags.IsBitSet(listFlags, ListFlags.Flag.DISABLEGRIDEDITING);
             list.DisableGridEditingSpecified = true;
 
-            list.BrowserFileHandling = ListFlags.IsBitSet(listFlags, ListFlags.Flag.BROWSERFILEHANDLINGSTRICT) ? SPBrowserFileHandling.strict : SPBrowserFileHandling.permissive;
+            list.BrowserFileHandling = ListFlags.IsBitSet(listFlags, ListFlags.Flag.BROWSERFILEHANDLINGSTRICT) ? SPBrowserFileHandling.Strict : SPBrowserFileHandling.Permissive;
             list.BrowserFileHandlingSpecified = true;
 
             list.NeedUpdateSiteClientTag = ListFlags.IsBitSet(listFlags, ListFlags.Flag.NEEDUPDATESITECLIENTTAG);

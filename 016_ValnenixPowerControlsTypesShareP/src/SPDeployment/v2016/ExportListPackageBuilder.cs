@@ -4,10 +4,14 @@ using System.ComponentModel;
 using System.Linq;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest;
-using Valnenix.Service.Types;
+using Service.Types;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 
-using SPFile = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPFile;
-using SPFolder = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPFolder;
+using SPFile = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPFile;
+using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPList;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPGenericObject;
+using SPUserResourceCollection = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceCollection;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 {

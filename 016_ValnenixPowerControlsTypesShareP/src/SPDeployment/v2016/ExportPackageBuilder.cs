@@ -13,13 +13,16 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
     using Valnenix.PowerControls.Types.SharePoint.Enumerations;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ExportSettings;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.LookupListMap;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.LookupListMap;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Requirements;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.RootObjectMap;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.SystemData;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.UserGroupMap;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ViewFormsList;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+    using SPGenericObjectCollection1 = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPGenericObjectCollection1;
 
     /// <summary>
     /// Manager of the package export for SharePoint 2016 and above
@@ -828,7 +831,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 {
                     SPGenericObjectFlyweight item = this.manifestObjects[index];
 
-                    if (item.ObjectType == Manifest.SPObjectType.DeploymentSystem)
+                    if (item.ObjectType == SPObjectType.DeploymentSystem)
                     {
                         // the deployment system object goes to the front of the sorted list.
                         sortedManifestObjects.Add(item);
@@ -836,14 +839,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                         index--;
                         continue;
                     }
-                    else if (item.ObjectType == Manifest.SPObjectType.SPWeb && string.Compare(item.ParentWebId, item.Id, true) == 0)
+                    else if (item.ObjectType == SPObjectType.SPWeb && string.Compare(item.ParentWebId, item.Id, true) == 0)
                     {
                         // don't add the parent to the null parent list
                         // leave the item in the manifest objects list for use later
                         continue;
                     }
 
-                    if (item.ObjectType == Manifest.SPObjectType.SPFeature)
+                    if (item.ObjectType == SPObjectType.SPFeature)
                     {
                         deploymentFeatures.Add(item);
                         this.manifestObjects.Remove(item);
@@ -881,15 +884,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 for (int index = 0; index < nullParents.Count; index++)
                 {
                     SPGenericObjectFlyweight item = nullParents[index];
-                    if (item.ObjectType == Manifest.SPObjectType.SPDocumentLibrary ||
-                        item.ObjectType == Manifest.SPObjectType.SPList ||
-                        item.ObjectType == Manifest.SPObjectType.SPPictureLibrary)
+                    if (item.ObjectType == SPObjectType.SPDocumentLibrary ||
+                        item.ObjectType == SPObjectType.SPList ||
+                        item.ObjectType == SPObjectType.SPPictureLibrary)
                     {
                         dependencyLists.Add(item);
                         nullParents.Remove(item);
                         index--;
                     }
-                    else if (item.ObjectType == Manifest.SPObjectType.SPListItem)
+                    else if (item.ObjectType == SPObjectType.SPListItem)
                     {
                         dependencyListItems.Add(item);
                         nullParents.Remove(item);
@@ -905,10 +908,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                     switch (item.ObjectType)
                     {
-                        case Manifest.SPObjectType.SPWeb:
+                        case SPObjectType.SPWeb:
                             subwebs.Add(item);
                             break;
-                        case Manifest.SPObjectType.SPFolder:
+                        case SPObjectType.SPFolder:
                             SPFolderFlyweight folder = item as SPFolderFlyweight;
 
                             // make sure this folder isn't owned by a document library first!
@@ -943,7 +946,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                             }
 
                             break;
-                        case Manifest.SPObjectType.SPFile:
+                        case SPObjectType.SPFile:
                             SPFileFlyweight file = item as SPFileFlyweight;
 
                             // make sure this file isn't owned by a document library first!
@@ -978,16 +981,16 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                             }
 
                             break;
-                        case Manifest.SPObjectType.DeploymentRoles:
+                        case SPObjectType.DeploymentRoles:
                                 deploymentRoles.Add(item);
                             break;
-                        case Manifest.SPObjectType.DeploymentRoleAssignments:
+                        case SPObjectType.DeploymentRoleAssignments:
                                 deploymentRoleAssignments.Add(item);
                             break;
-                        case Manifest.SPObjectType.DeploymentFieldTemplate:
+                        case SPObjectType.DeploymentFieldTemplate:
                             fieldTemplates.Add(item);
                             break;
-                        case Manifest.SPObjectType.SPContentType:
+                        case SPObjectType.SPContentType:
                             contentTypes.Add(item);
                             break;
                         default:
@@ -1040,21 +1043,21 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 for (int index = 0; index < this.manifestObjects.Count; index++)
                 {
                     SPGenericObjectFlyweight item = this.manifestObjects[index];
-                    if (item.ObjectType == Manifest.SPObjectType.SPWeb)
+                    if (item.ObjectType == SPObjectType.SPWeb)
                     {
                         subwebs.Add(item);
                         this.manifestObjects.Remove(item);
                         index--;
                     }
-                    else if (item.ObjectType == Manifest.SPObjectType.SPDocumentLibrary ||
-                            item.ObjectType == Manifest.SPObjectType.SPList ||
-                            item.ObjectType == Manifest.SPObjectType.SPPictureLibrary)
+                    else if (item.ObjectType == SPObjectType.SPDocumentLibrary ||
+                            item.ObjectType == SPObjectType.SPList ||
+                            item.ObjectType == SPObjectType.SPPictureLibrary)
                     {
                         dependencyLists.Add(item);
                         this.manifestObjects.Remove(item);
                         index--;
                     }
-                    else if (item.ObjectType == Manifest.SPObjectType.SPListItem)
+                    else if (item.ObjectType == SPObjectType.SPListItem)
                     {
                         dependencyListItems.Add(item);
                         this.manifestObjects.Remove(item);
@@ -1068,7 +1071,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                     switch (item.ObjectType)
                     {
-                        case Manifest.SPObjectType.SPFolder:
+                        case SPObjectType.SPFolder:
                             SPFolderFlyweight folder = item as SPFolderFlyweight;
 
                             // make sure this folder isn't owned by a document library first!
@@ -1103,7 +1106,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                             }
 
                             break;
-                        case Manifest.SPObjectType.SPFile:
+                        case SPObjectType.SPFile:
                             SPFileFlyweight file = item as SPFileFlyweight;
 
                             // make sure this file isn't owned by a document library first!
@@ -1138,19 +1141,19 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                             }
 
                             break;
-                        case Manifest.SPObjectType.DeploymentRoles:
+                        case SPObjectType.DeploymentRoles:
                             deploymentRoles.Add(item);
                             break;
-                        case Manifest.SPObjectType.DeploymentRoleAssignments:
+                        case SPObjectType.DeploymentRoleAssignments:
                             deploymentRoleAssignments.Add(item);
                             break;
-                        case Manifest.SPObjectType.DeploymentWebStructure:
+                        case SPObjectType.DeploymentWebStructure:
                             deploymentWebStructures.Add(item);
                             break;
-                        case Manifest.SPObjectType.DeploymentFieldTemplate:
+                        case SPObjectType.DeploymentFieldTemplate:
                             fieldTemplates.Add(item);
                             break;
-                        case Manifest.SPObjectType.SPContentType:
+                        case SPObjectType.SPContentType:
                             contentTypes.Add(item);
                             break;
                         default:
@@ -1721,7 +1724,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                 {
                     foreach (SPGenericObjectFlyweight obj in this.manifestObjects)
                     {
-                        if (obj.ObjectType == Manifest.SPObjectType.SPListItem)
+                        if (obj.ObjectType == SPObjectType.SPListItem)
                         {
                             SPListItemFlyweight listItem = obj as SPListItemFlyweight;
                             if (string.Compare(findMe, listItem.DocId, true) == 0)
@@ -2467,13 +2470,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
             foreach (SPGenericObjectFlyweight objZero in this.manifestObjects)
             {
-                if (objZero.ObjectType == Manifest.SPObjectType.SPDocumentLibrary ||
-                    objZero.ObjectType == Manifest.SPObjectType.SPList ||
-                    objZero.ObjectType == Manifest.SPObjectType.SPPictureLibrary)
+                if (objZero.ObjectType == SPObjectType.SPDocumentLibrary ||
+                    objZero.ObjectType == SPObjectType.SPList ||
+                    objZero.ObjectType == SPObjectType.SPPictureLibrary)
                 {
                     listDocuments.Add(new Guid(objZero.Id), objZero);
                 }
-                else if (objZero.ObjectType == Manifest.SPObjectType.SPListItem)
+                else if (objZero.ObjectType == SPObjectType.SPListItem)
                 {
                     SPListItemFlyweight item = objZero as SPListItemFlyweight;
                     listDocIds.Add(item.DocId, objZero);

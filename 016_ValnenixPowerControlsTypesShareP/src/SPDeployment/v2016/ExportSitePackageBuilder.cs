@@ -6,7 +6,16 @@ using System.Xml;
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest;
 using Valnenix.Data;
-using Valnenix.PowerControls.Types.SharePoint.Service.Types;
+using Service.Types;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using SPWeb = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPWeb;
+using SPUserResourceDefinition = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceDefinition;
+using DeploymentWebStructure = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.DeploymentWebStructure;
+using DeploymentWebStructureElement = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.DeploymentWebStructureElement;
+using DeploymentWebStructureData = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.DeploymentWebStructureData;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest.SPGenericObject;
+using SPUserResourceValues = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceValues;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 {

@@ -24,7 +24,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             string siteUrl,
             Guid? templateFeatureId,
             string imageUrl,
-            SPDeployment.v2019.Manifest.SPBaseType listBaseType,
+            SPBaseType listBaseType,
             long flags,
             long? flags2,
             string dirLocationName,
@@ -150,15 +150,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 List<object> manifestItems = new List<object>();
                 if (TempExportFileExists(GetTempExportFilePath(fileId.ToString())))
                 {
-                    SPDeployment.v2019.Manifest.SPField field = new SPDeployment.v2019.Manifest.SPField();
+                    v2010.Manifest.SPField field = new v2010.Manifest.SPField();
                     field.Name = GetListFieldPlaceHolder(fileId);
-                    SPDeployment.v2019.Manifest.SPFieldCollection fields = new SPDeployment.v2019.Manifest.SPFieldCollection();
-                    fields.Field = new SPDeployment.v2019.Manifest.SPField[] { field };
+                    v2013.Manifest.SPFieldCollection fields = new v2013.Manifest.SPFieldCollection();
+                    fields.Field = new v2010.Manifest.SPField[] { field };
                     manifestItems.Add(fields);
                 }
                 if (fieldIndexes.Count > 0)
                 {
-                    SPDeployment.v2019.Manifest.SPFieldIndexCollection sPFieldIndexCollection = new SPDeployment.v2019.Manifest.SPFieldIndexCollection();
+                    SPFieldIndexCollection sPFieldIndexCollection = new SPFieldIndexCollection();
                     sPFieldIndexCollection.Index = fieldIndexes.ToArray();
                     manifestItems.Add(sPFieldIndexCollection);
                 }
@@ -168,28 +168,28 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 }
                 if (views.Count > 0)
                 {
-                    SPDeployment.v2019.Manifest.SPViewCollection1 viewCollection = new SPDeployment.v2019.Manifest.SPViewCollection1();
+                    v2010.Manifest.SPViewCollection1 viewCollection = new v2010.Manifest.SPViewCollection1();
                     viewCollection.View = views.ToArray();
                     manifestItems.Add(viewCollection);
                 }
                 if (forms.Count > 0)
                 {
-                    SPDeployment.v2019.Manifest.SPFormCollection formCollection = new SPDeployment.v2019.Manifest.SPFormCollection();
+                    SPFormCollection formCollection = new SPFormCollection();
                     formCollection.Form = forms.ToArray();
                     manifestItems.Add(formCollection);
                 }
                 if (eventReceivers.Count > 0)
                 {
-                    SPDeployment.v2019.Manifest.SPEventReceiverDefinitionCollection eventCollection = new SPDeployment.v2019.Manifest.SPEventReceiverDefinitionCollection();
-                    Manifest.SPEventReceiverDefinition[] evArr = new SPDeployment.v2019.Manifest.SPEventReceiverDefinition[eventReceivers.Count];
+                    v2013.Manifest.SPEventReceiverDefinitionCollection eventCollection = new v2013.Manifest.SPEventReceiverDefinitionCollection();
+                    v2013.Manifest.SPEventReceiverDefinition[] evArr = new v2013.Manifest.SPEventReceiverDefinition[eventReceivers.Count];
                     eventReceivers.CopyTo(evArr, 0);
                     eventCollection.EventReceiver = evArr;
                     manifestItems.Add(eventCollection);
                 }
                 if (userResourceValues.Count > 0)
                 {
-                    SPDeployment.v2019.Manifest.SPUserResourceCollection userResCollection = new SPDeployment.v2019.Manifest.SPUserResourceCollection();
-                    Manifest.SPUserResourceDefinition[] urArr = new SPDeployment.v2019.Manifest.SPUserResourceDefinition[userResourceValues.Count];
+                    v2013.Manifest.SPUserResourceCollection userResCollection = new v2013.Manifest.SPUserResourceCollection();
+                    v2013.Manifest.SPUserResourceDefinition[] urArr = new v2013.Manifest.SPUserResourceDefinition[userResourceValues.Count];
                     userResourceValues.CopyTo(urArr, 0);
                     userResCollection.Resource = urArr;
                     manifestItems.Add(userResCollection);
@@ -198,7 +198,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 foreach (var folder in folders.Values)
                 {
                     Manifest.SPGenericObject folderObject = new Manifest.SPGenericObject();
-                    folderObject.ObjectType = Manifest.SPObjectType.SPFolder;
+                    folderObject.ObjectType = SPObjectType.SPFolder;
                     folderObject.ObjectTypeSpecified = true;
                     folderObject.Id = folder.Id;
                     folderObject.ParentId = folder.ParentFolderId;
@@ -212,7 +212,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 foreach (var file in files.Values)
                 {
                     Manifest.SPGenericObject fileObject = new Manifest.SPGenericObject();
-                    fileObject.ObjectType = Manifest.SPObjectType.SPFile;
+                    fileObject.ObjectType = SPObjectType.SPFile;
                     fileObject.ObjectTypeSpecified = true;
                     fileObject.Id = file.Id;
                     fileObject.ParentId = file.ParentId;
@@ -225,7 +225,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 }
                 Manifest.SPGenericObject libObject = new Manifest.SPGenericObject();
                 libObject.Id = documentLibrary.Id;
-                libObject.ObjectType = Manifest.SPObjectType.SPDocumentLibrary;
+                libObject.ObjectType = SPObjectType.SPDocumentLibrary;
                 libObject.ObjectTypeSpecified = true;
                 libObject.ParentId = documentLibrary.ParentWebId;
                 libObject.ParentWebId = documentLibrary.ParentWebId;
@@ -238,12 +238,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 {
                     Manifest.SPGenericObject rolesObject = new Manifest.SPGenericObject();
                     rolesObject.Id = Guid.NewGuid().ToString();
-                    rolesObject.ObjectType = Manifest.SPObjectType.DeploymentRoles;
+                    rolesObject.ObjectType = SPObjectType.DeploymentRoles;
                     rolesObject.ObjectTypeSpecified = true;
                     rolesObject.ParentId = parentWebId.ToString();
                     rolesObject.ParentWebId = parentWebId.ToString();
                     rolesObject.ParentWebUrl = parentWebUrl;
-                    Manifest.DeploymentRoles rolesDef = new Manifest.DeploymentRoles();
+                    DeploymentRoles rolesDef = new DeploymentRoles();
                     rolesDef.Role = roles.ToArray();
                     rolesObject.Item = rolesDef;
                     manifestObjects.Add(cache.AddItem(rolesObject));
@@ -252,12 +252,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 {
                     Manifest.SPGenericObject roleAssignmentsObject = new Manifest.SPGenericObject();
                     roleAssignmentsObject.Id = Guid.NewGuid().ToString();
-                    roleAssignmentsObject.ObjectType = Manifest.SPObjectType.DeploymentRoleAssignments;
+                    roleAssignmentsObject.ObjectType = SPObjectType.DeploymentRoleAssignments;
                     roleAssignmentsObject.ObjectTypeSpecified = true;
                     roleAssignmentsObject.ParentId = parentWebId.ToString();
                     roleAssignmentsObject.ParentWebId = parentWebId.ToString();
                     roleAssignmentsObject.ParentWebUrl = parentWebUrl;
-                    Manifest.DeploymentRoleAssignments roleAssignmentsDef = new Manifest.DeploymentRoleAssignments();
+                    DeploymentRoleAssignments roleAssignmentsDef = new DeploymentRoleAssignments();
                     roleAssignmentsDef.RoleAssignment = roleAssignments.ToArray();
                     roleAssignmentsObject.Item = roleAssignmentsDef;
                     manifestObjects.Add(cache.AddItem(roleAssignmentsObject));

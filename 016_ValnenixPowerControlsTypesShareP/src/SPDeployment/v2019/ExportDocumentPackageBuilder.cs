@@ -5,8 +5,9 @@ using System.Data;
 using System.Xml;
 using Valnenix.Data;
 using Valnenix.Diagnostics;
-using Valnenix.Types.SharePoint;
 using Valnenix.PowerControls.Types.SharePoint;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 {

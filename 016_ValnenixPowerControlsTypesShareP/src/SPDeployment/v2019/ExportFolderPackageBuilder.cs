@@ -1,10 +1,10 @@
 using Valnenix.Diagnostics;
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Package;
-using Valnenix.PowerControls.Types.Utility;
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019 
 {
@@ -65,7 +65,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 modifiedById, 
                 timeCreated, 
                 timeLastModified, 
-                DeploymentObjectType.Folder,Manifest.ListItemDocType.Folder,
+                DeploymentObjectType.Folder,ListItemDocType.Folder,
                 moderationStatus, 
                 cache)
         {

@@ -9,6 +9,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
     using System.Xml;
 
     using Service.Types;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 
     internal abstract class ExportItemBase : ExportPackageBuilder, IExportItemBase
     {
@@ -370,11 +372,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                     }
 
                     bool hasReadOnlyValue = ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("ReadOnly"), false);
-                    this.contentType.ReadOnly = hasReadOnlyValue ? Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.TRUEFALSE.TRUE : Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.TRUEFALSE.FALSE;
+                    this.contentType.ReadOnly = hasReadOnlyValue ? TRUEFALSE.TRUE : TRUEFALSE.FALSE;
                     this.contentType.ReadOnlySpecified = hasReadOnlyValue;
 
                     bool hasHiddenValue = ExportPackageBuilderBase.GetBoolean(contentTypeNode.GetAttribute("Hidden"), false);
-                    this.contentType.Hidden = hasHiddenValue ? Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.TRUEFALSE.TRUE : Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.TRUEFALSE.FALSE;
+                    this.contentType.Hidden = hasHiddenValue ? TRUEFALSE.TRUE : TRUEFALSE.FALSE;
                     this.contentType.HiddenSpecified = hasHiddenValue;
 
                     XmlNodeList contentTypes = contentTypeNode.ChildNodes;

@@ -6,7 +6,8 @@ using System.Xml;
 
 using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest;
 using Valnenix.Diagnostics;
-using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.interfaces;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.SPGenericObject;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 {
@@ -72,7 +73,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             if (this.attachments.Count > 0)
             {
                 SPAttachmentCollection al = new SPAttachmentCollection();
-                Manifest.SPAttachment[] attColl = new Manifest.SPAttachment[this.attachments.Count];
+                SPAttachment[] attColl = new SPAttachment[this.attachments.Count];
                 this.attachments.Values.CopyTo(attColl, 0);
                 al.Attachment = attColl;
                 newItems.Add(al);

@@ -6,10 +6,7 @@ using Valnenix.Data;
 using Valnenix.Diagnostics;
 
 using DeploymentType = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest;
-using Valnenix.PowerControls.Types.SharePoint.Extensions;
 using Valnenix.PowerControls.Types.SharePoint.Enumerations;
-using Valnenix.PowerControls.Types.SharePoint.Services;
-using Microsoft.SqlServer.Types;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 {
@@ -20,12 +17,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
         protected Guid rootFolderId;
         protected Guid fileId;
 
-        protected List<DeploymentType.SPForm> forms = new List<DeploymentType.SPForm>();
-        protected List<DeploymentType.SPView> views = new List<DeploymentType.SPView>();
-        protected List<DeploymentType.SPEventReceiverDefinition> eventReceivers = new List<DeploymentType.SPEventReceiverDefinition>();
-        protected List<DeploymentType.SPUserResourceDefinition> userResourceValues = new List<DeploymentType.SPUserResourceDefinition>();
-        protected DeploymentType.SPContentTypeCollection contentTypeCollection = new DeploymentType.SPContentTypeCollection();
-        protected List<DeploymentType.SPFieldIndex> fieldIndexes = new List<DeploymentType.SPFieldIndex>();
+        protected List<SPForm> forms = new List<SPForm>();
+        protected List<v2010.Manifest.SPView> views = new List<v2010.Manifest.SPView>();
+        protected List<v2013.Manifest.SPEventReceiverDefinition> eventReceivers = new List<v2013.Manifest.SPEventReceiverDefinition>();
+        protected List<v2013.Manifest.SPUserResourceDefinition> userResourceValues = new List<v2013.Manifest.SPUserResourceDefinition>();
+        protected SPContentTypeCollection contentTypeCollection = new SPContentTypeCollection();
+        protected List<SPFieldIndex> fieldIndexes = new List<SPFieldIndex>();
 
         protected string dirLocationName = String.Empty;
         protected string parentWebUrl = String.Empty;
@@ -43,7 +40,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             SharePointListServerTemplate baseTemplate, 
             string siteUrl,
             string imageUrl, 
-            DeploymentType.SPBaseType listBaseType,
+            SPBaseType listBaseType,
             long flags, 
             string dirLocationName, 
             DateTime timeCreated, 
@@ -186,7 +183,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                     }
                     else
                     {
-                        var form = new DeploymentType.SPForm();
+                        var form = new SPForm();
 
                         switch (webPart.Type)
                         {
@@ -211,7 +208,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                         AddViewForm(webPart.Name, "Forms");
                     }
                 }
-                var webParts = new List<DeploymentType.SPWebPart>();
+                var webParts = new List<v2013.Manifest.SPWebPart>();
                 if (file.WebParts != null && file.WebParts.Length > 0)
                 {
                     webParts.AddRange(file.WebParts);
@@ -252,14 +249,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 xmlDoc.LoadXml(content);
                 foreach (System.Xml.XmlNode element in xmlDoc.ChildNodes[0].ChildNodes)
                 {
-                    var index = new DeploymentType.SPFieldIndex();
+                    var index = new SPFieldIndex();
                     if (element.Attributes["ID"] != null)
                     {
                         index.ID = element.Attributes["ID"].Value;
-                        var columnList = new List<DeploymentType.SPFieldIndexColumn>();
+                        var columnList = new List<SPFieldIndexColumn>();
                         foreach (System.Xml.XmlNode childNode in element.ChildNodes)
                         {
-                            var column = new DeploymentType.SPFieldIndexColumn();
+                            var column = new SPFieldIndexColumn();
                             if (childNode.Attributes["ID"] != null)
                             {
                                 column.ID = childNode.Attributes["ID"].Value;
@@ -288,7 +285,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             }
         }
 
-        private Guid GetListId(DeploymentType.SPField newField)
+        private Guid GetListId(v2010.Manifest.SPField newField)
         {
             Guid attsListId = Guid.Empty;
             if (newField.AnyAttr != null)
@@ -481,23 +478,23 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                                     int type, int sequenceNumber, string assembly, string className, Guid? solutionId, string data, string filter, int credential,
                                     string url)
         {
-            var eventReceiver = new DeploymentType.SPEventReceiverDefinition();
+            var eventReceiver = new v2013.Manifest.SPEventReceiverDefinition();
             eventReceiver.Id = id.ToString();
             eventReceiver.Name = name;
             eventReceiver.WebId = this.parentWebId.ToString();
             eventReceiver.HostId = this.listId.ToString();
 
-            eventReceiver.HostType = (DeploymentType.SPEventHostType)hostType;
+            eventReceiver.HostType = (SPEventHostType)hostType;
             if (itemId.HasValue)
             {
                 eventReceiver.ItemId = itemId.Value;
                 eventReceiver.ItemIdSpecified = true;
             }
 
-            eventReceiver.Synchronization = (DeploymentType.SPEventReceiverSynchronization)synchronization;
+            eventReceiver.Synchronization = (SPEventReceiverSynchronization)synchronization;
             eventReceiver.SynchronizationSpecified = true;
 
-            eventReceiver.Type = (DeploymentType.SPEventReceiverType)type;
+            eventReceiver.Type = (SPEventReceiverType)type;
             eventReceiver.SequenceNumber = sequenceNumber;
             if (!string.IsNullOrEmpty(url))
             {
@@ -526,7 +523,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 
         public void AddCustomResource(IDataReader reader)
         {
-            var totalValues = new Dictionary<string, Dictionary<bool, List<DeploymentType.SPUserResourceValues>>>();
+            var totalValues = new Dictionary<string, Dictionary<bool, List<v2013.Manifest.SPUserResourceValues>>>();
 
             while (reader.Read())
             {
@@ -534,18 +531,18 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 bool isBigVal = DbConvert.To<bool>(reader["BitType"]);
 
                 if (!totalValues.ContainsKey(name))
-                    totalValues.Add(name, new Dictionary<bool, List<DeploymentType.SPUserResourceValues>>());
+                    totalValues.Add(name, new Dictionary<bool, List<v2013.Manifest.SPUserResourceValues>>());
 
-                Dictionary<bool, List<DeploymentType.SPUserResourceValues>> tempDic;
+                Dictionary<bool, List<v2013.Manifest.SPUserResourceValues>> tempDic;
 
                 if (totalValues.TryGetValue(name, out tempDic))
                 {
                     if (!tempDic.ContainsKey(isBigVal))
-                        tempDic.Add(isBigVal, new List<DeploymentType.SPUserResourceValues>());
-                    List<DeploymentType.SPUserResourceValues> tempList;
+                        tempDic.Add(isBigVal, new List<v2013.Manifest.SPUserResourceValues>());
+                    List<v2013.Manifest.SPUserResourceValues> tempList;
                     if (tempDic.TryGetValue(isBigVal, out tempList))
                     {
-                        var newVal = new DeploymentType.SPUserResourceValues();
+                        var newVal = new v2013.Manifest.SPUserResourceValues();
                         newVal.Language = DbConvert.To<int>(reader["LCID"]);
                         newVal.Dirty = DbConvert.To<bool>(reader["BitDirty"]) ? 1 : 0;
                         if (isBigVal)
@@ -565,10 +562,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             {
                 foreach (var thisValue in data.Value)
                 {
-                    var spUserResourceDef = new DeploymentType.SPUserResourceDefinition();
+                    var spUserResourceDef = new v2013.Manifest.SPUserResourceDefinition();
                     spUserResourceDef.Name = data.Key;
                     spUserResourceDef.Type = (thisValue.Key ? (int)UserResourceType.BINARY : (int)UserResourceType.STRING);
-                    DeploymentType.SPUserResourceValues[] tempArray = new DeploymentType.SPUserResourceValues[thisValue.Value.Count];
+                    v2013.Manifest.SPUserResourceValues[] tempArray = new v2013.Manifest.SPUserResourceValues[thisValue.Value.Count];
                     thisValue.Value.CopyTo(tempArray, 0);
                     spUserResourceDef.Data = tempArray;
                     userResourceValues.Add(spUserResourceDef);
@@ -623,19 +620,19 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             if (!ListFlags.IsBitSet(listFlags, ListFlags.Flag.MINORAUTHOR) &&
                 !ListFlags.IsBitSet(listFlags, ListFlags.Flag.MINORAPPROVER))
             {
-                list.DraftVersionVisibility = DeploymentType.DraftVisibilityType.Reader;
+                list.DraftVersionVisibility = DraftVisibilityType.Reader;
                 list.DraftVersionVisibilitySpecified = true;
             }
             else if (ListFlags.IsBitSet(listFlags, ListFlags.Flag.MINORAUTHOR) &&
                     !ListFlags.IsBitSet(listFlags, ListFlags.Flag.MINORAPPROVER))
             {
-                list.DraftVersionVisibility = DeploymentType.DraftVisibilityType.Author;
+                list.DraftVersionVisibility = DraftVisibilityType.Author;
                 list.DraftVersionVisibilitySpecified = true;
             }
             else if (!ListFlags.IsBitSet(listFlags, ListFlags.Flag.MINORAUTHOR) &&
                     ListFlags.IsBitSet(listFlags, ListFlags.Flag.MINORAPPROVER))
             {
-                list.DraftVersionVisibility = DeploymentType.DraftVisibilityType.Approver;
+                list.DraftVersionVisibility = DraftVisibilityType.Approver;
                 list.DraftVersionVisibilitySpecified = true;
             }
 
@@ -695,11 +692,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 
             if (ListFlags.IsBitSet(listFlags, ListFlags.Flag.DEFAULTITEMOPEN))
             {
-                list.DefaultItemOpen = DeploymentType.DefaultItemOpen.Browser;
+                list.DefaultItemOpen = DefaultItemOpen.Browser;
             }
             else
             {
-                list.DefaultItemOpen = DeploymentType.DefaultItemOpen.PreferClient;
+                list.DefaultItemOpen = DefaultItemOpen.PreferClient;
             }
             list.DefaultItemOpenSpecified = true;
 
@@ -742,7 +739,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             list.DisableGridEditing = ListFlags.IsBitSet(listFlags, ListFlags.Flag.DISABLEGRIDEDITING);
             list.DisableGridEditingSpecified = true;
 
-            list.BrowserFileHandling = (ListFlags.IsBitSet(listFlags, ListFlags.Flag.BROWSERFILEHANDLINGSTRICT) ? DeploymentType.SPBrowserFileHandling.Strict : DeploymentType.SPBrowserFileHandling.Permissive);
+            list.BrowserFileHandling = (ListFlags.IsBitSet(listFlags, ListFlags.Flag.BROWSERFILEHANDLINGSTRICT) ? SPBrowserFileHandling.Strict : SPBrowserFileHandling.Permissive);
             list.BrowserFileHandlingSpecified = true;
 
             list.NeedUpdateSiteClientTag = ListFlags.IsBitSet(listFlags, ListFlags.Flag.NEEDUPDATESITECLIENTTAG);

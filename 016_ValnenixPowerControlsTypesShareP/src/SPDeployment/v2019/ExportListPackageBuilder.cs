@@ -4,6 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+using SPList = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.SPList;
+using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.SPGenericObject;
+using SPUserResourceCollection = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest.SPUserResourceCollection;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 {
@@ -11,7 +16,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
     {
         private SPList list = new SPList();
 
-        internal ExportListPackageBuilder(Service.Types.TargetInformation targetInformation, String temporaryFolder, Guid listId, Guid rootFolderId, Guid parentFolderId, String title, Guid parentWebId, String parentWebUrl, String leafName, Valnenix.PowerControls.Types.SharePoint.Enumerations.SharePointListServerTemplate baseTemplate, String siteUrl, Guid? templateFeatureId, String imageUrl, Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.SPBaseType listBaseType, Int64 flags, Int64? flags2, String dirLocationName, DateTime timeCreated, int? authorId, int listDirection, String listDescription, int listReadSecurity, int listWriteSecurity, int listVersion, String titleResource, String descriptionResource, String dataSource, String validationFormula, String validationMessage, String welcomePageUrl, String metaInfo, Boolean followable, int? maxMajorVersions, int? maxMajorWithMinorVersions, IManifestObjectCache cache)
+        internal ExportListPackageBuilder(Service.Types.TargetInformation targetInformation, String temporaryFolder, Guid listId, Guid rootFolderId, Guid parentFolderId, String title, Guid parentWebId, String parentWebUrl, String leafName, Valnenix.PowerControls.Types.SharePoint.Enumerations.SharePointListServerTemplate baseTemplate, String siteUrl, Guid? templateFeatureId, String imageUrl, SPBaseType listBaseType, Int64 flags, Int64? flags2, String dirLocationName, DateTime timeCreated, int? authorId, int listDirection, String listDescription, int listReadSecurity, int listWriteSecurity, int listVersion, String titleResource, String descriptionResource, String dataSource, String validationFormula, String validationMessage, String welcomePageUrl, String metaInfo, Boolean followable, int? maxMajorVersions, int? maxMajorWithMinorVersions, IManifestObjectCache cache)
             : base(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId, welcomePageUrl, metaInfo, cache)
         {
             String methodTag = "v2019.ExportListPackageBuilder.CTOR";

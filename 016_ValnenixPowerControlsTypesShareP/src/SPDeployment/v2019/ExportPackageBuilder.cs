@@ -3,14 +3,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
     using Valnenix.Diagnostics;
     using Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007;
     using Valnenix.PowerControls.Types.SharePoint.Enumerations;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.ExportSettings;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.LookupListMap;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ExportSettings;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.LookupListMap;
     using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Requirements;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.RootObjectMap;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.SystemData;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.UserGroupMap;
-    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.ViewFormsList;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Requirements;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.RootObjectMap;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.SystemData;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.UserGroupMap;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.ViewFormsList;
     using Service.Types;
     using System;
     using System.Collections.Generic;
@@ -19,6 +19,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
     using System.IO;
     using System.Linq;
     using System.Xml;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
+    using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016;
+    using SPGenericObjectCollection1 = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019.Manifest.SPGenericObjectCollection1;
 
     internal abstract class ExportPackageBuilder : ExportPackageBuilderBase, IExportPackageBuilder
     {
@@ -278,19 +282,19 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             }
         }
 
-        protected static RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
+        protected static v2016.RootObjectMap.SPDeploymentObjectType GetRootObjectType(DeploymentObjectType type)
         {
-            return (RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(RootObjectMap.SPDeploymentObjectType), type.ToString());
+            return (v2016.RootObjectMap.SPDeploymentObjectType)Enum.Parse(typeof(v2016.RootObjectMap.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static SystemData.SPDeploymentObjectType GetSystemDataObjectType(DeploymentObjectType type)
+        protected static v2016.SystemData.SPDeploymentObjectType GetSystemDataObjectType(DeploymentObjectType type)
         {
-            return (SystemData.SPDeploymentObjectType)Enum.Parse(typeof(SystemData.SPDeploymentObjectType), type.ToString());
+            return (v2016.SystemData.SPDeploymentObjectType)Enum.Parse(typeof(v2016.SystemData.SPDeploymentObjectType), type.ToString());
         }
 
-        protected static ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
+        protected static v2016.ExportSettings.SPDeploymentObjectType GetExportSettingsObjectType(DeploymentObjectType type)
         {
-            return (ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(ExportSettings.SPDeploymentObjectType), type.ToString());
+            return (v2016.ExportSettings.SPDeploymentObjectType)Enum.Parse(typeof(v2016.ExportSettings.SPDeploymentObjectType), type.ToString());
         }
 
         protected static SPRequirementObjectType GetRequirementsObjectType(RequirementObjectType type)
@@ -343,7 +347,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                         // Many of our controls save data as:  xml.InnerXml.Replace(Environment.NewLine, "\\r\\n");
                         // So we need to correctly handle the data here.
                         if (!String.IsNullOrEmpty(metaInfoKey.Value) &&
-                            dictionaryEntry.Type == SPDictionaryEntryValueType.STRING &&
+                            dictionaryEntry.Type == SPDictionaryEntryValueType.String &&
                             metaInfoKey.Value.Contains(@"\r\n"))
                         {
                             string value = metaInfoKey.Value.Replace(@"\r\n", Environment.NewLine);

@@ -25,27 +25,27 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
         /// <summary>
         /// The properties.
         /// </summary>
-        private List<Manifest.DictionaryEntry> properties = new List<Manifest.DictionaryEntry>();
+        private List<DictionaryEntry> properties = new List<DictionaryEntry>();
         /// <summary>
         /// The features.
         /// </summary>
-        private List<Manifest.SPFeature> features = new List<Manifest.SPFeature>();
+        private List<SPFeature> features = new List<SPFeature>();
         /// <summary>
         /// The site event receivers.
         /// </summary>
-        private List<Manifest.SPEventReceiverDefinition> siteEventReceivers = new List<Manifest.SPEventReceiverDefinition>();
+        private List<v2013.Manifest.SPEventReceiverDefinition> siteEventReceivers = new List<v2013.Manifest.SPEventReceiverDefinition>();
         /// <summary>
         /// The event receivers.
         /// </summary>
-        private List<Manifest.SPEventReceiverDefinition> eventReceivers = new List<Manifest.SPEventReceiverDefinition>();
+        private List<v2013.Manifest.SPEventReceiverDefinition> eventReceivers = new List<v2013.Manifest.SPEventReceiverDefinition>();
         /// <summary>
         /// The user resource values.
         /// </summary>
-        private List<Manifest.SPUserResourceDefinition> userResourceValues = new List<Manifest.SPUserResourceDefinition>();
+        private List<v2013.Manifest.SPUserResourceDefinition> userResourceValues = new List<v2013.Manifest.SPUserResourceDefinition>();
         /// <summary>
         /// The user custom actions.
         /// </summary>
-        private List<Manifest.SPUserCustomActionDefinition> userCustomActions = new List<Manifest.SPUserCustomActionDefinition>();
+        private List<v2013.Manifest.SPUserCustomActionDefinition> userCustomActions = new List<v2013.Manifest.SPUserCustomActionDefinition>();
         /// <summary>
         /// The root element.
         /// </summary>
@@ -61,7 +61,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
         /// <summary>
         /// The field templates.
         /// </summary>
-        private List<Manifest.DeploymentFieldTemplate> fieldTemplates = new List<Manifest.DeploymentFieldTemplate>();
+        private List<v2010.Manifest.DeploymentFieldTemplate> fieldTemplates = new List<v2010.Manifest.DeploymentFieldTemplate>();
         /// <summary>
         /// The parent web URL.
         /// </summary>
@@ -270,7 +270,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             site.ProvisionedSpecified = true;
             site.CacheAllSchema = cacheAllSchemaField;
             site.CacheAllSchemaSpecified = true;
-            site.ASPXPageIndexMode = aSPXPageIndexModeField == "Always" ? Manifest.WebASPXPageIndexMode.Always : aSPXPageIndexModeField == "Never" ? Manifest.WebASPXPageIndexMode.Never : Manifest.WebASPXPageIndexMode.All;
+            site.ASPXPageIndexMode = aSPXPageIndexModeField == "Always" ? WebASPXPageIndexMode.Always : aSPXPageIndexModeField == "Never" ? WebASPXPageIndexMode.Never : WebASPXPageIndexMode.All;
             site.ASPXPageIndexModeSpecified = true;
             site.UIVersionConfigurationEnabled = uIVersionConfigurationEnabledField;
             site.UIVersionConfigurationEnabledSpecified = true;
@@ -334,7 +334,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 
                 // Add the web information
                 Manifest.SPGenericObject obj = new Manifest.SPGenericObject();
-                obj.ObjectType = Manifest.SPObjectType.SPWeb;
+                obj.ObjectType = SPObjectType.SPWeb;
                 obj.Id = site.Id;
                 obj.ObjectTypeSpecified = true;
                 obj.ParentId = site.ParentId;
@@ -347,10 +347,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 // Add all the folders
                 String emptyGuid;
                 emptyGuid = Guid.Empty.ToString();
-                foreach (Manifest.SPFolder fol in folders.Values)
+                foreach (SPFolder fol in folders.Values)
                 {
                     obj = new Manifest.SPGenericObject();
-                    obj.ObjectType = Manifest.SPObjectType.SPFolder;
+                    obj.ObjectType = SPObjectType.SPFolder;
                     obj.ObjectTypeSpecified = true;
                     obj.Id = fol.Id;
                     obj.ParentId = fol.ParentFolderId == emptyGuid ? String.Empty : fol.ParentFolderId;
@@ -362,11 +362,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 }
 
                 // Add all the files
-                foreach (Manifest.SPFile fil in files.Values)
+                foreach (v2013.Manifest.SPFile fil in files.Values)
                 {
                     obj = new Manifest.SPGenericObject();
                     obj.Id = fil.Id;
-                    obj.ObjectType = Manifest.SPObjectType.SPFile;
+                    obj.ObjectType = SPObjectType.SPFile;
                     obj.ObjectTypeSpecified = true;
                     obj.ParentId = fil.ParentId;
                     obj.ParentWebId = fil.ParentWebId;
@@ -377,11 +377,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 }
 
                 // Add field templates
-                foreach (Manifest.DeploymentFieldTemplate fld in fieldTemplates)
+                foreach (v2010.Manifest.DeploymentFieldTemplate fld in fieldTemplates)
                 {
                     obj = new Manifest.SPGenericObject();
                     obj.Id = Guid.NewGuid().ToString();
-                    obj.ObjectType = Manifest.SPObjectType.DeploymentFieldTemplate;
+                    obj.ObjectType = SPObjectType.DeploymentFieldTemplate;
                     obj.ObjectTypeSpecified = true;
                     obj.ParentId = site.Id;
                     obj.ParentWebId = site.Id;
@@ -392,11 +392,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 }
 
                 // Add custom content types from this web
-                foreach (Manifest.SPContentType ct in contentTypes)
+                foreach (v2010.Manifest.SPContentType ct in contentTypes)
                 {
                     obj = new Manifest.SPGenericObject();
                     obj.Id = Guid.NewGuid().ToString();
-                    obj.ObjectType = Manifest.SPObjectType.SPContentType;
+                    obj.ObjectType = SPObjectType.SPContentType;
                     obj.ObjectTypeSpecified = true;
                     obj.ParentId = ct.ParentWebId;
                     obj.ParentWebId = ct.ParentWebId;
@@ -409,14 +409,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 // Add roles
                 obj = new Manifest.SPGenericObject();
                 obj.Id = Guid.NewGuid().ToString();
-                obj.ObjectType = Manifest.SPObjectType.DeploymentRoles;
+                obj.ObjectType = SPObjectType.DeploymentRoles;
                 obj.ObjectTypeSpecified = true;
                 obj.ParentId = site.Id;
                 obj.ParentWebId = site.Id;
                 obj.ParentWebUrl = site.ServerRelativeUrl;
                 if (roles.Count > 0)
                 {
-                    Manifest.DeploymentRoles rls = new Manifest.DeploymentRoles();
+                    DeploymentRoles rls = new DeploymentRoles();
                     rls.Role = roles.ToArray();
                     obj.Item = rls;
                 }
@@ -425,14 +425,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 // Add role assignments
                 obj = new Manifest.SPGenericObject();
                 obj.Id = Guid.NewGuid().ToString();
-                obj.ObjectType = Manifest.SPObjectType.DeploymentRoleAssignments;
+                obj.ObjectType = SPObjectType.DeploymentRoleAssignments;
                 obj.ObjectTypeSpecified = true;
                 obj.ParentId = site.Id;
                 obj.ParentWebId = site.Id;
                 obj.ParentWebUrl = site.ServerRelativeUrl;
                 if (roleAssignments.Count > 0)
                 {
-                    Manifest.DeploymentRoleAssignments ras = new Manifest.DeploymentRoleAssignments();
+                    DeploymentRoleAssignments ras = new DeploymentRoleAssignments();
                     ras.RoleAssignment = roleAssignments.ToArray();
                     obj.Item = ras;
                 }
@@ -443,7 +443,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 {
                     obj = new Manifest.SPGenericObject();
                     obj.Id = Guid.NewGuid().ToString();
-                    obj.ObjectType = Manifest.SPObjectType.DeploymentWebStructure;
+                    obj.ObjectType = SPObjectType.DeploymentWebStructure;
                     obj.ObjectTypeSpecified = true;
                     obj.ParentId = site.Id;
                     obj.ParentWebId = site.Id;
@@ -453,11 +453,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 }
 
                 // Add features
-                foreach (Manifest.SPFeature feat in features)
+                foreach (SPFeature feat in features)
                 {
                     obj = new Manifest.SPGenericObject();
                     obj.Id = feat.Id;
-                    obj.ObjectType = Manifest.SPObjectType.SPFeature;
+                    obj.ObjectType = SPObjectType.SPFeature;
                     obj.ObjectTypeSpecified = true;
                     obj.ParentId = String.Empty;
                     if (!String.IsNullOrEmpty(feat.WebId))
@@ -496,14 +496,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             return null;
         }
 
-        private Manifest.MetaDictionaryMetaKey[] AddMetaKey(Dictionary<String, String> metakeyNameValue)
+        private MetaDictionaryMetaKey[] AddMetaKey(Dictionary<String, String> metakeyNameValue)
         {
-            List<Manifest.MetaDictionaryMetaKey> mtKeys = new List<Manifest.MetaDictionaryMetaKey>();
-            Manifest.MetaDictionaryMetaKey mtKey = null;
+            List<MetaDictionaryMetaKey> mtKeys = new List<MetaDictionaryMetaKey>();
+            MetaDictionaryMetaKey mtKey = null;
 
             foreach (KeyValuePair<String, String> item in metakeyNameValue)
             {
-                mtKey = new Manifest.MetaDictionaryMetaKey();
+                mtKey = new MetaDictionaryMetaKey();
                 mtKey.Name = item.Key;
                 mtKey.Value = item.Value;
                 mtKeys.Add(mtKey);
@@ -536,7 +536,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             el.DateTimeParented = string.Format("{0:dd MMM yyyy HH:mm:ss} {1}", parentTime, tsTimeZone);
 
 
-            el.Type = (elementType == 0 ? Manifest.DeploymentWebStructureElementType.Document : Manifest.DeploymentWebStructureElementType.Web);
+            el.Type = (elementType == 0 ? DeploymentWebStructureElementType.Document : DeploymentWebStructureElementType.Web);
             el.Name = name;
             el.NameResource = nameResource;
             el.Url = url;
@@ -560,7 +560,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 while (reader.Read())
                 {
 
-                    List<Manifest.DictionaryEntry> newProperties = ParseMetaInfo(Valnenix.Data.DbConvert.To<string>(reader["MetaInfo"], Encoding.UTF8));
+                    List<DictionaryEntry> newProperties = ParseMetaInfo(Valnenix.Data.DbConvert.To<string>(reader["MetaInfo"], Encoding.UTF8));
 
                     if (filterPagesListId)
                     {
@@ -607,7 +607,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
         /// <param name="reader">The reader.</param>
         public void AddCustomResource(IDataReader reader)
         {
-            Dictionary<string, Dictionary<Boolean, List<Manifest.SPUserResourceValues>>> userResources = new Dictionary<string, Dictionary<bool, List<Manifest.SPUserResourceValues>>>();
+            Dictionary<string, Dictionary<Boolean, List<v2013.Manifest.SPUserResourceValues>>> userResources = new Dictionary<string, Dictionary<bool, List<v2013.Manifest.SPUserResourceValues>>>();
 
             // Extract the custom resources from the database result feed
             while (reader.Read())
@@ -619,10 +619,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 // The resource name is used as the main unique indicator (although, the following secondary indicators apply; LCID, BitType)
                 if (userResources.ContainsKey(resName) == false)
                 {
-                    userResources.Add(resName, new Dictionary<bool, List<Manifest.SPUserResourceValues>>());
+                    userResources.Add(resName, new Dictionary<bool, List<v2013.Manifest.SPUserResourceValues>>());
                 }
 
-                Dictionary<bool, List<Manifest.SPUserResourceValues>> userResourceItem = null;
+                Dictionary<bool, List<v2013.Manifest.SPUserResourceValues>> userResourceItem = null;
                 if (userResources.TryGetValue(resName, out userResourceItem))
                 {
 
@@ -630,14 +630,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                     // If the data type has not yet been registered, create a list for that data type under the current resource name
                     if (userResourceItem.ContainsKey(bitType) == false)
                     {
-                        userResourceItem.Add(bitType, new List<Manifest.SPUserResourceValues>());
+                        userResourceItem.Add(bitType, new List<v2013.Manifest.SPUserResourceValues>());
                     }
 
                     // Now that the sub dictionary has been created, we can obtain a reference to the data type list
-                    List<Manifest.SPUserResourceValues> userResourceData = null;
+                    List<v2013.Manifest.SPUserResourceValues> userResourceData = null;
                     if (userResourceItem.TryGetValue(bitType, out userResourceData))
                     {
-                        Manifest.SPUserResourceValues value = new Manifest.SPUserResourceValues();
+                        v2013.Manifest.SPUserResourceValues value = new v2013.Manifest.SPUserResourceValues();
                         value.Language = Valnenix.Data.DbConvert.To<Int32>(reader["LCID"]);
                         value.Dirty = Valnenix.Data.DbConvert.To<Boolean>(reader["BitDirty"]) == true ? 1 : 0;
 
@@ -657,18 +657,18 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 }
             }
 
-            foreach (KeyValuePair<string, Dictionary<Boolean, List<Manifest.SPUserResourceValues>>> resItem in userResources)
+            foreach (KeyValuePair<string, Dictionary<Boolean, List<v2013.Manifest.SPUserResourceValues>>> resItem in userResources)
             {
                 // Iterate through the data types (represented as the key of a dictionary construct)
-                foreach (KeyValuePair<Boolean, List<Manifest.SPUserResourceValues>> item in resItem.Value)
+                foreach (KeyValuePair<Boolean, List<v2013.Manifest.SPUserResourceValues>> item in resItem.Value)
                 {
                     // SiteUserResource
-                    Manifest.SPUserResourceDefinition sps = new Manifest.SPUserResourceDefinition();
+                    v2013.Manifest.SPUserResourceDefinition sps = new v2013.Manifest.SPUserResourceDefinition();
                     sps.Name = resItem.Key;
 
                     sps.Type = item.Key ? 1 : 0;
 
-                    Manifest.SPUserResourceValues[] vals = new Manifest.SPUserResourceValues[item.Value.Count];
+                    v2013.Manifest.SPUserResourceValues[] vals = new v2013.Manifest.SPUserResourceValues[item.Value.Count];
                     item.Value.CopyTo(vals, 0);
                     sps.Data = vals;
 
@@ -697,15 +697,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
         /// <param name="url">URL of the document.</param>
         public void AddEventReceiver(Guid id, String name, Guid webId, Guid hostId, Int32 hostType, Int32 synchronization, Int32 type, Int32 sequenceNumber, String assembly, String className, String data, String filter, Int32 credential, Boolean isSite, String url)
         {
-            Manifest.SPEventReceiverDefinition sped = new Manifest.SPEventReceiverDefinition();
+            v2013.Manifest.SPEventReceiverDefinition sped = new v2013.Manifest.SPEventReceiverDefinition();
             sped.Id = id.ToString();
             sped.Name = name;
             sped.WebId = webId.ToString();
             sped.HostId = hostId.ToString();
-            sped.HostType = (Manifest.SPEventHostType)hostType;
-            sped.Synchronization = (Manifest.SPEventReceiverSynchronization)synchronization;
+            sped.HostType = (SPEventHostType)hostType;
+            sped.Synchronization = (SPEventReceiverSynchronization)synchronization;
             sped.SynchronizationSpecified = true;
-            sped.Type = (Manifest.SPEventReceiverType)type;
+            sped.Type = (SPEventReceiverType)type;
             sped.SequenceNumber = sequenceNumber;
             if (!String.IsNullOrEmpty(url))
             {
@@ -748,7 +748,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
         public void AddRootFolder(Guid id, String properties, DateTime timeCreated, DateTime timeLastModified)
         {
             rootFolderId = id;
-            Manifest.SPFolder rootFolder = new Manifest.SPFolder();
+            SPFolder rootFolder = new SPFolder();
             rootFolder.Id = id.ToString();
             rootFolder.Url = String.Empty;
             rootFolder.Name = site.Name;
@@ -802,7 +802,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 
             try
             {
-                Manifest.SPFeature feature = new Manifest.SPFeature();
+                SPFeature feature = new SPFeature();
                 feature.Id = id.ToString();
                 feature.FeatureDefinitionName = definitionName;
                 feature.IsUserSolutionFeature = isUserSolutionFeature;
@@ -978,13 +978,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 
             try
             {
-                Manifest.SPFile file = files[fileId];
+                v2013.Manifest.SPFile file = files[fileId];
                 String listIdText = !listId.HasValue ? null : listId.ToString();
-                Manifest.SPWebPart wp = CreateWebPart(webPartDisplayName, webPartId, webPartTypeId, webPartType, userOrAuthorId,
+                v2013.Manifest.SPWebPart wp = CreateWebPart(webPartDisplayName, webPartId, webPartTypeId, webPartType, userOrAuthorId,
                     webPartFrameState, webPartWebPartOrder, webPartZoneId, flags, baseViewId,
                     webPartIdProperty, contentTypeId, tpView, listIdText, listRootFolderUrl, allUsersProperties,
                     perUserProperties, solutionId, assembly, tpClass, source, version, level);
-                List<Manifest.SPWebPart> partList = new List<Manifest.SPWebPart>();
+                List<v2013.Manifest.SPWebPart> partList = new List<v2013.Manifest.SPWebPart>();
                 if (file.WebParts != null && file.WebParts.Length > 0)
                 {
                     partList.AddRange(file.WebParts);
@@ -1017,7 +1017,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 
             try
             {
-                Manifest.SPField field = new Manifest.SPField();
+                v2010.Manifest.SPField field = new v2010.Manifest.SPField();
                 Guid fileName = Guid.NewGuid();
                 field.ID = ExportPackageBuilderBase.GetFieldTemplatePlaceHolder(fileName);
 
@@ -1045,7 +1045,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                     System.IO.File.WriteAllText(System.IO.Path.Combine(GetTemporaryFolder(), $"{fileName}.xml"), fieldSchemaXML.ToString());
                 }
 
-                var fld = new Manifest.DeploymentFieldTemplate();
+                var fld = new v2010.Manifest.DeploymentFieldTemplate();
                 fld.Description = description;
                 fld.Field = field;
                 fld.Group = groupName;
@@ -1066,7 +1066,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             Boolean ret = true;
             if (site.Properties != null)
             {
-                foreach (Manifest.DictionaryEntry de in site.Properties)
+                foreach (DictionaryEntry de in site.Properties)
                 {
                     if (de.Name == "__InheritsCustomMasterUrl" && de.Value == "False")
                     {
@@ -1083,7 +1083,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             Boolean ret = true;
             if (site.Properties != null)
             {
-                foreach (Manifest.DictionaryEntry de in site.Properties)
+                foreach (DictionaryEntry de in site.Properties)
                 {
                     if (de.Name == "__InheritsMasterUrl" && de.Value == "False")
                     {

@@ -25,7 +25,7 @@ namespace Valnenix.Controls
         /// <summary>Raised with the overall percentage whenever a stage reports progress.</summary>
         public event System.EventHandler<ProgressUpdatedEventArgs> ProgressUpdated;
 
-        /// <summary>Raised by Set: the operation has been started (released) by its owner.</summary>
+        /// <summary>For listeners waiting for the end of the operation.</summary>
         public event NoArgsEventHandler Completed;
 
         /// <summary>Adds a progress stage of total steps, done of them already; returns its id for ReportProgress.</summary>
@@ -46,11 +46,10 @@ namespace Valnenix.Controls
             ProgressUpdated?.Invoke(this, new ProgressUpdatedEventArgs(status == null ? null : status.ToString(), total == 0 ? 0 : sum * 100 / total));
         }
 
-        /// <summary>Releases a held operation and signals completion of the hand-over to listeners.</summary>
+        /// <summary>Releases a held operation: its worker goes on past CheckHold.</summary>
         public void Set()
         {
             released.Set();
-            Completed?.Invoke();
         }
     }
 

@@ -34,6 +34,6 @@ namespace Valnenix.Data
     /// <summary>A data reader that can hand out a column's content as a stream.</summary>
     public interface IColumnStreamProvider
     {
-        Stream GetColumnStream(int columnIndex);
+        Valnenix.Shredded.ShreddedStorage.ColumnStream GetColumnStream(int columnIndex);
     }
 }

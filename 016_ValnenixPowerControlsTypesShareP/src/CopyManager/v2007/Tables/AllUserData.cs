@@ -89,5 +89,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007.Tables
         {
             return Compute_tp_UIVersionString(DbConvert.To<Int32>(allUserData[TP_UI_VERSION]));
         }
+
+        /// <summary>Column names of AllUserData rows.</summary>
+        public static class Column
+        {
+            public const string tp_HasAttachment = TP_HAS_ATTACHMENT;
+            public const string tp_UIVersion = TP_UI_VERSION;
+        }
     }
 }

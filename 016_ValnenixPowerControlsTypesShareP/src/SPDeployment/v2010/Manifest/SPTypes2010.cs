@@ -1,3 +1,4 @@
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest {
     [System.Serializable()]
     [System.Xml.Serialization.XmlInclude(typeof(SPDocumentLibrary))]

@@ -1,3 +1,4 @@
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 #pragma warning disable 1591
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest {

@@ -1,3 +1,4 @@
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

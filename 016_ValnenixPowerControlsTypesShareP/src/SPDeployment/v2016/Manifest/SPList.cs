@@ -1,3 +1,6 @@
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
+using SPViewCollection1 = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.SPViewCollection1;
+using ValidationDefinition = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010.Manifest.ValidationDefinition;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

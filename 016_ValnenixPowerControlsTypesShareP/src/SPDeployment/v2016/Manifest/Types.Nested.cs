@@ -1,3 +1,4 @@
+using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
 using System;
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest

@@ -4,5 +4,8 @@ namespace Valnenix.PowerControls.Types
     public interface IPowerControlsDataStoreProperties
     {
         DataStoreType DataStoreType { get; }
+        object GetValue(string keyName);
+        System.Type GetValueType(string keyName);
+        System.Collections.ObjectModel.ReadOnlyCollection<string> GetKeys();
     }
 }

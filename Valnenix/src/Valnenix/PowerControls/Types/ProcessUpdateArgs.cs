@@ -16,6 +16,7 @@ namespace Valnenix.PowerControls.Types
         }
 
         public PowerControlsObjectType ObjectType { get; private set; }
+        public PowerControlsObjectType PowerControlsObjectType { get { return ObjectType; } }
         public AsyncOperationInfo AsyncOperationInfo { get; private set; }
         public CopyRowCounts RowCounts { get; private set; }
     }
