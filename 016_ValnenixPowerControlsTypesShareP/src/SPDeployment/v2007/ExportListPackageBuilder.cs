@@ -21,12 +21,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 			int listDirection, string listDescription, int listReadSecurity, int listWriteSecurity,	
 			int listVersion, string welcomePageUrl, 
 			string metaInfo, int? maxMajorVersions, int? maxMajorWithMinorVersions,
-			IManifestObjectCache cache
+			IManifestObjectCache cache, Manifest.SPList listObject = null
 		)
 			: base(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl,
 					imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId, welcomePageUrl, metaInfo, cache) 
 		{
 			const string methodName = "v2007.ExportListPackageBuilder.CTOR";
+			list = listObject ?? list; // a document library passes its own SPDocumentLibrary
 			Logger.MethodStart(methodName);
 			try {
 				list.Id = listId.ToString();
@@ -156,7 +157,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 				Manifest.SPGenericObject pc;
 				pc = new Manifest.SPGenericObject();
 				pc.Id = list.Id;
-				pc.ObjectType = SPObjectType.SPList;
+				pc.ObjectType = list is Manifest.SPDocumentLibrary ? SPObjectType.SPDocumentLibrary : SPObjectType.SPList;
 				pc.ObjectTypeSpecified = true;
 				pc.ParentId = list.ParentWebId;
 				pc.ParentWebId = list.ParentWebId;

@@ -50,12 +50,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
             string metaInfo,
             int? maxMajorVersions,
             int? maxMajorWithMinorVersions,
-            IManifestObjectCache cache) :
+            IManifestObjectCache cache, SPList listObject = null) :
             base(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl,
             leafName, baseTemplate, siteUrl, imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId,
                 welcomePageUrl, metaInfo, cache)
         {
             string CTOR = "v2010.ExportListPackageBuilder.CTOR";
+            list = listObject ?? list; // a document library passes its own SPDocumentLibrary
             Logger.MethodStart(CTOR);
 
             try
@@ -241,7 +242,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                 // Get the generic object
                 SPGenericObject genericList = new SPGenericObject();
                 genericList.Id = list.Id;
-                genericList.ObjectType = SPObjectType.SPList;
+                genericList.ObjectType = list is Manifest.SPDocumentLibrary ? SPObjectType.SPDocumentLibrary : SPObjectType.SPList;
                 genericList.ObjectTypeSpecified = true;
                 genericList.ParentId = list.ParentWebId;
                 genericList.ParentWebId = list.ParentWebId;

@@ -7,10 +7,25 @@ using SPGenericObject = Valnenix.PowerControls.Types.SharePoint.SPDeployment.v20
 
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 {
-    /// <summary>Keeps the v2016 manifest objects in a FixedDiskCache and hands out flyweights (as v2013.ManifestObjectCache).</summary>
-    internal class ManifestObjectCache : IManifestObjectCache, IDisposable
+    /// <summary>What the cache reads of a manifest object: the v2016 and v2019 SPGenericObject.</summary>
+    internal interface IManifestObject
     {
-        private FixedDiskCache<SPGenericObject> objectCache;
+        object Item { get; }
+        string Id { get; }
+        SPObjectType ObjectType { get; }
+        string ParentWebId { get; }
+        string Url { get; }
+    }
+
+    /// <summary>The v2016 cache.</summary>
+    internal class ManifestObjectCache : ManifestObjectCache<SPGenericObject>
+    {
+    }
+
+    /// <summary>Keeps the manifest objects of one target version (v2016, v2019) in a FixedDiskCache and hands out flyweights (as v2013.ManifestObjectCache).</summary>
+    internal class ManifestObjectCache<T> : IManifestObjectCache, IDisposable where T : class, IManifestObject
+    {
+        private FixedDiskCache<T> objectCache;
         private StringPool stringPool = new StringPool();
         private bool disposed;
 
@@ -41,10 +56,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
         public void InitializeCache(bool deleteFileOnClose, string filePath)
         {
-            objectCache = new FixedDiskCache<SPGenericObject>(deleteFileOnClose, filePath);
+            objectCache = new FixedDiskCache<T>(deleteFileOnClose, filePath);
         }
 
-        internal SPGenericObjectFlyweight AddItem(SPGenericObject item)
+        internal SPGenericObjectFlyweight AddItem<TItem>(TItem item) where TItem : T
         {
             var reference = objectCache.AddItem(item);
             string id = stringPool.Add(item.Id), webId = stringPool.Add(item.ParentWebId), url = stringPool.Add(item.Url);
@@ -61,15 +76,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
             }
         }
 
-        internal SPGenericObject GetItem(SPGenericObjectFlyweight flyweight)
+        internal T GetItem(SPGenericObjectFlyweight flyweight)
         {
             return objectCache.GetItem(flyweight.Offset, flyweight.OriginalType);
         }
 
-        internal SPGenericObject[] GetRange(List<SPGenericObjectFlyweight> flyweights, int index, int count)
+        internal T[] GetRange(List<SPGenericObjectFlyweight> flyweights, int index, int count)
         {
             int size = flyweights.Count >= index + count ? count : Math.Max(0, flyweights.Count - index);
-            var result = new SPGenericObject[size];
+            var result = new T[size];
             for (int i = 0; i < size; i++)
             {
                 result[i] = GetItem(flyweights[index + i]);

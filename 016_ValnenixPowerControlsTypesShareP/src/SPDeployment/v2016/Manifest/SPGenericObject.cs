@@ -6,7 +6,7 @@ using Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013.Manifest;
 namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016.Manifest
 {
     [Serializable, XmlType(Namespace = "urn:deployment-manifest-schema")]
-    public class SPGenericObject
+    public class SPGenericObject : v2016.IManifestObject
     {
         [XmlElement("Site", typeof(SPSite))]
         [XmlElement("Web", typeof(SPWeb))]
