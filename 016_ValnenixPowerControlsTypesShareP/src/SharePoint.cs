@@ -20,7 +20,6 @@ using System.Windows.Forms;
 
 namespace Valnenix.PowerControls.Types.SharePoint
 {
-#if WS_FAMILY // the web-service site: brought in with the SharePointWS* family
     public class SharePointWSSite : IPowerControlsObject
     {
         private ISharePointWSDataProvider sharePointWSDataStoreDataProvider;
@@ -567,7 +566,6 @@ namespace Valnenix.PowerControls.Types.SharePoint
             set { ((Controls.ISupportAsyncOperationInfo)sharePointWSDataStoreDataProvider).AsyncOperationInfo = value; }
         }
     }
-#endif
 
     public static class StringExtensions
     {
