@@ -11,10 +11,8 @@ namespace Valnenix.PowerControls.Types.SharePoint
 		{
 			switch (version)
 			{
-#if COPY_MANAGER // the copy provider comes into the build with the copy managers
 				case Enumerations.ProcessTypeAndVersion.CopySharePoint2007:
 					return new SharePointCopyManagerProvider();
-#endif
 
 				case Enumerations.ProcessTypeAndVersion.ExportSharePoint2007:
 					return new ExportManager.SharePointExportManagerProvider();
