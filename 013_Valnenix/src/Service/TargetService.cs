@@ -420,8 +420,6 @@ namespace Service
 
             try
             {
-                Version currentSharePointVersion = GetSharePointVersion();
-
                 return GetListFeatureFieldsByLanguageAndVersion(token, lcid, webTemplate, featureId, type, DefaultCompatibilityLevel());
             }
             catch (Exception e)
@@ -567,8 +565,6 @@ namespace Service
 
             try
             {
-                Version currentSharePointVersion = GetSharePointVersion();
-
                 return GetListBaseTypeFieldsByLanguageAndVersion(token, lcid, type, DefaultCompatibilityLevel());
             }
             catch (Exception e)
