@@ -25,7 +25,7 @@ namespace Valnenix.Config.ConfigLoader.Types {
 
         private string ExpandTokenizedStringInternal(string tokenizedString) {
             foreach (var token in _tokens) {
-                if (tokenizedString.Contains(token.Key)) {
+                if (tokenizedString.Contains(string.Format("{{{0}}}", token.Key))) {
                     // don't want to support nested tokens,
                     // since it's easier to make them work
                     // for top -> bottom then left -> right
