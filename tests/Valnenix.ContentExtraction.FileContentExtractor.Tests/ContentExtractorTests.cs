@@ -19,6 +19,7 @@ public class ContentExtractorTests : ISearchTempPathProvider
         {
             Assert.Equal("Grüße\r\nzwei", Extract(extractor, Encoding.UTF8, "Grüße\r\nzwei"));
             Assert.Equal("second", Extract(extractor, Encoding.Unicode, "second"));
+            Assert.Equal("", extractor.Extract(new MemoryStream(), "empty.txt").ReadToEnd());
         }
     }
 

@@ -27,6 +27,8 @@ namespace DtSearch.Wrapper
         public unsafe void WriteText(sbyte* text, uint size, int count)
         {
             var bytes = new byte[size * count];
+            if (bytes.Length == 0)
+                return;
             Marshal.Copy((IntPtr)text, bytes, 0, bytes.Length);
             spool.Write(bytes, 0, bytes.Length);
         }
