@@ -119,6 +119,19 @@ public class SqlTypesTests
         Assert.Equal(cancel, summary.Canceled);
     }
 
+    [Fact]
+    public void TableCopyFactoryTakesConnectionsRegisteredByKey()
+    {
+        var program = new PcContainer();
+        program.RegisterInstance<IPcContainer>("source", Open(MakeDb(), "source"));
+        var target = new PcContainer();
+        new DependencyRegistrator().RegisterSqlServerDependecies(target, "Data Source=localhost;Integrated Security=true", "target");
+        program.RegisterInstance<IPcContainer>("target", target);
+
+        Assert.IsType<DatabaseTableCopyToDatabaseTableCollectionManager>(DatabaseTableCopyToDatabaseTableCollectionManagerFactory
+            .CreateDatabaseTableCopyToDatabaseTableCollectionManager(new TableName("dbo", "Customers"), new SQLCopyDataOptions(), program, "source", "target"));
+    }
+
     [Theory]
     [InlineData(true, MsDbFileInfo.InfoResult.Success)]
     [InlineData(false, MsDbFileInfo.InfoResult.FileNotFound)]

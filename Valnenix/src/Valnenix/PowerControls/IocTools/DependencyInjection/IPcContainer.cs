@@ -9,6 +9,7 @@ namespace Valnenix.PowerControls.IocTools.DependencyInjection
         void RegisterType<TFrom, TTo>() where TTo : TFrom;
         void RegisterType<TFrom, TTo>(LifetimeManager lifetimeManager) where TTo : TFrom;
         void RegisterInstance<T>(T instance);
+        void RegisterInstance<T>(string name, T instance);
         T Resolve<T>();
         T Resolve<T>(string name);
     }

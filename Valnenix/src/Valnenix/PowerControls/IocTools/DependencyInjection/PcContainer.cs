@@ -15,6 +15,8 @@ namespace Valnenix.PowerControls.IocTools.DependencyInjection
 
         public void RegisterInstance<T>(T instance) { container.RegisterInstance<T>(instance); }
 
+        public void RegisterInstance<T>(string name, T instance) { container.RegisterInstance<T>(name, instance); }
+
         public T Resolve<T>() { return container.Resolve<T>(); }
 
         public T Resolve<T>(string name) { return container.Resolve<T>(name); }
