@@ -7,9 +7,18 @@ using Xunit;
 namespace Valnenix.PowerControls.ExtractWizard.RegistryLibrary.Tests
 {
     /// <summary>Runs the registry helper program as its caller does and reads the registry it changed.</summary>
-    public class CommandLineTests
+    public class CommandLineTests : IDisposable
     {
-        readonly string key = @"Software\ValnenixTests\" + Guid.NewGuid().ToString("N");
+        const string Parent = @"Software\ValnenixTests";
+        readonly string key = Parent + @"\" + Guid.NewGuid().ToString("N");
+
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(key, false);
+            using (var k = Registry.CurrentUser.OpenSubKey(Parent))
+                if (k != null && k.SubKeyCount == 0 && k.ValueCount == 0)
+                    Registry.CurrentUser.DeleteSubKey(Parent, false);
+        }
 
         static int Run(params string[] args)
         {
