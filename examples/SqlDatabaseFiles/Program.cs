@@ -3,6 +3,7 @@
 using System;
 using System.Data.Common;
 using System.Linq;
+using System.Text;
 using Valnenix.Controls;
 using Valnenix.Data.Sql;
 using Valnenix.PowerControls.IocTools.DependencyInjection;
@@ -39,7 +40,7 @@ static class Program
         var first = tables[0];
         var export = new DatabaseTableExportProcess(first.TableName, Console.OpenStandardOutput(),
             new SQLCopyDataOptions { Counts = new PowerControlsObjectCounts { NumberOfSqlTables = 1, NumberOfSqlRows = first.GetChildCount(PowerControlsObjectTypes.PowerControlsListItemBasic) } },
-            container.Resolve<IDbTableColumnProvider>(), container.Resolve<IDbPerformActionOnTableProvider>(), new CsvOptions()) { AsyncOperationInfo = new AsyncOperationInfo() };
+            container.Resolve<IDbTableColumnProvider>(), container.Resolve<IDbPerformActionOnTableProvider>(), new CsvOptions { Encoding = new UTF8Encoding(false) }) { AsyncOperationInfo = new AsyncOperationInfo() };
         Exception error = null;
         export.CompletedEvent += (s, e) => error = e.Error;
         Console.WriteLine("CSV of {0}:", first.DisplayName);
