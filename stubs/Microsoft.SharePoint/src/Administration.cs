@@ -12,7 +12,8 @@ namespace Microsoft.SharePoint.Administration
         private static readonly SPFarm local = new SPFarm();
         public static SPFarm Local { get { return local; } }
 
-        private SPFarm() { Services.Add(new SPWebService()); FarmDescription.Load(this); }
+        /// <summary>The farm comes up: its content is loaded and its web front end answers (see FarmWebServices).</summary>
+        private SPFarm() { Services.Add(new SPWebService()); FarmDescription.Load(this); SoapServer.FarmWebServices.Start(); }
 
         /// <summary>The farm's build: the farm description's, else the version of this assembly.</summary>
         public Version BuildVersion { get; internal set; } = typeof(SPFarm).Assembly.GetName().Version;

@@ -11,6 +11,13 @@
 //             Title="" Template="1" Language="1033">       (the root web's attributes; <Web Name=""> nests sub-webs alike)
 //         <Feature Id="guid" />  <Property Key="" Value="" />  <List Title=""><Item Field="value" /></List>
 //         <Recycled Id="guid" Stage="1|2" Type="ListItem" DirName="" LeafName="" />
+//         <User Id="1" Login="" Name="" Email="" Sid="" DomainGroup="false" />  <Group Id="" Name="" Description="" Owner="user id" />  (site collection)
+//   A list: <List Title="" Template="100|101|..." Url="below the web" Hidden="false">, default Url "Lists/<Title>" (101: "<Title>"), holding
+//     <Field Name="internal name" Type="Text|DateTime|Boolean|Number" DisplayName="" />  (besides the fields every list has)
+//     <View Name="" Default="true" Fields="name,name" />
+//     <Item Field="value"><Attachment Name="">content</Attachment></Item>  <Document Name="" Field="value">content</Document>
+//     <Folder Name="" Field="value"> (items, documents and folders) </Folder>
+//   Content is text (UTF-8). IDs (items from 1, GUIDs of sites, webs, lists and views) are given at load.
 using System;
 using System.Configuration;
 using System.IO;
@@ -75,6 +82,12 @@ namespace Microsoft.SharePoint
                         int.Parse(A(e, "CompatibilityLevel", level.ToString())))
                         { ReadOnly = A(e, "ReadOnly", "false") == "true", ReadLocked = A(e, "ReadLocked", "false") == "true", WriteLocked = A(e, "WriteLocked", "false") == "true" };
                     foreach (XmlElement f in e.SelectNodes("Feature")) site.Features.Add(Definition(farm, f));
+                    foreach (XmlElement u in e.SelectNodes("User"))
+                        site.RootWeb.SiteUsers.Add(new SPUser { ID = int.Parse(u.GetAttribute("Id")), LoginName = u.GetAttribute("Login"), Name = A(u, "Name", ""),
+                            Email = A(u, "Email", ""), Sid = A(u, "Sid", ""), IsDomainGroup = A(u, "DomainGroup", "false") == "true" });
+                    foreach (XmlElement g in e.SelectNodes("Group"))
+                        site.RootWeb.SiteGroups.Add(new SPGroup { ID = int.Parse(g.GetAttribute("Id")), Name = g.GetAttribute("Name"), Description = A(g, "Description", ""),
+                            OwnerID = int.Parse(A(g, "Owner", "0")) });
                     foreach (XmlElement r in e.SelectNodes("Recycled"))
                         site.RecycleBin.Add(new SPRecycleBinItem { ID = new Guid(r.GetAttribute("Id")), DirName = r.GetAttribute("DirName"), LeafName = r.GetAttribute("LeafName"),
                             ItemState = A(r, "Stage", "1") == "2" ? SPRecycleBinItemState.SecondStageRecycleBin : SPRecycleBinItemState.FirstStageRecycleBin,
@@ -93,12 +106,45 @@ namespace Microsoft.SharePoint
             foreach (XmlElement p in e.SelectNodes("Property")) web.Properties[p.GetAttribute("Key")] = p.GetAttribute("Value");
             foreach (XmlElement l in e.SelectNodes("List"))
             {
-                var list = new SPList(l.GetAttribute("Title"));
-                foreach (XmlElement i in l.SelectNodes("Item")) list.Items.Add(i.Attributes.Cast<XmlAttribute>().ToDictionary(x => x.Name, x => x.Value));
+                string title = l.GetAttribute("Title");
+                var list = new SPList(title) { BaseTemplate = int.Parse(A(l, "Template", "100")), Hidden = A(l, "Hidden", "false") == "true" };
+                list.Url = A(l, "Url", list.BaseTemplate == 101 ? title : "Lists/" + title);
+                string[] columns = { "nvarchar", "datetime", "bit", "float" };
+                foreach (XmlElement f in l.SelectNodes("Field"))
+                {
+                    string type = A(f, "Type", "Text"), column = columns[Math.Max(0, Array.IndexOf(new[] { "Text", "DateTime", "Boolean", "Number" }, type))];
+                    list.Fields.Add(new SPField(f.GetAttribute("Name"), type, A(f, "DisplayName", f.GetAttribute("Name")), column + (list.Fields.Count(x => x.ColName.StartsWith(column)) + 1)));
+                }
+                foreach (XmlElement v in l.SelectNodes("View"))
+                    list.Views.Add(new SPView(v.GetAttribute("Name"), A(v, "Default", "false") == "true", A(v, "Fields", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)));
+                AddItems(list, l, list.Url);
                 web.Lists.Add(list);
             }
             foreach (XmlElement w in e.SelectNodes("Web")) web.Webs.Add(Web(w, farm, web));
             return web;
+        }
+
+        /// <summary>Adds the items, documents and folders of a list or folder element (folder URL <paramref name="dir"/>) as rows, with the fields SharePoint keeps for each.</summary>
+        private static void AddItems(SPList list, XmlElement parent, string dir)
+        {
+            foreach (XmlElement i in parent.ChildNodes.OfType<XmlElement>().Where(x => x.Name == "Item" || x.Name == "Document" || x.Name == "Folder"))
+            {
+                string id = (list.Items.Count + 1).ToString(), leaf = i.Name == "Item" ? id + "_.000" : i.GetAttribute("Name");
+                var row = i.Attributes.Cast<XmlAttribute>().Where(x => x.Name != "Name").ToDictionary(x => x.Name, x => x.Value);
+                var attachments = i.SelectNodes("Attachment").Cast<XmlElement>().ToList();
+                row["ID"] = id; row["FileLeafRef"] = leaf; row["FileDirRef"] = dir; row["FSObjType"] = i.Name == "Folder" ? "1" : "0";
+                row["UniqueId"] = Guid.NewGuid().ToString("B").ToUpperInvariant(); row["Attachments"] = attachments.Count > 0 ? "1" : "0";
+                row["ContentType"] = i.Name == "Item" ? "Item" : i.Name;
+                if (i.Name == "Document")
+                {
+                    row["File_x0020_Type"] = Path.GetExtension(leaf).TrimStart('.');
+                    list.Files[dir + "/" + leaf] = System.Text.Encoding.UTF8.GetBytes(i.InnerText);
+                }
+                foreach (XmlElement a in attachments)
+                    list.Files[list.Url + "/Attachments/" + id + "/" + a.GetAttribute("Name")] = System.Text.Encoding.UTF8.GetBytes(a.InnerText);
+                list.Items.Add(row);
+                if (i.Name == "Folder") AddItems(list, i, dir + "/" + leaf);
+            }
         }
 
         private static SPFeatureDefinition Definition(SPFarm farm, XmlElement e)

@@ -28,7 +28,7 @@ namespace Microsoft.SharePoint
             data = Find(requested);
             if (data == null)
                 throw new System.IO.FileNotFoundException("The site " + url + " could not be found in the Web application.");
-            Url = data.Url; RootWeb = data.RootWeb; CompatibilityLevel = data.CompatibilityLevel; WebApplication = data.WebApplication;
+            ID = data.ID; Url = data.Url; RootWeb = data.RootWeb; CompatibilityLevel = data.CompatibilityLevel; WebApplication = data.WebApplication;
             ContentDatabase = data.ContentDatabase; Features = data.Features; RecycleBin = data.RecycleBin;
             ReadOnly = data.ReadOnly; ReadLocked = data.ReadLocked; WriteLocked = data.WriteLocked; AccessDenied = data.AccessDenied;
         }
@@ -40,7 +40,7 @@ namespace Microsoft.SharePoint
             RootWeb = rootWeb; rootWeb.Site = this;
         }
         internal string Path { get { return new Uri(Url).AbsolutePath.Trim('/'); } }
-        private static SPSite Find(Uri u)
+        internal static SPSite Find(Uri u)
         {
             var app = SPWebApplication.Lookup(u);
             string path = app == null ? null : app.SitePath(u);
@@ -49,6 +49,7 @@ namespace Microsoft.SharePoint
 
         public static bool Exists(Uri url) { return Find(url) != null; }
 
+        public Guid ID { get; private set; } = Guid.NewGuid();
         public string Url { get; private set; }
         public SPWeb RootWeb { get; private set; }
         public int CompatibilityLevel { get; private set; }
@@ -100,13 +101,22 @@ namespace Microsoft.SharePoint
     public class SPWeb : IDisposable
     {
         public SPWeb(string title, int webTemplateId, uint language) { Title = title; WebTemplateId = webTemplateId; Language = language; }
+        public Guid ID { get; } = Guid.NewGuid();
         public string Title { get; set; }
         /// <summary>The web's URL segment below its parent ("" for a root web).</summary>
         public string Name { get; set; } = "";
         public int WebTemplateId { get; private set; }
         public uint Language { get; private set; }
-        public SPSite Site { get; internal set; }
+        public SPSite Site { get { return ParentWeb == null ? site : ParentWeb.Site; } internal set { site = value; } }
+        private SPSite site;
         public SPWeb ParentWeb { get; set; }
+        /// <summary>"/sites/a/sub" ("/" for the root web of the root site collection).</summary>
+        public string ServerRelativeUrl { get { return ParentWeb == null ? "/" + Site.Path : ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + Name; } }
+        /// <summary>The site collection's users and groups (kept by the root web).</summary>
+        public List<SPUser> SiteUsers { get { return ParentWeb == null ? users : ParentWeb.SiteUsers; } }
+        public List<SPGroup> SiteGroups { get { return ParentWeb == null ? groups : ParentWeb.SiteGroups; } }
+        private readonly List<SPUser> users = new List<SPUser>();
+        private readonly List<SPGroup> groups = new List<SPGroup>();
         public List<SPWeb> Webs { get; } = new List<SPWeb>();
         public SPPropertyBag Properties { get; } = new SPPropertyBag();
         public SPListCollection Lists { get; } = new SPListCollection();
@@ -124,11 +134,68 @@ namespace Microsoft.SharePoint
         }
     }
 
+    public class SPUser
+    {
+        public int ID { get; set; }
+        public string LoginName { get; set; }
+        public string Name { get; set; }
+        public string Email { get; set; }
+        public string Sid { get; set; }
+        public bool IsDomainGroup { get; set; }
+    }
+
+    public class SPGroup
+    {
+        public int ID { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public int OwnerID { get; set; }
+        public bool OwnerIsUser { get; set; } = true;
+    }
+
+    /// <summary>A list field: internal name, type, display name and the content-database column that holds it.</summary>
+    public class SPField
+    {
+        public SPField(string internalName, string type, string title, string colName) { InternalName = internalName; TypeAsString = type; Title = title; ColName = colName; }
+        public string InternalName { get; private set; }
+        public string TypeAsString { get; private set; }
+        public string Title { get; private set; }
+        public string ColName { get; private set; }
+    }
+
+    public class SPView
+    {
+        public SPView(string title, bool defaultView, IEnumerable<string> viewFields) { Title = title; DefaultView = defaultView; ViewFields = viewFields.ToList(); }
+        public Guid ID { get; } = Guid.NewGuid();
+        public string Title { get; private set; }
+        public bool DefaultView { get; private set; }
+        public List<string> ViewFields { get; private set; }
+    }
+
     public class SPList
     {
-        public SPList(string title) { Title = title; }
+        public SPList(string title)
+        {
+            Title = title;
+            foreach (var f in new[] { "ID Counter ID tp_ID", "Title Text Title nvarchar1", "ContentType Text Content_Type tp_ContentType", "FileLeafRef File Name tp_LeafName",
+                "FileDirRef Lookup Path tp_DirName", "Created DateTime Created tp_Created", "Modified DateTime Modified tp_Modified",
+                "Attachments Attachments Attachments tp_HasAttachment", "File_x0020_Type Text File_Type nvarchar2" }.Select(f => f.Split(' ')))
+                Fields.Add(new SPField(f[0], f[1], f[2].Replace('_', ' '), f[3]));
+        }
+        public Guid ID { get; } = Guid.NewGuid();
         public string Title { get; set; }
+        /// <summary>The list template (100 generic list, 101 document library, ...).</summary>
+        public int BaseTemplate { get; set; } = 100;
+        public int BaseType { get { return BaseTemplate == 101 ? 1 : 0; } }
+        public bool Hidden { get; set; }
+        /// <summary>The root folder's URL below the web ("Shared Documents", "Lists/Tasks").</summary>
+        public string Url { get; set; }
+        public List<SPField> Fields { get; } = new List<SPField>();
+        public List<SPView> Views { get; } = new List<SPView>();
+        /// <summary>Items, folders and documents; FileDirRef is the folder's URL below the web.</summary>
         public SPListItemCollection Items { get; } = new SPListItemCollection();
+        /// <summary>The content of documents and attachments ("Lists/Tasks/Attachments/1/a.txt"), by URL below the web.</summary>
+        public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
     }
 
     /// <summary>Items as field-name/value rows; Xml gives them as the rowset the list web service returns.</summary>

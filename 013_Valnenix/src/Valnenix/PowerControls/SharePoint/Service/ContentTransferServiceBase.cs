@@ -52,8 +52,9 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                     this.downloadServiceHost.Close();
                 }
 
-                // the services read the SharePoint version from the loaded assemblies: load the object model first
-                Logger.Write(string.Format("{0} - SharePoint object model {1}", methodname, typeof(Microsoft.SharePoint.SPSite).Assembly.GetName().Version), TraceLevel.Info);
+                // the services read the SharePoint version from the loaded assemblies: load the object model and connect to the farm first
+                Logger.Write(string.Format("{0} - SharePoint object model {1}, farm {2}", methodname, typeof(Microsoft.SharePoint.SPSite).Assembly.GetName().Version,
+                    Microsoft.SharePoint.Administration.SPFarm.Local.BuildVersion), TraceLevel.Info);
 
                 this.contentTransferServiceHost = new ServiceHost(typeof(ContentTransferService));
                 this.contentTransferServiceHost.Open();
