@@ -53,7 +53,7 @@ namespace Service.Types
         /// True if the deletion is successful.
         /// </summary>
         [MessageBodyMember]
-        private bool Success;
+        public bool Success;
 
         /// <summary>
         /// Initializes a new instance fo the CleanupResponse object.

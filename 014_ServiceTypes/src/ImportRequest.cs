@@ -118,7 +118,7 @@ namespace Service.Types
         /// The import result.
         /// </summary>
         [MessageBodyMember]
-        private ImportResult ImportResult;
+        public ImportResult ImportResult;
 
         /// <summary>
         /// Initializes a new instance fo the ImportResponse object.
