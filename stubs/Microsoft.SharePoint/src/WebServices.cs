@@ -49,7 +49,11 @@ namespace Microsoft.SharePoint.SoapServer
                     HttpListenerContext context;
                     try { context = listener.GetContext(); } catch (Exception) { return; }
                     try { Answer(context); }
-                    catch (Exception ex) { Console.Error.WriteLine("Farm web services: " + ex); }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine("Farm web services: " + ex);
+                        context.Response.StatusCode = 500;
+                    }
                     finally { context.Response.Close(); }
                 }
             }) { IsBackground = true, Name = "Farm web services" }.Start();

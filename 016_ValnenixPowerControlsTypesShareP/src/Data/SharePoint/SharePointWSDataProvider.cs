@@ -69,7 +69,7 @@ namespace Valnenix.Data.SharePoint
                     if (value != null)
                         body.AppendFormat("<{0}>{1}</{0}>", parameters[i], value is XmlNode ? ((XmlNode)value).OuterXml : SecurityElement.Escape(value.ToString()));
                 }
-                var request = (HttpWebRequest)WebRequest.Create(url + "/_vti_bin/" + service + ".asmx");
+                var request = (HttpWebRequest)WebRequest.Create(url.AbsoluteUri.TrimEnd('/') + "/_vti_bin/" + service + ".asmx");
                 request.Method = "POST";
                 request.ContentType = "text/xml; charset=utf-8";
                 request.Headers.Add("SOAPAction", ns + operation);
@@ -143,7 +143,7 @@ namespace Valnenix.Data.SharePoint
             XmlNode webs = Result("Webs", "GetAllSubWebCollection");
             foreach (XmlNode web in webs.ChildNodes.OfType<XmlElement>().ToList())
             {
-                if (!web.Attributes["Url"].Value.StartsWith(this.webUrl + "/", StringComparison.OrdinalIgnoreCase))
+                if (!web.Attributes["Url"].Value.StartsWith(this.webUrl.AbsoluteUri.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
                     webs.RemoveChild(web);
             }
             return webs;
