@@ -69,10 +69,10 @@ namespace Microsoft.SharePoint.SoapServer
                 Send(context, 404, "text/plain", Encoding.UTF8.GetBytes("404 NOT FOUND"));
             else if (vti >= 0)
                 Answer(context, zone, web);
-            else if (path.EndsWith("/_layouts/StoragePoint/proxy.ashx", StringComparison.OrdinalIgnoreCase) && context.Request.QueryString["op"] == "getstream")
+            else if (layouts >= 0)
             {
-                string file = Path.Combine(ConfigurationManager.AppSettings["StoragePointBlobFolder"] ?? "",
-                    BitConverter.ToString(Convert.FromBase64String(context.Request.QueryString["ref"] ?? "")).Replace("-", ""));
+                string file = !path.EndsWith("/_layouts/StoragePoint/proxy.ashx", StringComparison.OrdinalIgnoreCase) || context.Request.QueryString["op"] != "getstream" ? ""
+                    : Path.Combine(ConfigurationManager.AppSettings["StoragePointBlobFolder"] ?? "", BitConverter.ToString(Convert.FromBase64String(context.Request.QueryString["ref"] ?? "")).Replace("-", ""));
                 Send(context, File.Exists(file) ? 200 : 404, "application/octet-stream", File.Exists(file) ? File.ReadAllBytes(file) : new byte[0]);
             }
             else if (rest.Length == 0)

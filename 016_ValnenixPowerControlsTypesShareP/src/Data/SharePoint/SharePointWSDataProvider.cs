@@ -45,6 +45,7 @@ namespace Valnenix.Data.SharePoint
 
         public AsyncOperationInfo AsyncOperationInfo { get; set; }
 
+        /// <summary>Nothing to release: each call has a request or channel of its own.</summary>
         public void Dispose()
         {
         }
