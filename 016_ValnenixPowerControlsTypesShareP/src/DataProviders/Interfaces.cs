@@ -92,7 +92,7 @@ namespace Valnenix.Data.SharePoint
         DataTable GetItemsWithOrdinalRows(string columns, Guid siteId, Guid parentId, Guid listId); // key: GetItemsByParentIdWithOrdinalRows
         IDataReader GetItemById(string columns, Guid listId, int id); // key: GetItemsById
         IDataReader GetAllDocsForItems(Guid siteId, string dirName);
-        IDataReader GetAllDocsForItems(Guid siteId, Guid parentId); // key: GetAllDocsForItemsById
+        IDataReader GetAllDocsForItems(Guid siteId, Guid parentId); // key: GetFolderById
         IDataReader GetItemsByFolderPath(string dirName, string leafName);
         bool TryGetUserInformation(Guid siteId, int userId, out SharePointUserInformation userInformation); // key: ISharePointItemDataProvider_GetUserInfo
         IDataReader GetPlatformVersion(Guid siteId); // key: ISharePointSiteDataProvider_GetPlatformVersion
@@ -135,8 +135,8 @@ namespace Valnenix.Data.SharePoint
     {
         // read by the object model (items, folders, sites) as well as by the copy managers
         DataTable GetAllUserDataJunctions(Guid siteId, bool isCurrentVersion, int uiVersion, string dirName, string leafName, Guid fieldId);
-        DataTable GetAllUserDataJunctions(Guid siteId, bool isCurrentVersion, int uiVersion, Guid docId, Guid parentId, Guid fieldId); // key: GetAllUserDataJunctionsById
-        DataTable GetAllDocsForItemAttachment(Guid siteId, string dirName);
+        DataTable GetAllUserDataJunctions(Guid siteId, bool isCurrentVersion, int uiVersion, Guid docId, Guid parentId, Guid fieldId); // key: GetAllUserDataJunctionsByDocId
+        DataTable GetAllDocsForItemAttachment(Guid siteId, string dirName); // key: GetAllDocsForList
         DataTable GetAllDocsForItem(Guid siteId, Guid parentId, Guid docId); // key: GetAllDocsForItemById
         DataTable GetAllUserDataForFolder(string columns, Guid siteId, Guid listId, int id);
         DataTable GetAllUserDataForFolder2(string columns, Guid siteId, Guid listId, int id);
@@ -146,7 +146,7 @@ namespace Valnenix.Data.SharePoint
         DataTable GetSitesForSite(Guid siteId);
         DataTable GetDocCommentsForItem(Guid siteId, Guid docId);
         DataTable GetContentTypesForSite(Guid siteId, int contentTypeClass, string fullDirName);
-        DataTable GetContentTypeDefinitionsForSite(Guid siteId, int contentTypeClass);
+        DataTable GetContentTypeDefinitionsForSite(Guid siteId, int contentTypeClass); // key: GetAllContentTypeDefinitions
         DataTable GetAllListsForList(Guid siteId, Guid webId, Guid listId);
         DataTable GetAllDocsForItem(Guid siteId, string dirName, string leafName);
         DataTable GetAllDocsById(Guid siteId, Guid docId);
@@ -155,8 +155,8 @@ namespace Valnenix.Data.SharePoint
         DataTable GetAllUserDataForItem(string columns, Guid siteId, Guid listId, int itemId);
         DataTable GetAllUserDataForList(string columns, Guid siteId, Guid listId);
         DataTable GetAllUserInfo(Guid siteId);
-        void GetAllUserInformation(Guid siteId, out System.Collections.Generic.ICollection<SharePointUserInformation> users);
-        void GetAllGroupInformation(Guid siteId, out System.Collections.Generic.ICollection<SharePointGroupInformation> groups);
+        void GetAllUserInformation(Guid siteId, out System.Collections.Generic.ICollection<SharePointUserInformation> users); // key: GetAllUserInfo
+        void GetAllGroupInformation(Guid siteId, out System.Collections.Generic.ICollection<SharePointGroupInformation> groups); // key: GetGroupsForSite
         bool TryGetUserInformationByLogin(Guid siteId, string login, out SharePointUserInformation user);
         DataTable GetContentTypeInformation(Guid siteId, int contentTypeClass, byte[] contentTypeId);
         DataTable GetContentTypesUsageForList(Guid siteId, Guid webId, Guid listId);
@@ -169,7 +169,7 @@ namespace Valnenix.Data.SharePoint
         IDataReader GetMeetingWorkspaceList(Guid siteId, Guid webId);
         IDataReader GetMeetingInstancesForMeetingWorkspaceList(Guid siteId, Guid listId);
         DataTable GetNavNodesForSite(Guid siteId, Guid webId);
-        IDataReader GetRootFolder(Guid siteId, Guid rootFolderId);
+        IDataReader GetRootFolder(Guid siteId, Guid rootFolderId); // key: ISharePointListDataProvider_GetRootFolder
         DataTable GetRootLevelSite(Guid siteId);
         ISharePointItemDataProvider GetSharePointItemDataProvider();
         DataTable GetWebPartsByWebPartId(Guid siteId, Guid webPartId);

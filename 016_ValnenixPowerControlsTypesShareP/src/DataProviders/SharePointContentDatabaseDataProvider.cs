@@ -154,13 +154,16 @@ namespace Valnenix.Data.SharePoint
             return names;
         }
 
-        /// <summary>Content type names by id (ContentTypeId, Name); the ids compare by their bytes.</summary>
+        /// <summary>
+        /// Content type names by id (ContentTypeId, Definition: the ContentTypes table keeps a content type's name only in
+        /// the Name attribute of its definition); the ids compare by their bytes.
+        /// </summary>
         protected bool ContentTypeNames(string key, out Dictionary<byte[], string> contentTypes, params object[] args)
         {
             contentTypes = new Dictionary<byte[], string>(new ByteArrayComparer());
             using (IDataReader reader = Reader(key, args))
                 while (reader.Read())
-                    contentTypes[DbConvert.To<byte[]>(reader["ContentTypeId"])] = DbConvert.To<string>(reader["Name"]);
+                    contentTypes[DbConvert.To<byte[]>(reader["ContentTypeId"])] = (string)System.Xml.Linq.XElement.Parse(DbConvert.To<string>(reader["Definition"])).Attribute("Name");
             return contentTypes.Count > 0;
         }
 
