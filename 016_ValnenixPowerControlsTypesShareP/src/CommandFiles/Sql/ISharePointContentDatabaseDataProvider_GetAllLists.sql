@@ -1,0 +1,3 @@
+-- Every list of the database, for the counts.
+SELECT tp_ID, tp_WebId, tp_RootFolder
+FROM AllLists
