@@ -11,6 +11,9 @@ namespace Valnenix.PowerControls.Types.SharePoint
     {
         private IEnumerator<IPowerControlsObject> itemEnumerator;
 
+        /// <summary>The store that lists this database; it builds the sites of the database's version.</summary>
+        internal SharePointDataStore Store { get; set; }
+
         public PowerControlsObjectType ObjectType
         {
             get { return PowerControlsObjectType.Database; }

@@ -292,8 +292,8 @@ namespace Valnenix.PowerControls.Types.SharePoint
                         }
                         if (validSite)
                         {
-                            SharePointSite site = new SharePointSite2007(title, fullUrl, displayName, id, siteId, sharePointSiteWebTemplate, spSiteDataProvider, key, parentWebId, languageId, provisionConfig, productVersion);
-                            resultTemp.Add(site);
+                            // The store builds the site with the classes of the database's version.
+                            Store.AddSite(resultTemp, dataProvider, reader);
                         }
                         Logger.Write(string.Format("Added site '{0}'.  WebID: {1}", title, id.ToString("B")));
                     }

@@ -607,7 +607,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                 SharePointContentDatabaseDataProvider realDataProv = (SharePointContentDatabaseDataProvider)dataProvider;
 
                 contentDatabases.Add(
-                    (IPowerControlsObject)new SharePointContentDatabase(realDataProv.DisplayName, DisplayName, key, realDataProv.ApplicationId, realDataProv.ContentDatabaseId, dataProvider)
+                    (IPowerControlsObject)new SharePointContentDatabase(realDataProv.DisplayName, DisplayName, key, realDataProv.ApplicationId, realDataProv.ContentDatabaseId, dataProvider) { Store = this }
                 );
             }
 
@@ -641,6 +641,12 @@ namespace Valnenix.PowerControls.Types.SharePoint
         /// to the shared list.
         /// </summary>
         protected abstract void CreateChildSitesFromDataReader(List<IPowerControlsObject> sites, ISharePointContentDatabaseDataProvider dataProvider, IDataReader dr, ISharePointSiteDataProvider siteDataProvider);
+
+        /// <summary>Adds the site of a site row of a content database, built with the classes of this store's version.</summary>
+        internal void AddSite(List<IPowerControlsObject> sites, ISharePointContentDatabaseDataProvider dataProvider, IDataReader dr)
+        {
+            CreateChildSitesFromDataReader(sites, dataProvider, dr, dataProvider.GetSharePointSiteDataProvider());
+        }
 
         protected abstract SharePointSite CreateSite(string title, string fullDirName, string displayPath, Guid webId, Guid siteId, SharePointSiteWebTemplate webTemplate, ISharePointSiteDataProvider dataProvider, string key, Guid? parentWebId, int languageId, int provisionConfig, int productVersion, int webUiVersion);
 
