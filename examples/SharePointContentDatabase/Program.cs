@@ -1,0 +1,19 @@
+// The SharePoint library's example: the calling program's part. The first argument names the command, and each
+// command lives in its own file (browse: BrowseCommand.cs).
+using System;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        switch (args.Length > 0 ? args[0] : string.Empty)
+        {
+            case "browse":
+                if (args.Length == 2)
+                    return BrowseCommand.Run(args[1]);
+                break;
+        }
+        Console.Error.WriteLine("Usage: SharePointContentDatabase.exe browse <content database file>");
+        return 2;
+    }
+}

@@ -1,0 +1,331 @@
+-- A sample SharePoint content database for the file-reading stand-in (a SQLite file in place of the database files).
+--
+--   sqlite3 WSS_Content.mdf < SampleContentDatabase.sql
+--
+-- Tables and columns carry the content-database names; the tables are the union of what the versions 2007 to
+-- Subscription Edition use for browsing (e.g. AllUserData has the 2007 columns tp_DirName/tp_LeafName/tp_ContentType
+-- and the 2010 columns tp_DocId/tp_ParentId), so one file serves every version. Columns are declared with SQL Server
+-- type names, which Mono.Data.Sqlite turns into the CLR types the code reads (UNIQUEIDENTIFIER -> Guid,
+-- TINYINT -> byte, SMALLINT -> short, INT -> int, BIGINT -> long, BIT -> bool, FLOAT -> double, DATETIME -> DateTime,
+-- NVARCHAR/NTEXT -> string, VARBINARY/IMAGE -> byte[]). GUIDs are written as lower-case text, which is how the
+-- stand-in passes Guid parameters.
+--
+-- The build in Versions picks the command file; this script writes a SharePoint 2007 build. For another version:
+--   sqlite3 WSS_Content.mdf "UPDATE Versions SET Version = '14.0.7015.1000' WHERE VersionId = '00000000-0000-0000-0000-000000000000'"
+-- (2010: 14.0.4762.1000, 2010 SP1: 14.0.7015.1000, 2013: 15.0.4569.1000, 2016: 16.0.4351.1000,
+--  2019: 16.0.10337.12109, Subscription Edition: 16.0.14326.20450)
+--
+-- Contents: site collection sites/demo (root web "Demo", sub-site "Team"), users and a group; in Demo the document
+-- library "Shared Documents" (folder Reports, three documents, Budget.xlsx with two earlier versions), the custom
+-- list "Projects" (text, number, date, choice, lookup and user fields; its field Notes is kept in a second row of
+-- each item, row ordinal 1, as SharePoint does when a list has more fields than one row holds) and the hidden
+-- "User Information List";
+-- in Team the list "Announcements".
+
+-- The content database's schema version: the row with the empty VersionId holds the build.
+CREATE TABLE Versions (
+    VersionId UNIQUEIDENTIFIER NOT NULL,
+    Version NVARCHAR(64) NOT NULL,
+    TimeStamp DATETIME);
+
+-- Site collections.
+CREATE TABLE Sites (
+    Id UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+    FullUrl NVARCHAR(255) NOT NULL,
+    RootWebId UNIQUEIDENTIFIER,
+    OwnerID INT,
+    SecondaryContactID INT,
+    TimeCreated DATETIME);
+
+-- Site collections in the site recycle bin (2010 SP1 and later).
+CREATE TABLE SiteDeletion (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    DeletionTime DATETIME,
+    Restorable BIT);
+
+-- Site masters, the site collections new ones are copied from (2016 and later).
+CREATE TABLE SiteMasters (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    TemplateName NVARCHAR(255));
+
+-- Sites (webs); a site collection's root web has no parent.
+CREATE TABLE Webs (
+    Id UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    FullUrl NVARCHAR(255) NOT NULL,
+    ParentWebId UNIQUEIDENTIFIER,
+    Title NVARCHAR(255),
+    Description NVARCHAR(4000),
+    WebTemplate INT NOT NULL,
+    ProvisionConfig SMALLINT NOT NULL,
+    Language INT NOT NULL,
+    ProductVersion SMALLINT NOT NULL,
+    UIVersion TINYINT NOT NULL,
+    Author INT,
+    TimeCreated DATETIME);
+
+-- Lists. tp_Fields is the list schema: a version prefix, then <Field> elements whose ColName names the AllUserData
+-- column that holds the field.
+CREATE TABLE AllLists (
+    tp_WebId UNIQUEIDENTIFIER NOT NULL,
+    tp_ID UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+    tp_Title NVARCHAR(255) NOT NULL,
+    tp_Description NVARCHAR(4000),
+    tp_RootFolder UNIQUEIDENTIFIER NOT NULL,
+    tp_ServerTemplate INT NOT NULL,
+    tp_BaseType INT NOT NULL,
+    tp_Flags BIGINT NOT NULL,
+    tp_Author INT,
+    tp_Created DATETIME NOT NULL,
+    tp_Modified DATETIME NOT NULL,
+    tp_ItemCount INT NOT NULL,
+    tp_Fields NTEXT,
+    tp_ContentTypes NTEXT);
+
+-- Documents, folders and list items as files: Type 0 file, 1 folder; a web's root folder has no list.
+CREATE TABLE AllDocs (
+    Id UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    DirName NVARCHAR(256) NOT NULL,
+    LeafName NVARCHAR(128) NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    ListId UNIQUEIDENTIFIER,
+    ParentId UNIQUEIDENTIFIER NOT NULL,
+    DoclibRowId INT,
+    Type TINYINT NOT NULL,
+    Size INT,
+    Level TINYINT NOT NULL,
+    UIVersion INT NOT NULL,
+    InternalVersion INT NOT NULL,
+    IsCurrentVersion BIT NOT NULL,
+    DocFlags INT,
+    SetupPath NVARCHAR(255),
+    SetupPathUser NVARCHAR(255),
+    SetupPathVersion TINYINT,
+    CheckinComment NVARCHAR(1023),
+    MetaInfo VARBINARY(8000),
+    TimeCreated DATETIME NOT NULL,
+    TimeLastModified DATETIME NOT NULL);
+
+-- Earlier versions of documents.
+CREATE TABLE AllDocVersions (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    Id UNIQUEIDENTIFIER NOT NULL,
+    UIVersion INT NOT NULL,
+    Level TINYINT NOT NULL,
+    Size INT,
+    DocFlags INT,
+    CheckinComment NVARCHAR(1023),
+    MetaInfo VARBINARY(8000),
+    TimeCreated DATETIME NOT NULL);
+
+-- Item data: one row per item and UI version (512 = 1.0); the field columns are named by tp_Fields.
+CREATE TABLE AllUserData (
+    tp_ID INT NOT NULL,
+    tp_ListId UNIQUEIDENTIFIER NOT NULL,
+    tp_SiteId UNIQUEIDENTIFIER NOT NULL,
+    tp_RowOrdinal TINYINT NOT NULL,
+    tp_Version INT NOT NULL,
+    tp_Author INT,
+    tp_Editor INT,
+    tp_Modified DATETIME NOT NULL,
+    tp_Created DATETIME NOT NULL,
+    tp_HasAttachment BIT NOT NULL,
+    tp_IsCurrent BIT NOT NULL,
+    tp_DirName NVARCHAR(256),
+    tp_LeafName NVARCHAR(128),
+    tp_ContentType NVARCHAR(255),
+    tp_ContentTypeId VARBINARY(512),
+    tp_DeleteTransactionId VARBINARY(16) NOT NULL,
+    tp_Level TINYINT NOT NULL,
+    tp_IsCurrentVersion BIT NOT NULL,
+    tp_UIVersion INT NOT NULL,
+    tp_GUID UNIQUEIDENTIFIER NOT NULL,
+    tp_ModerationStatus INT NOT NULL,
+    tp_Size INT NOT NULL,
+    tp_Ordering VARCHAR(512),
+    tp_ThreadIndex VARBINARY(512),
+    tp_InstanceID INT,
+    tp_CopySource NVARCHAR(260),
+    tp_HasCopyDestinations BIT,
+    tp_WorkflowVersion INT,
+    tp_WorkflowInstanceID UNIQUEIDENTIFIER,
+    tp_ParentId UNIQUEIDENTIFIER NOT NULL,
+    tp_DocId UNIQUEIDENTIFIER NOT NULL,
+    nvarchar1 NVARCHAR(255), nvarchar2 NVARCHAR(255), nvarchar3 NVARCHAR(255), nvarchar4 NVARCHAR(255),
+    int1 INT, int2 INT, int3 INT,
+    float1 FLOAT, float2 FLOAT,
+    datetime1 DATETIME, datetime2 DATETIME,
+    bit1 BIT,
+    ntext1 NTEXT);
+
+-- Users and domain groups of a site collection.
+CREATE TABLE UserInfo (
+    tp_SiteID UNIQUEIDENTIFIER NOT NULL,
+    tp_ID INT NOT NULL,
+    tp_DomainGroup BIT NOT NULL,
+    tp_SystemID VARBINARY(512),
+    tp_Deleted INT NOT NULL,
+    tp_SiteAdmin BIT NOT NULL,
+    tp_Login NVARCHAR(255) NOT NULL,
+    tp_Title NVARCHAR(255) NOT NULL,
+    tp_Email NVARCHAR(255),
+    tp_MobilePhone NVARCHAR(127),
+    tp_Flags INT NOT NULL);
+
+-- SharePoint groups of a site collection and their members.
+CREATE TABLE Groups (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    ID INT NOT NULL,
+    Title NVARCHAR(255) NOT NULL,
+    Description NVARCHAR(512),
+    Owner INT NOT NULL,
+    OwnerIsUser BIT NOT NULL,
+    RequestEmail NVARCHAR(255),
+    Flags INT NOT NULL);
+
+CREATE TABLE GroupMembership (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    GroupId INT NOT NULL,
+    MemberId INT NOT NULL);
+
+-- Content types of a site collection; Definition is the <ContentType> element (its Name attribute is the name).
+CREATE TABLE ContentTypes (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    Class TINYINT NOT NULL,
+    Scope NVARCHAR(256) NOT NULL,
+    ContentTypeId VARBINARY(512) NOT NULL,
+    Version INT NOT NULL,
+    Definition NTEXT);
+
+-- Ids used below (all lower case):
+--   site collection aaaaaaaa-0000-0000-0000-000000000001
+--   webs            bbbbbbbb-0000-0000-0000-00000000000N  (1 Demo, 2 Team)
+--   lists           cccccccc-0000-0000-0000-00000000000N  (1 Shared Documents, 2 Projects, 3 User Information List, 4 Announcements)
+--   AllDocs rows    dddddddd-0000-0000-0000-0000000000NN  (0N web folders, 1N list root folders, 2N folders, 3N documents, 4N-6N list items)
+
+INSERT INTO Versions VALUES ('00000000-0000-0000-0000-000000000000', '12.0.0.6421', '2024-01-01 00:00:00');
+
+INSERT INTO Sites VALUES ('aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', 'bbbbbbbb-0000-0000-0000-000000000001', 1, 2, '2024-01-01 09:00:00');
+
+INSERT INTO Webs VALUES
+    ('bbbbbbbb-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', NULL, 'Demo', 'The demo site', 1, 0, 1033, 4, 4, 1, '2024-01-01 09:00:00'),
+    ('bbbbbbbb-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/team', 'bbbbbbbb-0000-0000-0000-000000000001', 'Team', 'The team site', 1, 0, 1033, 4, 4, 1, '2024-01-02 09:00:00');
+
+INSERT INTO UserInfo VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 1, 0, X'010500000000000515000000000000000000000000000000F4010000', 0, 1, 'DEMO\administrator', 'Administrator', 'administrator@demo.example', NULL, 0),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 2, 0, X'010500000000000515000000000000000000000000000000E8030000', 0, 0, 'DEMO\alice', 'Alice Jones', 'alice@demo.example', '555-0101', 0),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 3, 0, X'010500000000000515000000000000000000000000000000E9030000', 0, 0, 'DEMO\bob', 'Bob Smith', 'bob@demo.example', NULL, 0);
+
+INSERT INTO Groups VALUES ('aaaaaaaa-0000-0000-0000-000000000001', 4, 'Demo Members', 'Members of the demo site', 1, 1, NULL, 0);
+INSERT INTO GroupMembership VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 4, 2),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 4, 3);
+
+INSERT INTO ContentTypes VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 1, '', X'01', 0, '<ContentType ID="0x01" Name="Item" Group="List Content Types"/>'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 1, '', X'0101', 0, '<ContentType ID="0x0101" Name="Document" Group="Document Content Types"/>'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 1, '', X'0120', 0, '<ContentType ID="0x0120" Name="Folder" Group="Folder Content Types"/>'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 1, '', X'0104', 0, '<ContentType ID="0x0104" Name="Announcement" Group="List Content Types"/>');
+
+INSERT INTO AllLists VALUES
+    ('bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 'Shared Documents', 'Documents of the demo site',
+     'dddddddd-0000-0000-0000-000000000011', 101, 1, 128, 1, '2024-01-01 09:00:00', '2024-03-01 10:00:00', 4,
+     '12.0.0.6421.0.0<Field ID="{fa564e0f-0c70-4ab9-b863-0177e6ddd247}" Type="Text" Name="Title" DisplayName="Title" ColName="nvarchar1"/><Field ID="{0e7a7e1f-0000-4000-8000-000000000011}" Type="Choice" Name="Department" DisplayName="Department" ColName="nvarchar2"><CHOICES><CHOICE>Finance</CHOICE><CHOICE>Sales</CHOICE></CHOICES></Field>',
+     '<ContentTypeRef ID="0x0101"/><ContentTypeRef ID="0x0120"/>'),
+    ('bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000002', 'Projects', 'A custom list',
+     'dddddddd-0000-0000-0000-000000000012', 100, 0, 0, 1, '2024-01-01 09:05:00', '2024-02-15 16:00:00', 2,
+     '12.0.0.6421.0.0<Field ID="{fa564e0f-0c70-4ab9-b863-0177e6ddd247}" Type="Text" Name="Title" DisplayName="Title" ColName="nvarchar1"/><Field ID="{0e7a7e1f-0000-4000-8000-000000000021}" Type="Number" Name="Budget" DisplayName="Budget" ColName="float1"/><Field ID="{0e7a7e1f-0000-4000-8000-000000000022}" Type="DateTime" Name="DueDate" DisplayName="Due Date" ColName="datetime1"/><Field ID="{0e7a7e1f-0000-4000-8000-000000000023}" Type="Choice" Name="Status" DisplayName="Status" ColName="nvarchar3"><CHOICES><CHOICE>Planned</CHOICE><CHOICE>Active</CHOICE><CHOICE>Done</CHOICE></CHOICES></Field><Field ID="{0e7a7e1f-0000-4000-8000-000000000024}" Type="Lookup" Name="Plan" DisplayName="Plan" List="{cccccccc-0000-0000-0000-000000000001}" ShowField="FileLeafRef" ColName="int1"/><Field ID="{0e7a7e1f-0000-4000-8000-000000000025}" Type="User" Name="ProjectOwner" DisplayName="Owner" List="UserInfo" ColName="int2"/><Field ID="{0e7a7e1f-0000-4000-8000-000000000026}" Type="Text" Name="Notes" DisplayName="Notes" ColName="nvarchar1" RowOrdinal="1"/>',
+     '<ContentTypeRef ID="0x01"/><ContentTypeRef ID="0x0120"/>'),
+    ('bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000003', 'User Information List', 'The users of the site collection',
+     'dddddddd-0000-0000-0000-000000000013', 112, 0, 256, 1, '2024-01-01 09:00:00', '2024-01-01 09:00:00', 2,
+     '12.0.0.6421.0.0<Field ID="{fa564e0f-0c70-4ab9-b863-0177e6ddd247}" Type="Text" Name="Title" DisplayName="Name" ColName="nvarchar1"/><Field ID="{0e7a7e1f-0000-4000-8000-000000000031}" Type="Text" Name="EMail" DisplayName="Work e-mail" ColName="nvarchar4"/>',
+     '<ContentTypeRef ID="0x01"/>'),
+    ('bbbbbbbb-0000-0000-0000-000000000002', 'cccccccc-0000-0000-0000-000000000004', 'Announcements', 'News of the team',
+     'dddddddd-0000-0000-0000-000000000014', 104, 0, 0, 2, '2024-01-02 09:00:00', '2024-02-01 08:30:00', 1,
+     '12.0.0.6421.0.0<Field ID="{fa564e0f-0c70-4ab9-b863-0177e6ddd247}" Type="Text" Name="Title" DisplayName="Title" ColName="nvarchar1"/><Field ID="{7662cd2c-f069-4dba-9e35-082cf976e170}" Type="Note" Name="Body" DisplayName="Body" ColName="ntext1"/><Field ID="{6a09e75b-8d17-4698-94a8-371eda1af1ac}" Type="DateTime" Name="Expires" DisplayName="Expires" ColName="datetime2"/>',
+     '<ContentTypeRef ID="0x0104"/>');
+
+INSERT INTO AllDocs (Id, SiteId, DirName, LeafName, WebId, ListId, ParentId, DoclibRowId, Type, Size, Level, UIVersion, InternalVersion, IsCurrentVersion, DocFlags, TimeCreated, TimeLastModified) VALUES
+    -- the webs' folders
+    ('dddddddd-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites', 'demo', 'bbbbbbbb-0000-0000-0000-000000000001', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', 'team', 'bbbbbbbb-0000-0000-0000-000000000002', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-02 09:00:00', '2024-01-02 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000003', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', 'Lists', 'bbbbbbbb-0000-0000-0000-000000000001', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000004', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', '_catalogs', 'bbbbbbbb-0000-0000-0000-000000000001', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000005', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/team', 'Lists', 'bbbbbbbb-0000-0000-0000-000000000002', NULL, 'dddddddd-0000-0000-0000-000000000002', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-02 09:00:00', '2024-01-02 09:00:00'),
+    -- the lists' root folders
+    ('dddddddd-0000-0000-0000-000000000011', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', 'Shared Documents', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000012', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Lists', 'Projects', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000002', 'dddddddd-0000-0000-0000-000000000003', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:05:00', '2024-01-01 09:05:00'),
+    ('dddddddd-0000-0000-0000-000000000013', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/_catalogs', 'users', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000003', 'dddddddd-0000-0000-0000-000000000004', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000014', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/team/Lists', 'Announcements', 'bbbbbbbb-0000-0000-0000-000000000002', 'cccccccc-0000-0000-0000-000000000004', 'dddddddd-0000-0000-0000-000000000005', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-02 09:00:00', '2024-01-02 09:00:00'),
+    -- a folder, documents and list items
+    ('dddddddd-0000-0000-0000-000000000021', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Shared Documents', 'Reports', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000011', 4, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-10 11:00:00', '2024-01-10 11:00:00'),
+    ('dddddddd-0000-0000-0000-000000000031', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Shared Documents', 'Budget.xlsx', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000011', 1, 0, 9120, 1, 1536, 3, 1, 256, '2024-01-05 10:00:00', '2024-03-01 10:00:00'),
+    ('dddddddd-0000-0000-0000-000000000032', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Shared Documents', 'Welcome.txt', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000011', 2, 0, 27, 1, 512, 1, 1, 256, '2024-01-06 12:00:00', '2024-01-06 12:00:00'),
+    ('dddddddd-0000-0000-0000-000000000033', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Shared Documents/Reports', 'Q1 Report.docx', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000021', 3, 0, 15360, 1, 512, 1, 1, 256, '2024-04-02 15:00:00', '2024-04-02 15:00:00'),
+    ('dddddddd-0000-0000-0000-000000000041', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Lists/Projects', '1_.000', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000002', 'dddddddd-0000-0000-0000-000000000012', 1, 0, NULL, 1, 512, 1, 1, NULL, '2024-02-01 09:00:00', '2024-02-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000042', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Lists/Projects', '2_.000', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000002', 'dddddddd-0000-0000-0000-000000000012', 2, 0, NULL, 1, 1024, 2, 1, NULL, '2024-02-03 09:00:00', '2024-02-15 16:00:00'),
+    ('dddddddd-0000-0000-0000-000000000051', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/_catalogs/users', '2_.000', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000003', 'dddddddd-0000-0000-0000-000000000013', 2, 0, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000052', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/_catalogs/users', '3_.000', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000003', 'dddddddd-0000-0000-0000-000000000013', 3, 0, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000061', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/team/Lists/Announcements', '1_.000', 'bbbbbbbb-0000-0000-0000-000000000002', 'cccccccc-0000-0000-0000-000000000004', 'dddddddd-0000-0000-0000-000000000014', 1, 0, NULL, 1, 512, 1, 1, NULL, '2024-02-01 08:30:00', '2024-02-01 08:30:00');
+
+INSERT INTO AllDocVersions (SiteId, Id, UIVersion, Level, Size, DocFlags, CheckinComment, TimeCreated) VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 512, 1, 8704, 256, 'First draft', '2024-01-05 10:00:00'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 1024, 1, 8960, 256, 'Added Q2', '2024-02-01 14:00:00');
+
+-- One AllUserData row per item and version. Budget.xlsx has versions 1.0 and 2.0 before the current 3.0, and
+-- project 2 was edited once (1.0, then 2.0).
+INSERT INTO AllUserData (tp_ID, tp_ListId, tp_SiteId, tp_RowOrdinal, tp_Version, tp_Author, tp_Editor, tp_Modified, tp_Created,
+    tp_HasAttachment, tp_IsCurrent, tp_DirName, tp_LeafName, tp_ContentType, tp_ContentTypeId, tp_DeleteTransactionId, tp_Level,
+    tp_IsCurrentVersion, tp_UIVersion, tp_GUID, tp_ModerationStatus, tp_Size, tp_ParentId, tp_DocId,
+    nvarchar1, nvarchar2, nvarchar3, nvarchar4, int1, int2, float1, datetime1, datetime2, ntext1) VALUES
+    -- Shared Documents
+    (1, 'cccccccc-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 2, 2, '2024-01-05 10:00:00', '2024-01-05 10:00:00',
+     0, 1, 'sites/demo/Shared Documents', 'Budget.xlsx', 'Document', X'0101', X'', 1, 0, 512, 'eeeeeeee-0000-0000-0000-000000000031', 0, 8704,
+     'dddddddd-0000-0000-0000-000000000011', 'dddddddd-0000-0000-0000-000000000031', 'Budget 2024', 'Finance', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    (1, 'cccccccc-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 2, 2, 3, '2024-02-01 14:00:00', '2024-01-05 10:00:00',
+     0, 1, 'sites/demo/Shared Documents', 'Budget.xlsx', 'Document', X'0101', X'', 1, 0, 1024, 'eeeeeeee-0000-0000-0000-000000000031', 0, 8960,
+     'dddddddd-0000-0000-0000-000000000011', 'dddddddd-0000-0000-0000-000000000031', 'Budget 2024', 'Finance', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    (1, 'cccccccc-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 3, 2, 2, '2024-03-01 10:00:00', '2024-01-05 10:00:00',
+     0, 1, 'sites/demo/Shared Documents', 'Budget.xlsx', 'Document', X'0101', X'', 1, 1, 1536, 'eeeeeeee-0000-0000-0000-000000000031', 0, 9120,
+     'dddddddd-0000-0000-0000-000000000011', 'dddddddd-0000-0000-0000-000000000031', 'Budget 2024 (final)', 'Finance', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    (2, 'cccccccc-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 1, 1, '2024-01-06 12:00:00', '2024-01-06 12:00:00',
+     0, 1, 'sites/demo/Shared Documents', 'Welcome.txt', 'Document', X'0101', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000032', 0, 27,
+     'dddddddd-0000-0000-0000-000000000011', 'dddddddd-0000-0000-0000-000000000032', 'Welcome', 'Sales', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    (3, 'cccccccc-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 3, 3, '2024-04-02 15:00:00', '2024-04-02 15:00:00',
+     0, 1, 'sites/demo/Shared Documents/Reports', 'Q1 Report.docx', 'Document', X'0101', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000033', 0, 15360,
+     'dddddddd-0000-0000-0000-000000000021', 'dddddddd-0000-0000-0000-000000000033', 'First quarter', 'Finance', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    (4, 'cccccccc-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 1, 1, '2024-01-10 11:00:00', '2024-01-10 11:00:00',
+     0, 1, 'sites/demo/Shared Documents', 'Reports', 'Folder', X'0120', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000021', 0, 0,
+     'dddddddd-0000-0000-0000-000000000011', 'dddddddd-0000-0000-0000-000000000021', 'Reports', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    -- Projects: Title, Budget, Due Date, Status, Plan (lookup: item id in Shared Documents), Owner (user id)
+    (1, 'cccccccc-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 2, 2, '2024-02-01 09:00:00', '2024-02-01 09:00:00',
+     0, 1, 'sites/demo/Lists/Projects', '1_.000', 'Item', X'01', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000041', 0, 310,
+     'dddddddd-0000-0000-0000-000000000012', 'dddddddd-0000-0000-0000-000000000041', 'Intranet', NULL, 'Active', NULL, 1, 2, 12500.5, '2024-06-30 00:00:00', NULL, NULL),
+    (2, 'cccccccc-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 3, 3, '2024-02-03 09:00:00', '2024-02-03 09:00:00',
+     0, 1, 'sites/demo/Lists/Projects', '2_.000', 'Item', X'01', X'', 1, 0, 512, 'eeeeeeee-0000-0000-0000-000000000042', 0, 300,
+     'dddddddd-0000-0000-0000-000000000012', 'dddddddd-0000-0000-0000-000000000042', 'Migration', NULL, 'Planned', NULL, NULL, 3, 8000, '2024-09-30 00:00:00', NULL, NULL),
+    (2, 'cccccccc-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 2, 3, 2, '2024-02-15 16:00:00', '2024-02-03 09:00:00',
+     0, 1, 'sites/demo/Lists/Projects', '2_.000', 'Item', X'01', X'', 1, 1, 1024, 'eeeeeeee-0000-0000-0000-000000000042', 0, 305,
+     'dddddddd-0000-0000-0000-000000000012', 'dddddddd-0000-0000-0000-000000000042', 'Migration', NULL, 'Done', NULL, 2, 3, 9250, '2024-09-30 00:00:00', NULL, NULL),
+        -- Projects, row ordinal 1: the field Notes (nvarchar1 of the second row); the item's key columns, no content type
+    (1, 'cccccccc-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 1, 1, NULL, NULL, '2024-02-01 09:00:00', '2024-02-01 09:00:00',
+     0, 1, 'sites/demo/Lists/Projects', '1_.000', NULL, NULL, X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000041', 0, 0,
+     'dddddddd-0000-0000-0000-000000000012', 'dddddddd-0000-0000-0000-000000000041', 'New intranet portal', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    (2, 'cccccccc-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 1, 1, NULL, NULL, '2024-02-03 09:00:00', '2024-02-03 09:00:00',
+     0, 1, 'sites/demo/Lists/Projects', '2_.000', NULL, NULL, X'', 1, 0, 512, 'eeeeeeee-0000-0000-0000-000000000042', 0, 0,
+     'dddddddd-0000-0000-0000-000000000012', 'dddddddd-0000-0000-0000-000000000042', 'Move the file shares', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    (2, 'cccccccc-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 1, 2, NULL, NULL, '2024-02-15 16:00:00', '2024-02-03 09:00:00',
+     0, 1, 'sites/demo/Lists/Projects', '2_.000', NULL, NULL, X'', 1, 1, 1024, 'eeeeeeee-0000-0000-0000-000000000042', 0, 0,
+     'dddddddd-0000-0000-0000-000000000012', 'dddddddd-0000-0000-0000-000000000042', 'Move the file shares to the new farm', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL),
+    -- User Information List (hidden)
+    (2, 'cccccccc-0000-0000-0000-000000000003', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 1, 1, '2024-01-01 09:00:00', '2024-01-01 09:00:00',
+     0, 1, 'sites/demo/_catalogs/users', '2_.000', 'Item', X'01', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000051', 0, 120,
+     'dddddddd-0000-0000-0000-000000000013', 'dddddddd-0000-0000-0000-000000000051', 'Alice Jones', NULL, NULL, 'alice@demo.example', NULL, NULL, NULL, NULL, NULL, NULL),
+    (3, 'cccccccc-0000-0000-0000-000000000003', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 1, 1, '2024-01-01 09:00:00', '2024-01-01 09:00:00',
+     0, 1, 'sites/demo/_catalogs/users', '3_.000', 'Item', X'01', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000052', 0, 116,
+     'dddddddd-0000-0000-0000-000000000013', 'dddddddd-0000-0000-0000-000000000052', 'Bob Smith', NULL, NULL, 'bob@demo.example', NULL, NULL, NULL, NULL, NULL, NULL),
+    -- Announcements (in Team)
+    (1, 'cccccccc-0000-0000-0000-000000000004', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 2, 2, '2024-02-01 08:30:00', '2024-02-01 08:30:00',
+     0, 1, 'sites/demo/team/Lists/Announcements', '1_.000', 'Announcement', X'0104', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000061', 0, 200,
+     'dddddddd-0000-0000-0000-000000000014', 'dddddddd-0000-0000-0000-000000000061', 'Kick-off', NULL, NULL, NULL, NULL, NULL, NULL, NULL, '2024-03-01 00:00:00', 'The team meets on Monday.');
