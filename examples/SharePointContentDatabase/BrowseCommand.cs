@@ -119,9 +119,6 @@ static class BrowseCommand
 
     private static string Format(object value)
     {
-        if (value is DateTime)
-            return ((DateTime)value).ToString("yyyy-MM-dd HH:mm");
-        var bytes = value as byte[];
-        return bytes != null ? "0x" + string.Concat(bytes.Select(b => b.ToString("X2"))) : Convert.ToString(value);
+        return value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm") : Convert.ToString(value);
     }
 }
