@@ -1,5 +1,5 @@
 // The SharePoint library's example: the calling program's part. The first argument names the command, and each
-// command lives in its own file (web: WebCommand.cs).
+// command lives in its own file (browse: BrowseCommand.cs, web: WebCommand.cs).
 using System;
 
 static class Program
@@ -8,12 +8,17 @@ static class Program
     {
         switch (args.Length > 0 ? args[0] : string.Empty)
         {
+            case "browse":
+                if (args.Length == 2)
+                    return BrowseCommand.Run(args[1]);
+                break;
             case "web":
                 if (args.Length == 2 || args.Length == 3)
                     return WebCommand.Run(args);
                 break;
         }
-        Console.Error.WriteLine("Usage: SharePointContentDatabase.exe web <web URL> [download folder]");
+        Console.Error.WriteLine("Usage: SharePointContentDatabase.exe browse <content database file>");
+        Console.Error.WriteLine("       SharePointContentDatabase.exe web <web URL> [download folder]");
         return 2;
     }
 }
