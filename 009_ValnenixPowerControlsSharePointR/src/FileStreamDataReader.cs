@@ -7,7 +7,8 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem
 {
     /// <summary>
     /// A one-row reader whose only column, "Content", is the content of a file. Close deletes the
-    /// file when the reader was made with deleteOnClose.
+    /// file when the reader was made with deleteOnClose. Its row is current from the start, as the
+    /// host reads the reader a plug-in returns (GetDataReader) without Read; Read returns true once.
     /// </summary>
     public class FileStreamDataReader : IDataReader, IColumnStreamProvider
     {
@@ -23,17 +24,16 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem
             this.deleteOnClose = deleteOnClose;
         }
 
+        /// <summary>The content as a stream of its own: the caller owns it, and it stays readable after the reader is closed.</summary>
         public Valnenix.Shredded.ShreddedStorage.ColumnStream GetColumnStream(int columnIndex)
         {
             CheckColumn(columnIndex);
-            if (stream == null)
-                stream = new Valnenix.Shredded.ShreddedStorage.ColumnStream(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read));
-            return stream;
+            return new Valnenix.Shredded.ShreddedStorage.ColumnStream(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete));
         }
 
         public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length)
         {
-            Stream s = GetColumnStream(i);
+            Stream s = stream ?? (stream = GetColumnStream(i));
             if (buffer == null)
                 return s.Length;
             s.Position = fieldOffset;
@@ -53,7 +53,7 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem
         {
             if (i != 0)
                 throw new IndexOutOfRangeException("FileStreamDataReader has one column; index " + i);
-            if (rowsRead != 1)
+            if (rowsRead > 1)
                 throw new InvalidOperationException("No current row.");
         }
 
