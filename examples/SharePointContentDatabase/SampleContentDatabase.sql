@@ -329,3 +329,146 @@ INSERT INTO AllUserData (tp_ID, tp_ListId, tp_SiteId, tp_RowOrdinal, tp_Version,
     (1, 'cccccccc-0000-0000-0000-000000000004', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 2, 2, '2024-02-01 08:30:00', '2024-02-01 08:30:00',
      0, 1, 'sites/demo/team/Lists/Announcements', '1_.000', 'Announcement', X'0104', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000061', 0, 200,
      'dddddddd-0000-0000-0000-000000000014', 'dddddddd-0000-0000-0000-000000000061', 'Kick-off', NULL, NULL, NULL, NULL, NULL, NULL, NULL, '2024-03-01 00:00:00', 'The team meets on Monday.');
+
+-- Content: streams, attachments, remote blobs
+--
+-- The content of documents and attachments, stored as each version keeps it: AllDocStreams by internal version
+-- (2007: inline; 2010: inline, or RbsId, the id of a blob in a remote blob store (RBS)), and from 2013 on DocStreams
+-- and DocsToStreams (a version's streams, each whole or in pieces (shredded), each inline or in a blob store).
+-- Earlier versions get their internal version in AllDocVersions. A content is a phrase repeated to the size:
+--   Welcome.txt              27 bytes 'Welcome aboard, colleagues!', inline
+--   Budget.xlsx 1.0, 2.0     8704, 8960 bytes 'Budget 2024, first draft. ', 'Budget 2024, Q2 added. ', inline
+--   Budget.xlsx 3.0          9120 bytes 'Budget 2024, final. ': from 2013 on shredded in three pieces (4096, 4096, 928
+--                            bytes), the third a FILESTREAM blob kept in the database; before, inline
+--   Reports/Q1 Report.docx   15360 bytes 'Q1 revenue grew by four percent. ', a FILESTREAM blob in the FILESTREAM
+--                            file ffffffff-0000-0000-0000-000000000033 of the database's FILESTREAM container
+--   Reports/Archive 2023.docx (new: Shared Documents item 5) 2048 bytes 'Archive of 2023. ', a StorSimple blob in the
+--                            file <blob store folder>/ffffffff-0000-0000-0000-000000000001/0034/ffffffff-0000-0000-0000-000000000034.ssblob
+--   Plan.txt                 58 bytes 'Move the file shares in three waves; keep a rollback plan.', inline: the attachment
+--                            of Projects item 2 (Lists/Projects/Attachments/2; the attachment folders are left out)
+-- The files of the blob stores are not in the database; the README shows how to make them. The RBS tables are those of
+-- the RBS schema mssqlrbs_resources and of the FILESTREAM provider's schema mssqlrbs_filestream_data_1: SQLite has no
+-- schemas, so the file-reading stand-in keeps them as tables named schema.table. Blob store 1 is the FILESTREAM store
+-- (its pool 1 is the table rbs_filestream_data_1), 2 the StorSimple store. An RbsId is the blob's id (8 bytes) and its
+-- blob store's id (4 bytes), big-endian. In 2007 files the blobs cannot be read (2007 has no RBS).
+
+ALTER TABLE AllDocVersions ADD COLUMN InternalVersion INT;
+
+-- The content of each internal version of documents and attachments (2007, 2010).
+CREATE TABLE AllDocStreams (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    Id UNIQUEIDENTIFIER NOT NULL,
+    InternalVersion INT NOT NULL,
+    Size INT,
+    Content IMAGE,
+    RbsId VARBINARY(64));
+
+-- The streams of documents and attachments (2013 and later): Type 0 a whole stream, 1 a piece of a shredded one.
+CREATE TABLE DocStreams (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    DocId UNIQUEIDENTIFIER NOT NULL,
+    Partition TINYINT NOT NULL,
+    BSN BIGINT NOT NULL,
+    Type TINYINT NOT NULL,
+    Size INT,
+    Content IMAGE,
+    RbsId VARBINARY(64));
+
+-- The streams of each version (HistVersion 0: the current one, else the UI version) and level; the pieces of a
+-- shredded stream are joined in StreamId order.
+CREATE TABLE DocsToStreams (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    DocId UNIQUEIDENTIFIER NOT NULL,
+    Level TINYINT NOT NULL,
+    HistVersion INT NOT NULL,
+    Partition TINYINT NOT NULL,
+    BSN BIGINT NOT NULL,
+    StreamId BIGINT NOT NULL);
+
+-- RBS: the blob stores (their provider and core configuration), the blobs and the pools the RBS core keeps.
+CREATE TABLE [mssqlrbs_resources.rbs_internal_blob_stores] (
+    blob_store_id SMALLINT NOT NULL,
+    blob_store_name NVARCHAR(128) NOT NULL,
+    blob_store_type NVARCHAR(128) NOT NULL,
+    blob_store_location NVARCHAR(1024),
+    core_config NTEXT);
+
+CREATE TABLE [mssqlrbs_resources.rbs_internal_blobs] (
+    blob_id BIGINT NOT NULL,
+    blob_store_id SMALLINT NOT NULL,
+    store_blob_id VARBINARY(64) NOT NULL,
+    store_pool_id VARBINARY(64) NOT NULL,
+    length BIGINT NOT NULL);
+
+CREATE TABLE [mssqlrbs_resources.rbs_internal_pools] (
+    pool_id INT NOT NULL,
+    blob_store_id SMALLINT NOT NULL,
+    store_pool_id VARBINARY(64) NOT NULL);
+
+-- The FILESTREAM store's pool 1: a blob kept inline, or the name of its file in the FILESTREAM container.
+CREATE TABLE [mssqlrbs_filestream_data_1.rbs_filestream_data_1] (
+    blob_id VARBINARY(64) NOT NULL,
+    blob_size BIGINT NOT NULL,
+    blob_data_inline IMAGE,
+    blob_data_filestream VARBINARY FILESTREAM);
+
+INSERT INTO AllDocs (Id, SiteId, DirName, LeafName, WebId, ListId, ParentId, DoclibRowId, Type, Size, Level, UIVersion, InternalVersion, IsCurrentVersion, DocFlags, TimeCreated, TimeLastModified) VALUES
+    ('dddddddd-0000-0000-0000-000000000034', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Shared Documents/Reports', 'Archive 2023.docx', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000021', 5, 0, 2048, 1, 512, 1, 1, 256, '2024-01-15 08:00:00', '2024-01-15 08:00:00'),
+    ('dddddddd-0000-0000-0000-000000000071', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/Lists/Projects/Attachments/2', 'Plan.txt', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000002', 'dddddddd-0000-0000-0000-000000000072', NULL, 0, 58, 1, 512, 1, 1, 256, '2024-02-03 09:00:00', '2024-02-03 09:00:00');
+
+INSERT INTO AllUserData (tp_ID, tp_ListId, tp_SiteId, tp_RowOrdinal, tp_Version, tp_Author, tp_Editor, tp_Modified, tp_Created,
+    tp_HasAttachment, tp_IsCurrent, tp_DirName, tp_LeafName, tp_ContentType, tp_ContentTypeId, tp_DeleteTransactionId, tp_Level,
+    tp_IsCurrentVersion, tp_UIVersion, tp_GUID, tp_ModerationStatus, tp_Size, tp_ParentId, tp_DocId, nvarchar1, nvarchar2) VALUES
+    (5, 'cccccccc-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 3, 3, '2024-01-15 08:00:00', '2024-01-15 08:00:00',
+     0, 1, 'sites/demo/Shared Documents/Reports', 'Archive 2023.docx', 'Document', X'0101', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000034', 0, 2048,
+     'dddddddd-0000-0000-0000-000000000021', 'dddddddd-0000-0000-0000-000000000034', 'Archive 2023', 'Finance');
+
+UPDATE AllLists SET tp_ItemCount = 5 WHERE tp_ID = 'cccccccc-0000-0000-0000-000000000001';
+UPDATE AllUserData SET tp_HasAttachment = 1 WHERE tp_ListId = 'cccccccc-0000-0000-0000-000000000002' AND tp_ID = 2;
+UPDATE AllDocVersions SET InternalVersion = UIVersion / 512 WHERE Id = 'dddddddd-0000-0000-0000-000000000031';
+
+INSERT INTO AllDocStreams (SiteId, Id, InternalVersion, Size, Content, RbsId) VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000032', 1, 27, CAST('Welcome aboard, colleagues!' AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 1, 8704, CAST(substr(replace(printf('%.*c', 335, '#'), '#', 'Budget 2024, first draft. '), 1, 8704) AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 2, 8960, CAST(substr(replace(printf('%.*c', 390, '#'), '#', 'Budget 2024, Q2 added. '), 1, 8960) AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 3, 9120, CAST(substr(replace(printf('%.*c', 456, '#'), '#', 'Budget 2024, final. '), 1, 9120) AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000033', 1, 15360, NULL, X'000000000000000100000001'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000034', 1, 2048, NULL, X'000000000000000300000002'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000071', 1, 58, CAST('Move the file shares in three waves; keep a rollback plan.' AS BLOB), NULL);
+
+INSERT INTO DocStreams (SiteId, DocId, Partition, BSN, Type, Size, Content, RbsId) VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000032', 0, 1, 0, 27, CAST('Welcome aboard, colleagues!' AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 0, 1, 1, 4096, CAST(substr(replace(printf('%.*c', 456, '#'), '#', 'Budget 2024, final. '), 1, 4096) AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 0, 2, 1, 4096, CAST(substr(replace(printf('%.*c', 456, '#'), '#', 'Budget 2024, final. '), 4097, 4096) AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 0, 3, 1, 928, NULL, X'000000000000000200000001'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 0, 4, 0, 8704, CAST(substr(replace(printf('%.*c', 335, '#'), '#', 'Budget 2024, first draft. '), 1, 8704) AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 0, 5, 0, 8960, CAST(substr(replace(printf('%.*c', 390, '#'), '#', 'Budget 2024, Q2 added. '), 1, 8960) AS BLOB), NULL),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000033', 0, 1, 0, 15360, NULL, X'000000000000000100000001'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000034', 0, 1, 0, 2048, NULL, X'000000000000000300000002'),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000071', 0, 1, 0, 58, CAST('Move the file shares in three waves; keep a rollback plan.' AS BLOB), NULL);
+
+INSERT INTO DocsToStreams (SiteId, DocId, Level, HistVersion, Partition, BSN, StreamId) VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000032', 1, 0, 0, 1, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 1, 0, 0, 1, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 1, 0, 0, 2, 2),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 1, 0, 0, 3, 3),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 1, 512, 0, 4, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000031', 1, 1024, 0, 5, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000033', 1, 0, 0, 1, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000034', 1, 0, 0, 1, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'dddddddd-0000-0000-0000-000000000071', 1, 0, 0, 1, 1);
+
+INSERT INTO [mssqlrbs_resources.rbs_internal_blob_stores] VALUES
+    (1, 'FilestreamProvider_1', 'Filestream', 'WSS_Content_FILESTREAM', '<config_items><config_item key="schema_suffix" value="1"/></config_items>'),
+    (2, 'StorSimpleArchive', 'StorSimpleBlobStore', '\\storsimple\archive', '<config_items/>');
+
+INSERT INTO [mssqlrbs_resources.rbs_internal_pools] VALUES (1, 1, X'01000000');
+
+INSERT INTO [mssqlrbs_resources.rbs_internal_blobs] VALUES
+    (1, 1, X'FFFFFFFF000000000000000000000033', X'01000000', 15360),
+    (2, 1, X'FFFFFFFF000000000000000000000031', X'01000000', 928),
+    (3, 2, X'FFFFFFFF000000000000000000000034', X'FFFFFFFF000000000000000000000001', 2048);
+
+INSERT INTO [mssqlrbs_filestream_data_1.rbs_filestream_data_1] VALUES
+    (X'FFFFFFFF000000000000000000000033', 15360, NULL, 'ffffffff-0000-0000-0000-000000000033'),
+    (X'FFFFFFFF000000000000000000000031', 928, CAST(substr(replace(printf('%.*c', 456, '#'), '#', 'Budget 2024, final. '), 8193, 928) AS BLOB), NULL);

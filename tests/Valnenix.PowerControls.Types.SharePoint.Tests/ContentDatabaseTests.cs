@@ -19,7 +19,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
     /// </summary>
     public class ContentDatabaseTests
     {
-        private static string MakeContentDatabase(string build)
+        internal static string MakeContentDatabase(string build)
         {
             string path = Path.Combine(Path.GetTempPath(), "WSS_Content_" + Guid.NewGuid().ToString("N") + ".mdf");
             using (var connection = new SqliteConnection("Data Source=" + path))
@@ -33,16 +33,16 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
             return path;
         }
 
-        private static IPowerControlsDataStore Open(string file)
+        internal static IPowerControlsDataStore Open(params string[] files)
         {
             var builder = new SPSqlLibConnectionStringBuilder();
-            builder.AddBackupFiles(new[] { file });
+            builder.AddBackupFiles(files);
             IPowerControlsDataStore store = new SharePointDataStoreFactory().Open(builder, null);
             store.Key = string.Empty;
             return store;
         }
 
-        private static int Row(IPowerControlsList items, string leafName)
+        internal static int Row(IPowerControlsList items, string leafName)
         {
             return Enumerable.Range(0, items.GetRowCount()).Single(r => leafName.Equals(items.GetValue(r, "tp_LeafName")));
         }
@@ -68,10 +68,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
                     Assert.Equal(1, properties.GetValue("DatabaseFileCount"));
 
                     PowerControlsObjectCounts all = store.GetChildCounts();
-                    Assert.Equal(new[] { 2, 4, 1, 8 }, new[] { all.NumberOfSites, all.NumberOfLists, all.NumberOfFolders, all.NumberOfItems });
+                    Assert.Equal(new[] { 2, 4, 1, 9 }, new[] { all.NumberOfSites, all.NumberOfLists, all.NumberOfFolders, all.NumberOfItems });
                     var counts = new PowerControlsObjectCounts();
                     store.GetPowerControlsObjectCounts(null, 0, PowerControlsObjectTypes.AllObjectTypes, false, ref counts);
-                    Assert.Equal(new[] { 2, 3, 1, 1, 6, 2 }, new[] { counts.NumberOfSites, counts.NumberOfLists, counts.NumberOfHiddenLists,
+                    Assert.Equal(new[] { 2, 3, 1, 1, 7, 2 }, new[] { counts.NumberOfSites, counts.NumberOfLists, counts.NumberOfHiddenLists,
                         counts.NumberOfFolders, counts.NumberOfItems, counts.NumberOfHiddenItems });
 
                     // The tree from the content database: its sites are of the database's version.

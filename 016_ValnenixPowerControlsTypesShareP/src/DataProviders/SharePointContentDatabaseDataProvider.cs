@@ -9,6 +9,7 @@ using Valnenix.Controls;
 using Valnenix.Data.SharePoint.CommandProviders;
 using Valnenix.Data.SqlLib;
 using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSCommon;
+using Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem;
 using Valnenix.PowerControls.Types;
 
 namespace Valnenix.Data.SharePoint
@@ -16,19 +17,19 @@ namespace Valnenix.Data.SharePoint
     /// <summary>
     /// One content database. Every provider interface is served by this one class: a method runs the command
     /// "&lt;Interface&gt;_&lt;Method&gt;" (by-id overloads: their own keys) of the command file chosen for the database,
-    /// with the method's arguments as parameters (@name); a "{columns}" slot in a command text takes the column list
-    /// argument. Readers own their connection and close it when closed.
+    /// with the method's arguments as parameters (@name); a slot in a command text ("{columns}", "{tableName}") takes
+    /// the argument of that name (the item column list, a table name). Readers own their connection and close it when closed.
     /// </summary>
     public partial class SharePointContentDatabaseDataProvider : ISharePointContentDatabaseDataProvider, ISharePointSiteDataProvider,
         ISharePointListDataProvider, ISharePointFolderDataProvider, ISharePointItemDataProvider, ISharePointCopyDataProvider,
         ISharePointPasteDataProvider, IRBSPoolsReaderProvider
     {
-        private const string Columns = "{columns}";
         private readonly DbConnectionStringBuilder builder;
         private readonly CommandFile commandFile;
         private readonly Version build;
         private bool rbsChecked;
         private IRBSProviderList rbsProvider;
+        private readonly object rbsLock = new object();
 
         public SharePointContentDatabaseDataProvider(DbConnectionStringBuilder builder, DataStoreType storeType, CommandFile commandFile, Version build, string displayName, Guid applicationId, Guid contentDatabaseId, EvaluatorContainer evaluators)
         {
@@ -52,7 +53,7 @@ namespace Valnenix.Data.SharePoint
         internal static IDbConnection CreateConnection(DbConnectionStringBuilder builder, DataStoreType storeType)
         {
             var files = builder as SPSqlLibConnectionStringBuilder;
-            return files != null ? SqlLibDatabase.CreateConnection(files.Files.First()) : new SqlConnection(builder.ConnectionString);
+            return files != null ? SqlLibDatabase.CreateConnection(files.Files) : new SqlConnection(builder.ConnectionString);
         }
 
         private IDbCommand Command(string key, object[] args)
@@ -62,9 +63,9 @@ namespace Valnenix.Data.SharePoint
             IDbCommand command = connection.CreateCommand();
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
-                if ((string)args[i] == Columns)
+                if (((string)args[i]).StartsWith("{", StringComparison.Ordinal))
                 {
-                    text = text.Replace(Columns, (string)args[i + 1]);
+                    text = text.Replace((string)args[i], (string)args[i + 1]);
                     continue;
                 }
                 IDbDataParameter parameter = command.CreateParameter();
@@ -173,10 +174,16 @@ namespace Valnenix.Data.SharePoint
             public int GetHashCode(byte[] bytes) { return bytes.Aggregate(17, (h, b) => h * 31 + b); }
         }
 
+        /// <summary>A table name ("schema.table") as the command texts take it: each part in brackets.</summary>
+        protected static string TableName(string tableName)
+        {
+            return string.Join(".", tableName.Split('.').Select(part => "[" + part.Replace("]", "]]") + "]"));
+        }
+
         /// <summary>Blob sizes of one blob table (SqlLib stores).</summary>
         public IDataReader GetBlobSizes(string tableName)
         {
-            return Reader("SqlLibSharePointDataStore_GetBlobSizes", "tableName", tableName);
+            return Reader("SqlLibSharePointDataStore_GetBlobSizes", "{tableName}", TableName(tableName));
         }
 
         public IDataReader GetBlobSizesFromRbsInternalBlobs(int blobStoreId)
@@ -224,26 +231,64 @@ namespace Valnenix.Data.SharePoint
             return p;
         }
 
-        /// <summary>The blob-store plug-ins, present when the database has remote blob stores.</summary>
+        /// <summary>
+        /// The blob-store plug-ins, present when the database has remote blob stores (a command file without blob stores,
+        /// as 2007's, has none): one plug-in per provider type, found beside the program and given the core
+        /// configuration of each of its stores; a provider type without plug-in is unsupported. A plug-in that cannot
+        /// take a store's configuration leaves a list whose members all throw that error.
+        /// </summary>
         public IRBSProviderList RBSProvider
         {
             get
             {
-                if (!rbsChecked)
+                lock (rbsLock)
                 {
-                    rbsChecked = true;
-                    try
+                    if (!rbsChecked)
                     {
-                        using (IDataReader reader = ((ISharePointItemDataProvider)this).GetBlobStoresRow(-1))
-                            rbsProvider = reader.Read() ? new Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem.RBSProviderList() : null;
+                        rbsChecked = true;
+                        try
+                        {
+                            using (IDataReader reader = ((ISharePointItemDataProvider)this).GetBlobStoresRow(-1))
+                                rbsProvider = reader.Read() ? CreateRBSProviderList(reader) : null;
+                        }
+                        catch (Exception ex) when (ex is DbException || ex is InvalidOperationException)
+                        {
+                            rbsProvider = null;
+                        }
                     }
-                    catch (DbException)
-                    {
-                        rbsProvider = null;
-                    }
+                    return rbsProvider;
                 }
-                return rbsProvider;
             }
+        }
+
+        private IRBSProviderList CreateRBSProviderList(IDataReader stores)
+        {
+            var list = new RBSProviderList();
+            var plugins = new Dictionary<string, IRBSPlugin>();
+            try
+            {
+                do
+                {
+                    string providerId = DbConvert.To<string>(stores["blob_store_type"]);
+                    IRBSPlugin plugin;
+                    if (!plugins.TryGetValue(providerId, out plugin))
+                    {
+                        plugins[providerId] = plugin = RBSPluginSystemSupport.GetProviderPlugin(providerId);
+                        if (plugin == null)
+                            list.AddUnsupportedProvider(providerId);
+                        else
+                            list.AddSupportedProvider(plugin);
+                    }
+                    if (plugin != null)
+                        plugin.SetCoreConfiguration(System.Xml.Linq.XDocument.Parse(DbConvert.To<string>(stores["core_config"])), DbConvert.To<short>(stores["blob_store_id"]));
+                }
+                while (stores.Read());
+            }
+            catch (ERBSException ex)
+            {
+                return new RBSProviderWarningHandler(ex, DisplayName);
+            }
+            return list;
         }
 
         public RBSCommonSupport.RBSConfigurationResult ConfigureRBSProvider(IRBSConfiguratorUIHelper rbsConfigurationUIHelper)
