@@ -93,13 +93,17 @@ namespace Valnenix.Data.SharePoint
             return Concrete.GetBlobSizesFromRbsInternalBlobs(blobStoreId);
         }
 
-        /// <summary>Adds a file-stream container header file to the files the database is read from; 0 on success.</summary>
+        /// <summary>
+        /// Adds the header file (filestream.hdr) of a FILESTREAM container, given as its folder (as the FILESTREAM
+        /// panel asks for it) or as the file, to the files the database is read from; 0 on success.
+        /// </summary>
         public uint FileStreamAddHeader(string filePath)
         {
             var files = Concrete.ConnectionStringBuilder as SPSqlLibConnectionStringBuilder;
-            if (files == null || !File.Exists(filePath))
+            string header = Directory.Exists(filePath) ? Path.Combine(filePath, "filestream.hdr") : filePath;
+            if (files == null || !File.Exists(header))
                 return 1;
-            files.AddBackupFiles(new[] { filePath });
+            files.AddBackupFiles(new[] { header });
             return 0;
         }
 

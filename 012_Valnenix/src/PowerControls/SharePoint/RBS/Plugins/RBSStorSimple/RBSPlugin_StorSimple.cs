@@ -181,9 +181,10 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Plugins.RBSStorSimple
             if (accepted)
             {
                 // On cancel nothing is copied, so the paths field keeps the value from the last
-                // accepted close, or null if none.
+                // accepted close, or null if none. Paths the configurator did not validate (licence,
+                // folders) are not taken, so no blob is read through them.
                 configurator.ConfiguratorClosing();
-                paths = configurator.Paths;
+                paths = configurator.ConfigurationValidated ? configurator.Paths : null;
             }
         }
         #endregion IRBSConfigurator
