@@ -24,7 +24,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
         {
             try
             {
-                typeof(RemoteBlobTests).GetMethod(args[0]).Invoke(null, args.Skip(1).Cast<object>().ToArray());
+                typeof(RemoteBlobTests).GetMethod(args[0], BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args.Skip(1).Cast<object>().ToArray());
                 return 0;
             }
             catch (TargetInvocationException ex)
@@ -129,7 +129,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
             InChild(nameof(ReadEachStorageKind), build);
         }
 
-        public static void ReadEachStorageKind(string build)
+        private static void ReadEachStorageKind(string build)
         {
             WithSample(build, (store, folder) =>
             {
@@ -148,7 +148,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
             InChild(nameof(BlobStoresNeedConfiguration));
         }
 
-        public static void BlobStoresNeedConfiguration()
+        private static void BlobStoresNeedConfiguration()
         {
             WithSample(ContentTests.SubscriptionEdition, (store, folder) =>
             {
