@@ -1,5 +1,6 @@
 // The SharePoint library's example: the calling program's part. The first argument names the command, and each
-// command lives in its own file (browse: BrowseCommand.cs, web: WebCommand.cs).
+// command lives in its own file (browse: BrowseCommand.cs, web: WebCommand.cs, content: ContentCommand.cs,
+// search: SearchCommand.cs, export: ExportCommand.cs).
 using System;
 
 static class Program
@@ -16,9 +17,24 @@ static class Program
                 if (args.Length == 2 || args.Length == 3)
                     return WebCommand.Run(args);
                 break;
+            case "content":
+                if (args.Length >= 2 && args.Length <= 4)
+                    return ContentCommand.Run(args);
+                break;
+            case "search":
+                if (args.Length == 3 || args.Length == 4)
+                    return SearchCommand.Run(args);
+                break;
+            case "export":
+                if (args.Length == 3 || args.Length == 4)
+                    return ExportCommand.Run(args);
+                break;
         }
         Console.Error.WriteLine("Usage: SharePointContentDatabase.exe browse <content database file>");
         Console.Error.WriteLine("       SharePointContentDatabase.exe web <web URL> [download folder]");
+        Console.Error.WriteLine("       SharePointContentDatabase.exe content <content database file> [FILESTREAM container folder] [configure]");
+        Console.Error.WriteLine("       SharePointContentDatabase.exe search <content database file> <words> [full]");
+        Console.Error.WriteLine("       SharePointContentDatabase.exe export <content database file> <target folder> [FILESTREAM container folder]");
         return 2;
     }
 }
