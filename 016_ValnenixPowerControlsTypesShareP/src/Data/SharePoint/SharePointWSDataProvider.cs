@@ -8,6 +8,7 @@ using System.Net;
 using System.Security;
 using System.Security.Cryptography;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Text;
 using System.Web.Services.Protocols;
 using System.Xml;
@@ -283,7 +284,10 @@ namespace Valnenix.Data.SharePoint
         {
             var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, TransferMode = streamed ? TransferMode.Streamed : TransferMode.Buffered,
                 SendTimeout = TimeSpan.FromHours(1), ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max };
-            var factory = new ChannelFactory<TChannel>(binding, new EndpointAddress(Setting(key)));
+            // Mono's NetTcpBinding always has transaction flow, whose channel factory leaves a completed TransactionScope
+            // as the thread's ambient one (a database connection opened later on the thread then fails); no transaction flows here.
+            var elements = binding.CreateBindingElements().Where(e => !(e is TransactionFlowBindingElement)).ToArray();
+            var factory = new ChannelFactory<TChannel>(new CustomBinding(elements) { SendTimeout = binding.SendTimeout }, new EndpointAddress(Setting(key)));
             try
             {
                 T result = call(factory.CreateChannel(), Token());
