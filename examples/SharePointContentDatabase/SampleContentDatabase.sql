@@ -82,7 +82,7 @@ CREATE TABLE AllLists (
     tp_Fields NTEXT,
     tp_ContentTypes NTEXT);
 
--- Documents, folders and list items as files: Type 0 file, 1 folder; a web's root folder has no list.
+-- Documents, folders and list items as files: Type 0 file, 1 folder, 2 a web's own row; a web's folders have no list.
 CREATE TABLE AllDocs (
     Id UNIQUEIDENTIFIER NOT NULL PRIMARY KEY,
     SiteId UNIQUEIDENTIFIER NOT NULL,
@@ -198,6 +198,167 @@ CREATE TABLE ContentTypes (
     Version INT NOT NULL,
     Definition NTEXT);
 
+-- Copy: the tables a copy reads besides those above (a list's content types, web parts, workflow associations,
+-- event receivers); columns the copy reads of the tables above are added after the rows, at the end of the script.
+CREATE TABLE AllListsPlus (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    ListId UNIQUEIDENTIFIER NOT NULL,
+    TitleResource NVARCHAR(255),
+    DescriptionResource NVARCHAR(255),
+    DataSource NTEXT,
+    EntityId INT,
+    ValidationFormula NTEXT,
+    ValidationMessage NVARCHAR(1024),
+    Followable BIT);
+
+CREATE TABLE AllUserDataJunctions (
+    tp_SiteId UNIQUEIDENTIFIER NOT NULL,
+    tp_DirName NVARCHAR(256),
+    tp_LeafName NVARCHAR(128),
+    tp_DocId UNIQUEIDENTIFIER,
+    tp_ParentId UNIQUEIDENTIFIER,
+    tp_FieldId UNIQUEIDENTIFIER NOT NULL,
+    tp_IsCurrentVersion BIT NOT NULL,
+    tp_UIVersion INT NOT NULL,
+    tp_Level TINYINT NOT NULL,
+    tp_Ordinal INT NOT NULL,
+    tp_Id INT NOT NULL);
+
+CREATE TABLE ContentTypeUsage (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    ContentTypeId VARBINARY(512) NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    ListId UNIQUEIDENTIFIER NOT NULL,
+    IsFieldId BIT NOT NULL,
+    Class BIT NOT NULL);
+
+CREATE TABLE Perms (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    ScopeId UNIQUEIDENTIFIER NOT NULL,
+    RoleDefWebId UNIQUEIDENTIFIER NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    ScopeUrl NVARCHAR(260) NOT NULL,
+    AnonymousPermMask BIGINT NOT NULL);
+
+CREATE TABLE Resources (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    ListId UNIQUEIDENTIFIER NOT NULL,
+    ResourceName NVARCHAR(255) NOT NULL,
+    BitType BIT NOT NULL,
+    LCID INT NOT NULL,
+    BitDirty BIT NOT NULL,
+    NvarcharVal NVARCHAR(255),
+    NtextVal NTEXT);
+
+CREATE TABLE RoleAssignment (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    ScopeId UNIQUEIDENTIFIER NOT NULL,
+    RoleId INT NOT NULL,
+    PrincipalId INT NOT NULL);
+
+CREATE TABLE Roles (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    RoleId INT NOT NULL,
+    Title NVARCHAR(255) NOT NULL,
+    Description NVARCHAR(512),
+    PermMask BIGINT NOT NULL,
+    Hidden BIT NOT NULL,
+    RoleOrder INT NOT NULL,
+    Type TINYINT NOT NULL);
+
+CREATE TABLE WebParts (
+    tp_SiteId UNIQUEIDENTIFIER NOT NULL,
+    tp_ID UNIQUEIDENTIFIER NOT NULL,
+    tp_ListId UNIQUEIDENTIFIER,
+    tp_Type TINYINT,
+    tp_Flags INT,
+    tp_DisplayName NVARCHAR(255),
+    tp_PageUrlID UNIQUEIDENTIFIER NOT NULL,
+    tp_PartOrder INT,
+    tp_ZoneID NVARCHAR(64),
+    tp_IsIncluded BIT,
+    tp_FrameState TINYINT,
+    tp_View NTEXT,
+    tp_WebPartTypeId UNIQUEIDENTIFIER,
+    tp_AllUsersProperties VARBINARY(8000),
+    tp_PerUserProperties VARBINARY(8000),
+    tp_UserID INT,
+    tp_Source NTEXT,
+    tp_CreationTime DATETIME,
+    tp_Level TINYINT,
+    tp_Version INT,
+    tp_BaseViewID TINYINT,
+    tp_ContentTypeId VARBINARY(512),
+    tp_WebPartIdProperty NVARCHAR(255),
+    tp_SolutionId UNIQUEIDENTIFIER,
+    tp_Assembly NVARCHAR(255),
+    tp_Class NVARCHAR(255));
+
+CREATE TABLE EventReceivers (
+    Id UNIQUEIDENTIFIER NOT NULL,
+    Name NVARCHAR(256),
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    HostId UNIQUEIDENTIFIER NOT NULL,
+    HostType INT NOT NULL,
+    ItemId INT,
+    DirName NVARCHAR(256),
+    LeafName NVARCHAR(128),
+    Type INT NOT NULL,
+    SequenceNumber INT NOT NULL,
+    Assembly NVARCHAR(256),
+    Class NVARCHAR(256),
+    Data NVARCHAR(256),
+    Filter NVARCHAR(256),
+    Credential INT NOT NULL,
+    Synchronization INT,
+    SolutionId UNIQUEIDENTIFIER,
+    RemoteUrl NVARCHAR(4000));
+
+CREATE TABLE Features (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    FeatureId UNIQUEIDENTIFIER NOT NULL,
+    TimeActivated DATETIME NOT NULL,
+    Flags INT NOT NULL,
+    Properties NTEXT,
+    Version NVARCHAR(64));
+
+CREATE TABLE NavNodes (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    WebId UNIQUEIDENTIFIER NOT NULL,
+    Eid INT NOT NULL,
+    EidParent INT NOT NULL,
+    NumChildren INT NOT NULL,
+    RankChild INT NOT NULL,
+    ElementType TINYINT NOT NULL,
+    Url NVARCHAR(260),
+    DocId UNIQUEIDENTIFIER,
+    Name NVARCHAR(256),
+    NameResource UNIQUEIDENTIFIER,
+    DateLastModified DATETIME,
+    NodeMetainfo VARBINARY(8000),
+    NonNavPage BIT NOT NULL,
+    NavSequence BIT NOT NULL,
+    ChildOfSequence BIT NOT NULL,
+    QueryString NVARCHAR(260));
+
+CREATE TABLE WebsPlus (
+    Id UNIQUEIDENTIFIER NOT NULL,
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    AlternateMUICultures NVARCHAR(1024),
+    OverwriteMUICultures BIT NOT NULL);
+
+CREATE TABLE WorkflowAssociation (
+    Id UNIQUEIDENTIFIER NOT NULL,
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    WebId UNIQUEIDENTIFIER,
+    ListId UNIQUEIDENTIFIER,
+    Name NVARCHAR(255),
+    BaseId UNIQUEIDENTIFIER);
+
 -- Ids used below (all lower case):
 --   site collection aaaaaaaa-0000-0000-0000-000000000001
 --   webs            bbbbbbbb-0000-0000-0000-00000000000N  (1 Demo, 2 Team)
@@ -247,9 +408,9 @@ INSERT INTO AllLists VALUES
      '<ContentTypeRef ID="0x0104"/>');
 
 INSERT INTO AllDocs (Id, SiteId, DirName, LeafName, WebId, ListId, ParentId, DoclibRowId, Type, Size, Level, UIVersion, InternalVersion, IsCurrentVersion, DocFlags, TimeCreated, TimeLastModified) VALUES
-    -- the webs' folders
-    ('dddddddd-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites', 'demo', 'bbbbbbbb-0000-0000-0000-000000000001', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
-    ('dddddddd-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', 'team', 'bbbbbbbb-0000-0000-0000-000000000002', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-02 09:00:00', '2024-01-02 09:00:00'),
+    -- the webs' own rows and folders
+    ('dddddddd-0000-0000-0000-000000000001', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites', 'demo', 'bbbbbbbb-0000-0000-0000-000000000001', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 2, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
+    ('dddddddd-0000-0000-0000-000000000002', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', 'team', 'bbbbbbbb-0000-0000-0000-000000000002', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 2, NULL, 1, 512, 1, 1, NULL, '2024-01-02 09:00:00', '2024-01-02 09:00:00'),
     ('dddddddd-0000-0000-0000-000000000003', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', 'Lists', 'bbbbbbbb-0000-0000-0000-000000000001', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
     ('dddddddd-0000-0000-0000-000000000004', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo', '_catalogs', 'bbbbbbbb-0000-0000-0000-000000000001', NULL, 'dddddddd-0000-0000-0000-000000000001', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-01 09:00:00', '2024-01-01 09:00:00'),
     ('dddddddd-0000-0000-0000-000000000005', 'aaaaaaaa-0000-0000-0000-000000000001', 'sites/demo/team', 'Lists', 'bbbbbbbb-0000-0000-0000-000000000002', NULL, 'dddddddd-0000-0000-0000-000000000002', NULL, 1, NULL, 1, 512, 1, 1, NULL, '2024-01-02 09:00:00', '2024-01-02 09:00:00'),
@@ -329,3 +490,72 @@ INSERT INTO AllUserData (tp_ID, tp_ListId, tp_SiteId, tp_RowOrdinal, tp_Version,
     (1, 'cccccccc-0000-0000-0000-000000000004', 'aaaaaaaa-0000-0000-0000-000000000001', 0, 1, 2, 2, '2024-02-01 08:30:00', '2024-02-01 08:30:00',
      0, 1, 'sites/demo/team/Lists/Announcements', '1_.000', 'Announcement', X'0104', X'', 1, 1, 512, 'eeeeeeee-0000-0000-0000-000000000061', 0, 200,
      'dddddddd-0000-0000-0000-000000000014', 'dddddddd-0000-0000-0000-000000000061', 'Kick-off', NULL, NULL, NULL, NULL, NULL, NULL, NULL, '2024-03-01 00:00:00', 'The team meets on Monday.');
+
+-- Copy: the columns of the tables above that a copy reads, and the rows of the copy's tables.
+-- The site collection's platform version (read from 2013 on).
+ALTER TABLE Sites ADD COLUMN PlatformVersion NVARCHAR(64) NOT NULL DEFAULT '15';
+ALTER TABLE AllLists ADD COLUMN tp_Template UNIQUEIDENTIFIER;
+ALTER TABLE AllLists ADD COLUMN tp_FeatureId UNIQUEIDENTIFIER;
+ALTER TABLE AllLists ADD COLUMN tp_ImageUrl NVARCHAR(255);
+ALTER TABLE AllLists ADD COLUMN tp_Direction INT NOT NULL DEFAULT 0;
+ALTER TABLE AllLists ADD COLUMN tp_ReadSecurity INT NOT NULL DEFAULT 1;
+ALTER TABLE AllLists ADD COLUMN tp_WriteSecurity INT NOT NULL DEFAULT 1;
+ALTER TABLE AllLists ADD COLUMN tp_Version INT NOT NULL DEFAULT 1;
+ALTER TABLE AllLists ADD COLUMN tp_MaxMajorVersionCount INT;
+ALTER TABLE AllLists ADD COLUMN tp_MaxMajorWithMinorVersionCount INT;
+ALTER TABLE AllDocs ADD COLUMN WelcomePageUrl NVARCHAR(260);
+ALTER TABLE ContentTypes ADD COLUMN NextChildByte TINYINT NOT NULL DEFAULT 0;
+ALTER TABLE ContentTypes ADD COLUMN ResourceDir NVARCHAR(128);
+-- Both webs have the permissions of the site collection's scope (ffffffff-...-01): the administrator has full
+-- control, the group Demo Members contributes.
+ALTER TABLE Webs ADD COLUMN ScopeId UNIQUEIDENTIFIER;
+ALTER TABLE Webs ADD COLUMN FirstUniqueAncestorWebId UNIQUEIDENTIFIER;
+UPDATE Webs SET ScopeId = 'ffffffff-0000-0000-0000-000000000001', FirstUniqueAncestorWebId = 'bbbbbbbb-0000-0000-0000-000000000001';
+-- The web's settings (regional settings, look, navigation), defaults of a new team site.
+ALTER TABLE Webs ADD COLUMN NavParentWebId UNIQUEIDENTIFIER;
+ALTER TABLE Webs ADD COLUMN Flags INT NOT NULL DEFAULT 0;
+ALTER TABLE Webs ADD COLUMN MetaInfo VARBINARY(8000);
+ALTER TABLE Webs ADD COLUMN DefTheme NVARCHAR(64);
+ALTER TABLE Webs ADD COLUMN CustomizedCss NVARCHAR(260);
+ALTER TABLE Webs ADD COLUMN AlternateCSSUrl NVARCHAR(260);
+ALTER TABLE Webs ADD COLUMN AlternateHeaderUrl NVARCHAR(260);
+ALTER TABLE Webs ADD COLUMN CustomJSUrl NVARCHAR(260);
+ALTER TABLE Webs ADD COLUMN MasterUrl NVARCHAR(260);
+ALTER TABLE Webs ADD COLUMN CustomMasterUrl NVARCHAR(260);
+ALTER TABLE Webs ADD COLUMN SiteLogoUrl NVARCHAR(260);
+ALTER TABLE Webs ADD COLUMN SiteLogoDescription NVARCHAR(255);
+ALTER TABLE Webs ADD COLUMN SecurityProvider NVARCHAR(255);
+ALTER TABLE Webs ADD COLUMN RequestAccessEmail NVARCHAR(255);
+ALTER TABLE Webs ADD COLUMN Locale INT NOT NULL DEFAULT 1033;
+ALTER TABLE Webs ADD COLUMN TimeZone SMALLINT NOT NULL DEFAULT 13;
+ALTER TABLE Webs ADD COLUMN Time24 BIT NOT NULL DEFAULT 0;
+ALTER TABLE Webs ADD COLUMN CalendarType SMALLINT NOT NULL DEFAULT 1;
+ALTER TABLE Webs ADD COLUMN AdjustHijriDays SMALLINT NOT NULL DEFAULT 0;
+ALTER TABLE Webs ADD COLUMN AltCalendarType TINYINT NOT NULL DEFAULT 0;
+ALTER TABLE Webs ADD COLUMN CalendarViewOptions TINYINT NOT NULL DEFAULT 0;
+ALTER TABLE Webs ADD COLUMN WorkDays SMALLINT NOT NULL DEFAULT 62;
+ALTER TABLE Webs ADD COLUMN WorkDayStartHour SMALLINT NOT NULL DEFAULT 480;
+ALTER TABLE Webs ADD COLUMN WorkDayEndHour SMALLINT NOT NULL DEFAULT 1020;
+ALTER TABLE Webs ADD COLUMN Collation SMALLINT NOT NULL DEFAULT 25;
+ALTER TABLE Webs ADD COLUMN ClientTag SMALLINT NOT NULL DEFAULT 0;
+ALTER TABLE Webs ADD COLUMN AllowMUI BIT NOT NULL DEFAULT 0;
+UPDATE Webs SET NavParentWebId = ParentWebId, MasterUrl = '/sites/demo/_catalogs/masterpage/default.master',
+    CustomMasterUrl = '/sites/demo/_catalogs/masterpage/default.master';
+
+INSERT INTO Perms VALUES ('aaaaaaaa-0000-0000-0000-000000000001', 'ffffffff-0000-0000-0000-000000000001', 'bbbbbbbb-0000-0000-0000-000000000001',
+    'bbbbbbbb-0000-0000-0000-000000000001', '/sites/demo', 0);
+INSERT INTO RoleAssignment VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'ffffffff-0000-0000-0000-000000000001', 1073741829, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'ffffffff-0000-0000-0000-000000000001', 1073741827, 4);
+INSERT INTO Roles VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'bbbbbbbb-0000-0000-0000-000000000001', 1073741829, 'Full Control', 'Has full control.', 9223372036854775807, 0, 1, 5),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'bbbbbbbb-0000-0000-0000-000000000001', 1073741827, 'Contribute', 'Can view, add, update, and delete.', 1011028719, 0, 3, 3),
+    ('aaaaaaaa-0000-0000-0000-000000000001', 'bbbbbbbb-0000-0000-0000-000000000001', 1073741826, 'Read', 'Can view only.', 138612833, 0, 4, 2);
+
+INSERT INTO ContentTypeUsage VALUES
+    ('aaaaaaaa-0000-0000-0000-000000000001', X'0101', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 0, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', X'0120', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000001', 0, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', X'01', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000002', 0, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', X'0120', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000002', 0, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', X'01', 'bbbbbbbb-0000-0000-0000-000000000001', 'cccccccc-0000-0000-0000-000000000003', 0, 1),
+    ('aaaaaaaa-0000-0000-0000-000000000001', X'0104', 'bbbbbbbb-0000-0000-0000-000000000002', 'cccccccc-0000-0000-0000-000000000004', 0, 1);

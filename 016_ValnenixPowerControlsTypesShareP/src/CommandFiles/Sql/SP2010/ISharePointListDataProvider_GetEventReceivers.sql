@@ -1,0 +1,9 @@
+-- The event receivers of a list (host type 2); from 2010 on with their synchronization and solution.
+SELECT Id, Name, SiteId, WebId, HostId, HostType, ItemId, DirName, LeafName, Type, SequenceNumber, Assembly, Class, Data, Filter, Credential,
+       Synchronization, SolutionId
+FROM EventReceivers
+WHERE SiteId = @siteId
+  AND WebId = @webId
+  AND HostId = @listId
+  AND HostType = 2
+ORDER BY Type, SequenceNumber
