@@ -17,8 +17,15 @@ namespace Valnenix.PowerControls.Types.SharePoint
             : base(dirName, leafName, copyObjectType, id, copyStatus, asyncInfo, !uiVersion.HasValue)
         {
             this.CopyErrorAction = copyErrorAction;
+            this.FormatInserts = formatInserts;
+            this.Messages = messages;
         }
 
         public CopyErrorActions CopyErrorAction { get; set; }
+
+        /// <summary>The values the status's text takes (e.g. the service's error message, the target path).</summary>
+        public string[] FormatInserts { get; private set; }
+
+        public string[] Messages { get; private set; }
     }
 }

@@ -1,5 +1,5 @@
 // The SharePoint library's example: the calling program's part. The first argument names the command, and each
-// command lives in its own file (browse: BrowseCommand.cs, web: WebCommand.cs).
+// command lives in its own file (browse: BrowseCommand.cs, web: WebCommand.cs, copy: CopyCommand.cs).
 using System;
 
 static class Program
@@ -16,9 +16,14 @@ static class Program
                 if (args.Length == 2 || args.Length == 3)
                     return WebCommand.Run(args);
                 break;
+            case "copy":
+                if (args.Length >= 4)
+                    return CopyCommand.Run(args);
+                break;
         }
         Console.Error.WriteLine("Usage: SharePointContentDatabase.exe browse <content database file>");
         Console.Error.WriteLine("       SharePointContentDatabase.exe web <web URL> [download folder]");
+        Console.Error.WriteLine("       SharePointContentDatabase.exe copy <content database file> <source path>... <target web or list URL>");
         return 2;
     }
 }
