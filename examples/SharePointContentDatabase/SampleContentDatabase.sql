@@ -200,6 +200,17 @@ CREATE TABLE ContentTypes (
 
 -- Copy: the tables a copy reads besides those above (a list's content types, web parts, workflow associations,
 -- event receivers); columns the copy reads of the tables above are added after the rows, at the end of the script.
+CREATE TABLE AllLinks (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    DirName NVARCHAR(256),
+    LeafName NVARCHAR(128),
+    ParentId UNIQUEIDENTIFIER,
+    DocId UNIQUEIDENTIFIER,
+    FieldId UNIQUEIDENTIFIER,
+    LinkNumber INT NOT NULL,
+    TargetDirName NVARCHAR(256) NOT NULL,
+    TargetLeafName NVARCHAR(128) NOT NULL);
+
 CREATE TABLE AllListsPlus (
     SiteId UNIQUEIDENTIFIER NOT NULL,
     ListId UNIQUEIDENTIFIER NOT NULL,

@@ -123,8 +123,9 @@ namespace PC.SharePoint.Service.Tests
                 Assert.Equal(new[] { SharePointProcessStatus.CopyBegin, SharePointProcessStatus.CopyCompletedSuccessfully }, Statuses(PowerControlsObjectType.List));
             }
             SharePointWSList copied = Site(team).GetList("Projects");
-            Assert.Equal(new[] { new object[] { "Intranet", "12500.5", "Active", "Alice Jones" }, new object[] { "Migration", "9250", "Done", "Bob Smith" } },
-                Values(copied, "Title", "Budget", "Status", "Owner"));
+            // Notes is kept in the items' second row (row ordinal 1)
+            Assert.Equal(new[] { new object[] { "Intranet", "12500.5", "Active", "Alice Jones", "New intranet portal" },
+                new object[] { "Migration", "9250", "Done", "Bob Smith", "Move the file shares to the new farm" } }, Values(copied, "Title", "Budget", "Status", "Owner", "Notes"));
             Assert.Equal(new DateTime(2024, 6, 30), Convert.ToDateTime(copied.GetValueByDisplayName(0, "Due Date")));
         }
 

@@ -1,8 +1,7 @@
--- The versions of an item (its first row each).
+-- The versions of an item, with all of their rows (a list with more fields than one row holds has rows of higher row ordinal).
 SELECT {columns}
 FROM AllUserData
 WHERE tp_SiteId = @siteId
   AND tp_ListId = @listId
   AND tp_ID = @itemId
-  AND tp_RowOrdinal = 0
-ORDER BY tp_UIVersion
+ORDER BY tp_UIVersion, tp_RowOrdinal

@@ -1,8 +1,8 @@
--- The current version of an item (its first row); GetAllUserDataForItem has the earlier ones.
+-- The current version of an item, with all of its rows; GetAllUserDataForItem has the earlier ones.
 SELECT {columns}
 FROM AllUserData
 WHERE tp_SiteId = @siteId
   AND tp_ListId = @listId
   AND tp_ID = @id
   AND tp_IsCurrentVersion = 1
-  AND tp_RowOrdinal = 0
+ORDER BY tp_RowOrdinal
