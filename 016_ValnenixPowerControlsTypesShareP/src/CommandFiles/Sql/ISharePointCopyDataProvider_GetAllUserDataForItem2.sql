@@ -1,4 +1,4 @@
--- The current version of an item, with all of its rows; GetAllUserDataForItem has the earlier ones.
+-- The current version of an item or folder, with all of its rows; GetAllUserDataForItem (ForFolder) has the earlier ones.
 SELECT {columns}
 FROM AllUserData
 WHERE tp_SiteId = @siteId
