@@ -307,6 +307,19 @@ CREATE TABLE WebParts (
     tp_Assembly NVARCHAR(255),
     tp_Class NVARCHAR(255));
 
+CREATE TABLE DocComments (
+    SiteId UNIQUEIDENTIFIER NOT NULL,
+    DocId UNIQUEIDENTIFIER NOT NULL,
+    Id INT NOT NULL,
+    ParentId INT NOT NULL,
+    Text NTEXT,
+    UserId INT NOT NULL,
+    Created DATETIME NOT NULL,
+    UIVersion INT NOT NULL,
+    ModifiedBy INT,
+    ModifiedDate DATETIME,
+    Location NVARCHAR(255));
+
 CREATE TABLE EventReceivers (
     Id UNIQUEIDENTIFIER NOT NULL,
     Name NVARCHAR(256),
