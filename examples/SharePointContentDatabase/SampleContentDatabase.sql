@@ -20,7 +20,7 @@
 -- list "Projects" (text, number, date, choice, lookup and user fields; its field Notes is kept in a second row of
 -- each item, row ordinal 1, as SharePoint does when a list has more fields than one row holds) and the hidden
 -- "User Information List";
--- in Team the list "Announcements".
+-- in Team the list "Announcements". Both webs have the permissions of one scope (ffffffff-0000-0000-0000-000000000001).
 
 -- The content database's schema version: the row with the empty VersionId holds the build.
 CREATE TABLE Versions (
@@ -198,8 +198,10 @@ CREATE TABLE ContentTypes (
     Version INT NOT NULL,
     Definition NTEXT);
 
--- Copy: the tables a copy reads besides those above (a list's content types, web parts, workflow associations,
--- event receivers); columns the copy reads of the tables above are added after the rows, at the end of the script.
+-- Copy: the tables a copy reads besides those above (multi-value field values, links, lists' and webs' settings of
+-- 2010 and later, content type usage, comments, event receivers, features, navigation, permissions, roles and their
+-- assignments, resources, web parts, workflow associations); the columns a copy reads of the tables above are added
+-- at the end of the script, after the rows.
 CREATE TABLE AllLinks (
     SiteId UNIQUEIDENTIFIER NOT NULL,
     DirName NVARCHAR(256),
