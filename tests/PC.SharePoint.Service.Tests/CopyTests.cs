@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using Mono.Data.Sqlite;
 using Valnenix.Data.SharePoint;
 using Valnenix.PowerControls.Types;
@@ -123,9 +124,13 @@ namespace PC.SharePoint.Service.Tests
                 Assert.Equal(new[] { SharePointProcessStatus.CopyBegin, SharePointProcessStatus.CopyCompletedSuccessfully }, Statuses(PowerControlsObjectType.List));
             }
             SharePointWSList copied = Site(team).GetList("Projects");
-            // Notes is kept in the items' second row (row ordinal 1)
-            Assert.Equal(new[] { new object[] { "Intranet", "12500.5", "Active", "Alice Jones", "New intranet portal" },
-                new object[] { "Migration", "9250", "Done", "Bob Smith", "Move the file shares to the new farm" } }, Values(copied, "Title", "Budget", "Status", "Owner", "Notes"));
+            Assert.Equal(new[] { new object[] { "Intranet", "12500.5", "Active", "Alice Jones" }, new object[] { "Migration", "9250", "Done", "Bob Smith" } },
+                Values(copied, "Title", "Budget", "Status", "Owner"));
+            // Notes, kept in the items' second row (row ordinal 1), shares its column name with Title: read from the list service's rows
+            var options = new XmlDocument();
+            options.LoadXml("<QueryOptions />");
+            Assert.Equal(new[] { "New intranet portal", "Move the file shares to the new farm" }, new SharePointWSDataProvider(new SharePointWSConnectionStringBuilder { Url = team })
+                .GetFolderCount("Projects", null, null, null, null, options.DocumentElement, null).SelectNodes("//*[local-name()='row']/@ows_Notes").Cast<XmlAttribute>().Select(a => a.Value));
             Assert.Equal(new DateTime(2024, 6, 30), Convert.ToDateTime(copied.GetValueByDisplayName(0, "Due Date")));
         }
 
