@@ -18,21 +18,11 @@ static class BrowseCommand
 
     public static int Run(string file)
     {
-        var builder = new SPSqlLibConnectionStringBuilder();
-        builder.AddBackupFiles(new[] { file });
-        IPowerControlsDataStore opened;
-        try
-        {
-            opened = new SharePointDataStoreFactory().Open(builder, null);
-        }
-        catch (Exception ex) when (ex is DbException || ex is NotSupportedException)
-        {
-            Console.Error.WriteLine("Cannot open {0}: {1}", file, ex.Message);
+        IPowerControlsDataStore opened = Open(file);
+        if (opened == null)
             return 1;
-        }
         using (IPowerControlsDataStore store = opened)
         {
-            store.Key = string.Empty;
             Console.WriteLine("Store {0} ({1}), {2}, {3}", store.DisplayName, store.FullDisplayName, store.DataStoreType, store.DataStoreAccessMode);
             IPowerControlsDataStoreProperties properties = store.GetProperties();
             foreach (string key in properties.GetKeys())
@@ -52,6 +42,24 @@ static class BrowseCommand
                 PrintRevisions(versionedItem);
         }
         return 0;
+    }
+
+    /// <summary>The content database of a file (its key set), or null when it cannot be opened (said on the console).</summary>
+    public static IPowerControlsDataStore Open(string file)
+    {
+        var builder = new SPSqlLibConnectionStringBuilder();
+        builder.AddBackupFiles(new[] { file });
+        try
+        {
+            IPowerControlsDataStore store = new SharePointDataStoreFactory().Open(builder, null);
+            store.Key = string.Empty;
+            return store;
+        }
+        catch (Exception ex) when (ex is DbException || ex is NotSupportedException)
+        {
+            Console.Error.WriteLine("Cannot open {0}: {1}", file, ex.Message);
+            return null;
+        }
     }
 
     private static void PrintCounts(string title, PowerControlsObjectCounts counts)

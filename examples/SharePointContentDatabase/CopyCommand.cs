@@ -6,7 +6,6 @@
 // already there) is answered from the console: o(verwrite, the default), c(ontinue: skip it), r(ename) or x (cancel).
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
 using System.Net;
 using Valnenix.Data.SharePoint;
@@ -21,21 +20,11 @@ static class CopyCommand
     {
         string file = args[1], url = args[args.Length - 1];
         var paths = args.Skip(2).Take(args.Length - 3).Select(p => p.Trim('/')).ToList();
-        var builder = new SPSqlLibConnectionStringBuilder();
-        builder.AddBackupFiles(new[] { file });
-        IPowerControlsDataStore opened;
-        try
-        {
-            opened = new SharePointDataStoreFactory().Open(builder, null);
-        }
-        catch (Exception ex) when (ex is DbException || ex is NotSupportedException)
-        {
-            Console.Error.WriteLine("Cannot open {0}: {1}", file, ex.Message);
+        IPowerControlsDataStore opened = BrowseCommand.Open(file);
+        if (opened == null)
             return 1;
-        }
         using (IPowerControlsDataStore store = opened)
         {
-            store.Key = string.Empty;
             var sources = new List<IPowerControlsObject>();
             foreach (IPowerControlsObject database in store.GetChildren(PowerControlsObjectTypes.Content))
                 Find(database.GetChildren(PowerControlsObjectTypes.Site), paths, sources);

@@ -1,4 +1,4 @@
--- The user resources (titles, descriptions in other languages) of a web, or of one of its lists (2010 and later).
+-- The user resources (titles, descriptions in other languages) of a web or of a list (2010 and later).
 SELECT ResourceName, BitType, LCID, BitDirty, NvarcharVal, NtextVal
 FROM Resources
 WHERE SiteId = @siteId
