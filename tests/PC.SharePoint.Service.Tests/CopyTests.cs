@@ -90,7 +90,7 @@ namespace PC.SharePoint.Service.Tests
                 if (update.ProcessStatus == SharePointProcessStatus.DuplicateObject)
                     update.CopyErrorAction = answer;
             };
-            provider.ProcessData(source, target, new CopyDataOptions { CopyOptions = new global::Service.Types.CopyOptions() });
+            provider.ProcessData(source, target, new CopyDataOptions());
             return info;
         }
 

@@ -31,7 +31,7 @@ namespace Valnenix.PowerControls.Types
         public ReadOnlyCollection<string> PagesRegexLookups { get; set; } = new ReadOnlyCollection<string>(new string[0]);
         public HashSet<Guid> SupportedWebParts { get; set; } = new HashSet<Guid>();
         public HashSet<string> SupportedMasterPages { get; set; } = new HashSet<string>();
-        public Service.Types.CopyOptions CopyOptions { get; set; }
+        public Service.Types.CopyOptions CopyOptions { get; set; } = new Service.Types.CopyOptions();
         public string TargetSiteCollectionUrl { get; set; }
         public bool ExistingTargetSiteCollection { get; set; }
     }
