@@ -1,6 +1,6 @@
 // The SharePoint library's example: the calling program's part. The first argument names the command, and each
 // command lives in its own file (browse: BrowseCommand.cs, web: WebCommand.cs, content: ContentCommand.cs,
-// search: SearchCommand.cs, export: ExportCommand.cs).
+// search: SearchCommand.cs, export: ExportCommand.cs, copy: CopyCommand.cs).
 using System;
 
 static class Program
@@ -29,12 +29,17 @@ static class Program
                 if (args.Length == 3 || args.Length == 4)
                     return ExportCommand.Run(args);
                 break;
+            case "copy":
+                if (args.Length >= 4)
+                    return CopyCommand.Run(args);
+                break;
         }
         Console.Error.WriteLine("Usage: SharePointContentDatabase.exe browse <content database file>");
         Console.Error.WriteLine("       SharePointContentDatabase.exe web <web URL> [download folder]");
         Console.Error.WriteLine("       SharePointContentDatabase.exe content <content database file> [FILESTREAM container folder] [configure]");
         Console.Error.WriteLine("       SharePointContentDatabase.exe search <content database file> <words> [full]");
         Console.Error.WriteLine("       SharePointContentDatabase.exe export <content database file> <target folder> [FILESTREAM container folder]");
+        Console.Error.WriteLine("       SharePointContentDatabase.exe copy <content database file> <source path>... <target web or list URL>");
         return 2;
     }
 }
