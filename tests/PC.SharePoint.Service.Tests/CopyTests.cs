@@ -20,13 +20,14 @@ namespace PC.SharePoint.Service.Tests
     /// </summary>
     public class CopyTests : IClassFixture<RunningService>, IDisposable
     {
-        private readonly string team;
+        private readonly string farm, team;
         private readonly List<string> files = new List<string>();
         private readonly List<CopyUpdateProgressArgs> updates = new List<CopyUpdateProgressArgs>();
 
         public CopyTests(RunningService service)
         {
-            team = service.Setting("FarmWebServicesUrl") + "sites/team";
+            farm = service.Setting("FarmWebServicesUrl");
+            team = farm + "sites/team";
         }
 
         public void Dispose() { files.ForEach(File.Delete); }
@@ -132,6 +133,39 @@ namespace PC.SharePoint.Service.Tests
             Assert.Equal(new[] { "New intranet portal", "Move the file shares to the new farm" }, new SharePointWSDataProvider(new SharePointWSConnectionStringBuilder { Url = team })
                 .GetFolderCount("Projects", null, null, null, null, options.DocumentElement, null).SelectNodes("//*[local-name()='row']/@ows_Notes").Cast<XmlAttribute>().Select(a => a.Value));
             Assert.Equal(new DateTime(2024, 6, 30), Convert.ToDateTime(copied.GetValueByDisplayName(0, "Due Date")));
+            Assert.Equal("Move the file shares in three waves; keep a rollback plan.", Download(team + "/Lists/Projects/Attachments/2/Plan.txt"));
+        }
+
+        /// <summary>The text of a file of the farm, downloaded through the web-service provider.</summary>
+        private string Download(string url)
+        {
+            string file = Path.GetTempFileName();
+            files.Add(file);
+            new SharePointWSDataProvider(new SharePointWSConnectionStringBuilder { Url = farm }).DownloadFile(url, file);
+            return File.ReadAllText(file);
+        }
+
+        [Fact]
+        public void DocumentLibrary_WithFolderAndEarlierVersions()
+        {
+            // 2007 reads a version by its UI version, 2010 by the internal version of GetAllDocsVersionInfo; 2010's Reports
+            // documents are remote blobs, which this source cannot read (no blob-store plug-ins beside the test host): not copied
+            var reportsDocuments = new[] { "Q1 Report.docx", "Archive 2023.docx" };
+            foreach (var copy in new[] { new { Build = "12.0.0.6421", Web = farm, Reports = reportsDocuments }, new { Build = "14.0.4762.1000", Web = team + "/meeting", Reports = new string[0] } })
+            {
+                using (IPowerControlsDataStore store = Source(copy.Build))
+                {
+                    SharePointProcessManagerInfo info = Copy(Child<SharePointList>(Demo(store), PowerControlsObjectTypes.List, "Shared Documents"), Site(copy.Web));
+                    Assert.Equal(new[] { 1, 1, 2 + copy.Reports.Length }, new[] { info.CopiedNumberOfLists, info.CopiedNumberOfFolders, info.CopiedNumberOfItems });
+                }
+                SharePointWSList library = Site(copy.Web).GetList("Shared Documents");
+                Func<IPowerControlsList, string[]> names = l => { l.Load(); return Enumerable.Range(0, l.GetRowCount()).Select(r => ((SharePointWSItem)l.GetItem(r)).LeafName).ToArray(); };
+                Assert.Equal(new[] { "Budget.xlsx", "Welcome.txt" }, names(library));
+                string web = copy.Web.TrimEnd('/');
+                Assert.Equal(new[] { "9120 Budget 2024, final", "8704 Budget 2024, first draft", "8960 Budget 2024, Q2 added" },
+                    new[] { "", "/_vti_history/512", "/_vti_history/1024" }.Select(v => Download(web + v + "/Shared Documents/Budget.xlsx")).Select(t => t.Length + " " + t.Split('.')[0]));
+                Assert.Equal(copy.Reports, names((IPowerControlsList)library.GetChildren(PowerControlsObjectTypes.Folder).Single(f => f.DisplayName == "Reports")));
+            }
         }
 
         [Fact]
