@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using Mono.Data.Sqlite;
 using Valnenix.Data.SharePoint;
 using Valnenix.PowerControls.Types;
@@ -125,13 +124,9 @@ namespace PC.SharePoint.Service.Tests
                 Assert.Equal(new[] { SharePointProcessStatus.CopyBegin, SharePointProcessStatus.CopyCompletedSuccessfully }, Statuses(PowerControlsObjectType.List));
             }
             SharePointWSList copied = Site(team).GetList("Projects");
-            Assert.Equal(new[] { new object[] { "Intranet", "12500.5", "Active", "Alice Jones" }, new object[] { "Migration", "9250", "Done", "Bob Smith" } },
-                Values(copied, "Title", "Budget", "Status", "Owner"));
-            // Notes, kept in the items' second row (row ordinal 1), shares its column name with Title: read from the list service's rows
-            var options = new XmlDocument();
-            options.LoadXml("<QueryOptions />");
-            Assert.Equal(new[] { "New intranet portal", "Move the file shares to the new farm" }, new SharePointWSDataProvider(new SharePointWSConnectionStringBuilder { Url = team })
-                .GetFolderCount("Projects", null, null, null, null, options.DocumentElement, null).SelectNodes("//*[local-name()='row']/@ows_Notes").Cast<XmlAttribute>().Select(a => a.Value));
+            // Notes is kept in the items' second row (row ordinal 1)
+            Assert.Equal(new[] { new object[] { "Intranet", "12500.5", "Active", "Alice Jones", "New intranet portal" },
+                new object[] { "Migration", "9250", "Done", "Bob Smith", "Move the file shares to the new farm" } }, Values(copied, "Title", "Budget", "Status", "Owner", "Notes"));
             Assert.Equal(new DateTime(2024, 6, 30), Convert.ToDateTime(copied.GetValueByDisplayName(0, "Due Date")));
             Assert.Equal("Move the file shares in three waves; keep a rollback plan.", Download(team + "/Lists/Projects/Attachments/2/Plan.txt"));
         }
@@ -161,6 +156,8 @@ namespace PC.SharePoint.Service.Tests
                 SharePointWSList library = Site(copy.Web).GetList("Shared Documents");
                 Func<IPowerControlsList, string[]> names = l => { l.Load(); return Enumerable.Range(0, l.GetRowCount()).Select(r => ((SharePointWSItem)l.GetItem(r)).LeafName).ToArray(); };
                 Assert.Equal(new[] { "Budget.xlsx", "Welcome.txt" }, names(library));
+                // Department's column (nvarchar2) is taken in the farm's library by a field of its own: it gets another
+                Assert.Equal(new[] { "Finance", "Sales" }, Values(library, "Department").Select(v => v[0]));
                 string web = copy.Web.TrimEnd('/');
                 Assert.Equal(new[] { "9120 Budget 2024, final", "8704 Budget 2024, first draft", "8960 Budget 2024, Q2 added" },
                     new[] { "", "/_vti_history/512", "/_vti_history/1024" }.Select(v => Download(web + v + "/Shared Documents/Budget.xlsx")).Select(t => t.Length + " " + t.Split('.')[0]));

@@ -176,7 +176,7 @@ namespace Microsoft.SharePoint.Deployment
             if (list == null)
                 web.Lists.Add(list = new SPList((string)e.Attribute("Title")) { BaseTemplate = int.Parse((string)e.Attribute("BaseTemplate") ?? "100"), Hidden = (string)e.Attribute("Hidden") == "true", Url = url });
             foreach (var f in Children(e, "Fields", "Field").Where(f => !list.Fields.Any(x => x.InternalName == (string)f.Attribute("Name"))))
-                list.Fields.Add(new SPField((string)f.Attribute("Name"), (string)f.Attribute("Type") ?? "Text", (string)f.Attribute("DisplayName") ?? (string)f.Attribute("Name"), (string)f.Attribute("ColName") ?? ""));
+                list.AddField((string)f.Attribute("Name"), (string)f.Attribute("Type") ?? "Text", (string)f.Attribute("DisplayName") ?? (string)f.Attribute("Name"), (string)f.Attribute("ColName"), (int?)f.Attribute("RowOrdinal") ?? 0);
             return null;
         }
 

@@ -109,12 +109,8 @@ namespace Microsoft.SharePoint
                 string title = l.GetAttribute("Title");
                 var list = new SPList(title) { BaseTemplate = int.Parse(A(l, "Template", "100")), Hidden = A(l, "Hidden", "false") == "true" };
                 list.Url = A(l, "Url", list.BaseTemplate == 101 ? title : "Lists/" + title);
-                string[] columns = { "nvarchar", "datetime", "bit", "float" };
                 foreach (XmlElement f in l.SelectNodes("Field"))
-                {
-                    string type = A(f, "Type", "Text"), column = columns[Math.Max(0, Array.IndexOf(new[] { "Text", "DateTime", "Boolean", "Number" }, type))];
-                    list.Fields.Add(new SPField(f.GetAttribute("Name"), type, A(f, "DisplayName", f.GetAttribute("Name")), column + (list.Fields.Count(x => x.ColName.StartsWith(column)) + 1)));
-                }
+                    list.AddField(f.GetAttribute("Name"), A(f, "Type", "Text"), A(f, "DisplayName", f.GetAttribute("Name")), null, 0);
                 foreach (XmlElement v in l.SelectNodes("View"))
                     list.Views.Add(new SPView(v.GetAttribute("Name"), A(v, "Default", "false") == "true", A(v, "Fields", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)));
                 AddItems(list, l, list.Url);

@@ -153,14 +153,15 @@ namespace Microsoft.SharePoint
         public bool OwnerIsUser { get; set; } = true;
     }
 
-    /// <summary>A list field: internal name, type, display name and the content-database column that holds it.</summary>
+    /// <summary>A list field: internal name, type, display name and the content-database column and row (ordinal) that hold it.</summary>
     public class SPField
     {
-        public SPField(string internalName, string type, string title, string colName) { InternalName = internalName; TypeAsString = type; Title = title; ColName = colName; }
+        public SPField(string internalName, string type, string title, string colName, int rowOrdinal = 0) { InternalName = internalName; TypeAsString = type; Title = title; ColName = colName; RowOrdinal = rowOrdinal; }
         public string InternalName { get; private set; }
         public string TypeAsString { get; private set; }
         public string Title { get; private set; }
         public string ColName { get; private set; }
+        public int RowOrdinal { get; private set; }
     }
 
     public class SPView
@@ -196,6 +197,26 @@ namespace Microsoft.SharePoint
         public SPListItemCollection Items { get; } = new SPListItemCollection();
         /// <summary>The content of documents and attachments ("Lists/Tasks/Attachments/1/a.txt"), by URL below the web.</summary>
         public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Adds a field in the storage column and row asked for when no field of the list holds them; else, or when none is
+        /// asked for, in the first free column of row 0 of that column's kind (for none asked, of the field type's:
+        /// Text nvarchar, DateTime datetime, Boolean bit, Number float), as a farm does when a field is added.
+        /// </summary>
+        public void AddField(string internalName, string type, string title, string colName, int rowOrdinal)
+        {
+            Func<string, int, bool> free = (c, r) => !Fields.Any(x => x.ColName == c && x.RowOrdinal == r);
+            if (string.IsNullOrEmpty(colName) || !free(colName, rowOrdinal))
+            {
+                string kind = string.IsNullOrEmpty(colName) ? new[] { "nvarchar", "datetime", "bit", "float" }[Math.Max(0, Array.IndexOf(new[] { "Text", "DateTime", "Boolean", "Number" }, type))]
+                    : colName.TrimEnd("0123456789".ToCharArray());
+                int n = 1;
+                while (!free(kind + n, 0)) n++;
+                colName = kind + n;
+                rowOrdinal = 0;
+            }
+            Fields.Add(new SPField(internalName, type, title, colName, rowOrdinal));
+        }
     }
 
     /// <summary>Items as field-name/value rows; Xml gives them as the rowset the list web service returns.</summary>

@@ -156,7 +156,7 @@ namespace Microsoft.SharePoint.SoapServer
                 case "GetList":
                     var schema = ListNode(web, list("listName"));
                     schema.Add(new XElement(Ns + "Fields", list("listName").Fields.Select(f => new XElement(Ns + "Field", new XAttribute("Name", f.InternalName),
-                        new XAttribute("Type", f.TypeAsString), new XAttribute("DisplayName", f.Title), new XAttribute("ColName", f.ColName)))));
+                        new XAttribute("Type", f.TypeAsString), new XAttribute("DisplayName", f.Title), new XAttribute("ColName", f.ColName), new XAttribute("RowOrdinal", f.RowOrdinal)))));
                     return new object[] { schema };
                 case "GetListContentTypes":
                     var types = list("listName").BaseTemplate == 101 ? new[] { "Document 0x0101", "Folder 0x0120" } : new[] { "Item 0x01", "Folder 0x0120" };
