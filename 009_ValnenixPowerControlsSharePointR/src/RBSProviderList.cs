@@ -279,7 +279,7 @@ namespace Valnenix.PowerControls.SharePoint.RBS.Framework.RBSPluginSystem
                 {
                     if (!existingProvider.DuplicateProvidersNeeded)
                     {
-                        break;
+                        return;
                     }
                     else
                     {
