@@ -130,6 +130,7 @@ namespace Valnenix.General
 
             // Approximate the margin width
             float sampleTextMeasurement = graphics.MeasureString("MM", searchFont).Width;
+            graphics.Dispose();
 
 
             // And now we actually change the width of the columns
