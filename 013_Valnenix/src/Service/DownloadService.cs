@@ -53,6 +53,10 @@ namespace Service
 
                 return result;
             }
+            catch (FaultException<Service.Types.InvalidTokenFaultContract>)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Logger.Write(string.Format("{0} - Failed: {1}", mn, ex.Message), TraceLevel.Error);
