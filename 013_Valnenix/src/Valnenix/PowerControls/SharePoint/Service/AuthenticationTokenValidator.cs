@@ -39,15 +39,19 @@ namespace Valnenix.PowerControls.SharePoint.Service
                 byte[] encryptedToken = null;
                 encryptedToken = token.Token;
 
-                Aes aesAlg = Aes.Create();
-                aesAlg.Padding = PaddingMode.PKCS7;
+                using (Aes aesAlg = Aes.Create())
+                {
+                    aesAlg.Padding = PaddingMode.PKCS7;
 
-                ICryptoTransform decryptor = aesAlg.CreateDecryptor(key, iv);
-                byte[] decryptedTokenBytes = null;
-                decryptedTokenBytes = decryptor.TransformFinalBlock(encryptedToken, 0, encryptedToken.Length);
+                    using (ICryptoTransform decryptor = aesAlg.CreateDecryptor(key, iv))
+                    {
+                        byte[] decryptedTokenBytes = null;
+                        decryptedTokenBytes = decryptor.TransformFinalBlock(encryptedToken, 0, encryptedToken.Length);
 
-                Logger.Write(String.Format("{0} - token decrypted successfully", className), TraceLevel.Verbose);
-                return System.Text.Encoding.ASCII.GetString(decryptedTokenBytes).Equals(token.OEMIdentifier);
+                        Logger.Write(String.Format("{0} - token decrypted successfully", className), TraceLevel.Verbose);
+                        return System.Text.Encoding.ASCII.GetString(decryptedTokenBytes).Equals(token.OEMIdentifier);
+                    }
+                }
             }
             catch (CryptographicUnexpectedOperationException ce)
             {
