@@ -36,7 +36,7 @@ namespace Valnenix.PowerControls.SharePoint.Service
                 {
                     // Iterate through the providers for this zone until we find a match
                     string providerName = GetFormsClaimsMembershipProviderName(sharePointVersion, keyValuePair.Value);
-                    MembershipProvider provider = System.Web.Security.Membership.Providers[providerName];
+                    MembershipProvider provider = (providerName == null) ? null : System.Web.Security.Membership.Providers[providerName];
                     if ((provider != null) && (provider.ValidateUser(login, password)))
                     {
                         alternateUrlOut = GetAlternateUrlForZone(keyValuePair.Key, webApp);
