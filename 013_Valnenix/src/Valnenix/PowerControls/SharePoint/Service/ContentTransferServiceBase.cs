@@ -101,21 +101,33 @@ namespace Valnenix.PowerControls.SharePoint.Service {
                 methodname);
             try {
 
-                this.contentTransferServiceHost.Close();
+                if (this.contentTransferServiceHost.State == CommunicationState.Faulted) {
+                    this.contentTransferServiceHost.Abort();
+                } else {
+                    this.contentTransferServiceHost.Close();
+                }
                 Logger.Write(
                     string.Format(
                         "{0} - Content Transfer Service stopped",
                         methodname),
                     TraceLevel.Info);
 
-                this.targetServiceHost.Close();
+                if (this.targetServiceHost.State == CommunicationState.Faulted) {
+                    this.targetServiceHost.Abort();
+                } else {
+                    this.targetServiceHost.Close();
+                }
                 Logger.Write(
                     string.Format(
                         "{0} - Target Service stopped",
                         methodname),
                     TraceLevel.Info);
 
-                this.downloadServiceHost.Close();
+                if (this.downloadServiceHost.State == CommunicationState.Faulted) {
+                    this.downloadServiceHost.Abort();
+                } else {
+                    this.downloadServiceHost.Close();
+                }
                 Logger.Write(
                     string.Format(
                         "{0} - Download Service stopped",
