@@ -131,9 +131,13 @@ namespace Valnenix.PowerControls.SharePoint.Service {
             Logger.MethodStart(
                 methodname);
             try {
-                base.Commit(savedState);
-                ServiceController contentTransferService = new ServiceController(this.copyserviceInstaller.ServiceName);
-                contentTransferService.Start();
+                if (this.Context.Parameters.ContainsKey("account")
+                    && this.Context.Parameters.ContainsKey("password")) {
+                    base.Commit(savedState);
+                    using (ServiceController contentTransferService = new ServiceController(this.copyserviceInstaller.ServiceName)) {
+                        contentTransferService.Start();
+                    }
+                }
             } finally {
                 Logger.MethodEnd(
                     methodname);
