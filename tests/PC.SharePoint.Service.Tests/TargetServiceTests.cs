@@ -95,7 +95,7 @@ namespace PC.SharePoint.Service.Tests
 
         [Theory]
         [InlineData("1,2", ContentTypeFeatureFlags.None, "AlphaOverwrite")] // Overwrite wins
-        [InlineData("2,3", ContentTypeFeatureFlags.None, "AlphaSealed")] // Sealed beats an earlier Overwrite
+        [InlineData("2,3", ContentTypeFeatureFlags.None, "AlphaOverwrite")] // Sealed does not beat an earlier Overwrite
         [InlineData("3,2", ContentTypeFeatureFlags.None, "AlphaOverwrite")] // ... and a later Overwrite beats it
         [InlineData("", ContentTypeFeatureFlags.Site, "AlphaOverwrite")] // the feature activated on the site
         public void GetFields_FeaturePriority(string features, ContentTypeFeatureFlags flags, string alpha)

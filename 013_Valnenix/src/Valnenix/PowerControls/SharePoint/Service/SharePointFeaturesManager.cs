@@ -206,7 +206,7 @@ namespace Valnenix.PowerControls.SharePoint.Service
                                         trumpOverWrite = true;
                                     }
 
-                                    if (isSealed || isReadOnly)
+                                    if ((isSealed || isReadOnly) && !trumpOverWrite)
                                     {
                                         fieldType = _fieldType[fid];
                                         trumpOverWrite = overwrite; // Let the next overwrite = true win
@@ -578,6 +578,10 @@ namespace Valnenix.PowerControls.SharePoint.Service
             }
             catch (Exception ex)
             {
+                featureFieldIds.Clear();
+                allContentTypes.Clear();
+                featureIdFeatureName.Clear();
+                featureIdTypeFileName.Clear();
                 string exName = ex.GetType().ToString();
                 Logger.Write(string.Format("{0} - {1}: {2}", methodName, exName, ex.Message), TraceLevel.Error);
                 throw ex;
