@@ -50,7 +50,13 @@ namespace Service.Types
                     using (GZipStream decompressionStream = new GZipStream(resultStream,
                        CompressionMode.Decompress, false))
                     {
-                        decompressionStream.Read(results, 0, uncompressedSize);
+                        int offset = 0;
+                        int read;
+                        while (offset < uncompressedSize &&
+                            (read = decompressionStream.Read(results, offset, uncompressedSize - offset)) > 0)
+                        {
+                            offset += read;
+                        }
                     }
 
                     message = Encoding.Unicode.GetString(results);
