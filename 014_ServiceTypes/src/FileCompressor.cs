@@ -39,7 +39,7 @@ namespace Service.Types
                         long compressedSize = reader.ReadInt64();
                         String name = Encoding.Unicode.GetString(nameBytes);
                         using (FileStream outputStream =
-                            File.OpenWrite(
+                            File.Create(
                                 GetEntryPath(outputPath, name)))
                         {
                             using (FileStream compressedInputStream = File.OpenRead(compressedFileName))
@@ -49,12 +49,17 @@ namespace Service.Types
                                     compressedInputStream,
                                     CompressionMode.Decompress))
                                 {
-                                    for (long j = 0; j < originalLength; j += 65536)
+                                    for (long j = 0; j < originalLength; )
                                     {
                                         int readLength = 65536 > (originalLength - j) ? 
                                             (int)(originalLength - j) : 65536;
-                                        deflateInputStream.Read(buffer, 0, readLength);
-                                        outputStream.Write(buffer, 0, readLength);
+                                        int bytesRead = deflateInputStream.Read(buffer, 0, readLength);
+                                        if (bytesRead == 0)
+                                        {
+                                            break;
+                                        }
+                                        outputStream.Write(buffer, 0, bytesRead);
+                                        j += bytesRead;
                                     }
                                 }
                             }
