@@ -89,8 +89,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.FixedDiskCache
                 }
 
                 if (deleteFileOnClose) {
-                    if (File.Exists(path)) {
-                        File.Delete(path);
+                    try {
+                        if (File.Exists(path)) {
+                            File.Delete(path);
+                        }
+                    } catch (IOException) {
+                        if (disposing) {
+                            throw;
+                        }
                     }
                 }
 
