@@ -127,7 +127,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager
                 if (!string.IsNullOrEmpty(pageLayoutString))
                 {
                     int commaIndex = pageLayoutString.IndexOf(',');
-                    string fullPageLayoutPath = null;
+                    string fullPageLayoutPath = pageLayoutString;
                     if (commaIndex >= 0)
                     {
                         fullPageLayoutPath = pageLayoutString.Substring(0, commaIndex);
@@ -194,10 +194,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager
                         result = result.Replace(contentTypeIdValue, SharePointStaticFunctions.ConvertByteArrayToString(listContentTypeId));
                     }
                 }
-            }
-            else
-            {
-                Logger.Fail(string.Format("{0} - Failed to get the contentTypeIdValue in the content or metaInfo for '{1}/{2}'.  ContentTypeIdValue will refer to its old location.", METHOD_NAME, dirName, leafName), false);
+                else
+                {
+                    Logger.Fail(string.Format("{0} - Failed to get the contentTypeIdValue in the content or metaInfo for '{1}/{2}'.  ContentTypeIdValue will refer to its old location.", METHOD_NAME, dirName, leafName), false);
+                }
             }
 
             Logger.MethodEnd(METHOD_NAME);
