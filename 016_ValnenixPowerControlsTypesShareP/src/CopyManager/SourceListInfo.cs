@@ -220,7 +220,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager
                                     }
                                 }
 
-                                if (forcedFieldsNode != null)
+                                if (!foundMatch && (forcedFieldsNode != null))
                                 {
                                     foreach (XmlNode fieldDefinition in forcedFieldsNode.ChildNodes)
                                     {
