@@ -164,7 +164,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager
 
                             if (parameterStringValue.Contains(oldStringValue))
                             {
-                                returnValue = parameterStringValue.Replace(oldStringValue, newStringValue);
+                                returnValue = ((string)returnValue).Replace(oldStringValue, newStringValue);
                             }
                         }
 
