@@ -224,7 +224,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
 							null, 
 							DbConvert.To<DateTime>(drAttachment["TimeCreated"]), 
 							DbConvert.To<DateTime>(drAttachment["TimeLastModified"]));
-						WriteAttachmentToFile(attachmentFullPath, attachmentLeafName);
+						if (!WriteAttachmentToFile(attachmentFullPath, attachmentLeafName))
+						{
+							throw new ProcessStatusException(SharePointProcessStatus.GenericError,
+								ProcessStatusSeverity.Instance,
+								string.Format("Copying of folder {0} failed because attachment {1} could not be written.", SourceDirLeafName, attachmentLeafName));
+						}
 					}
 				}
 				#endregion
@@ -316,6 +321,14 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
 						GetFieldValueMappings(uiVersion, isCurrentVersion, out fieldValueMap, out userIds, out lookupListMap);
 						int? author = DbConvert.ToNullable<int>(versionRow["tp_Author"]);
 						int? editor = DbConvert.ToNullable<int>(versionRow["tp_Editor"]);
+						if (author == null)
+						{
+							author = SharePointConstants.ADMIN_USER_ID;
+						}
+						if (editor == null)
+						{
+							editor = SharePointConstants.ADMIN_USER_ID;
+						}
 						//force adding of users due to empty author and editor fields
 						masterCopyManager.AddUserToPackage(builder, new Nullable<int>(author.Value));
 						masterCopyManager.AddUserToPackage(builder, new Nullable<int>(editor.Value));
