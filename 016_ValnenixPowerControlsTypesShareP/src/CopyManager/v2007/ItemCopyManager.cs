@@ -830,8 +830,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 if (!this.masterCopyManager.IsSiteCopied(sourceItem.WebId))
                 {
                     // Target URL of the item, built from the parent web, the target relative path
-                    // and the source leaf name.
-                    string fullUrlTargetItem = SharePointStaticFunctions.CombineSharePointPaths(this.masterCopyManager.TargetListInfo.ParentWebUrl, this.targetWebRelativePath, this.sourceItem.LeafName);
+                    // and the target leaf name.
+                    string fullUrlTargetItem = SharePointStaticFunctions.CombineSharePointPaths(this.masterCopyManager.TargetListInfo.ParentWebUrl, this.targetWebRelativePath, this.leafName);
                     this.AddCustomPermissions(builder,
                     this.sourceItem.SiteId,
                     this.sourceItem.WebId,
@@ -2019,7 +2019,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
         private string GetNewHttpPath()
         {
             Uri targetSiteUri = new Uri(masterCopyManager.TargetSiteCollectionUrl);
-            return "http://" + targetSiteUri.Authority;
+            return targetSiteUri.Scheme + "://" + targetSiteUri.Authority;
         }
 
         #endregion
@@ -2327,8 +2327,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                             int? authorId = DbConvert.ToNullable<int>(row["tp_Author"]);
                             int? editorId = DbConvert.ToNullable<int>(row["tp_Editor"]);                            
 
-                            this.masterCopyManager.AddUserToPackage(builder, authorId.Value);
-                            this.masterCopyManager.AddUserToPackage(builder, editorId.Value);
+                            this.masterCopyManager.AddUserToPackage(builder, authorId);
+                            this.masterCopyManager.AddUserToPackage(builder, editorId);
 
                             foreach (int userId in userIds)
                             {
@@ -2694,6 +2694,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                             else if (TargetListExists((Guid)listId))
                             {
                                 itemWasCopied = true;
+                            }
+                            else
+                            {
+                                itemWasCopied = false;
                             }
 
                             if (nonSupportedWebPartMessageSent && !noWebPartMessageSend)
