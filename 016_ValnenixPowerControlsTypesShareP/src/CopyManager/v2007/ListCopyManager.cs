@@ -623,10 +623,15 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                     bool hasSync = false;
                     try
                     {
-                        // GetOrdinal is used as an existence test. An ArgumentOutOfRangeException
-                        // from it marks the column as absent for every row of this reader.
+                        // GetOrdinal is used as an existence test. An IndexOutOfRangeException or
+                        // ArgumentOutOfRangeException from it marks the column as absent for every
+                        // row of this reader.
                         eventReader.GetOrdinal("Synchronization");
                         hasSync = true;
+                    }
+                    catch (System.IndexOutOfRangeException)
+                    {
+                        hasSync = false;
                     }
                     catch (System.ArgumentOutOfRangeException)
                     {
