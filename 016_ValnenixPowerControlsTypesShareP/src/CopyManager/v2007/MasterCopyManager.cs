@@ -587,10 +587,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
             }
             catch (Exception e)
             {
-                // If no earlier package went through, progress receives the
+                // If the user cancelled and no earlier package went through, progress receives the
                 // UserCancelledOperationBeforeAnythingWasCopied status before the exception is
                 // rethrown.
-                if (this.sentPackageCount <= 0)
+                if (CheckForCancelBeforeAnythingWasCopied(methodName))
                 {
                     this.progressProvider.OnCopyUpdateProgress(string.Empty, string.Empty, Guid.Empty, PowerControlsObjectType.Undetermined, SharePointProcessStatus.UserCancelledOperationBeforeAnythingWasCopied);
                 }
@@ -1531,7 +1531,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
             }
             catch (ProcessStatusException pse)
             {
-                progressProvider.OnCopyUpdateProgress(sourceFolder.DirName, sourceFolder.LeafName, sourceFolder.WebId, sourceFolder.ObjectType, pse.Status, pse.MessageInserts, pse.AdditionalMessages);
+                progressProvider.OnCopyUpdateProgress(sourceFolder.DirName, sourceFolder.LeafName, sourceFolder.Id, sourceFolder.ObjectType, pse.Status, pse.MessageInserts, pse.AdditionalMessages);
             }
             finally
             {
@@ -1805,7 +1805,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 {
                     sourceDataReader.ReadDataIntoBuffer(offset, bufferSize, buffer, out actuallyRead);
                     offset += actuallyRead;
-                    endpointContents += DbConvert.To<string>(buffer, Encoding.UTF8);
+                    endpointContents += DbConvert.To<string>(buffer.Take(actuallyRead).ToArray(), Encoding.UTF8);
                 }
                 while (actuallyRead == bufferSize);
                 using (TextWriter tw = new StreamWriter(fullFilePath))
@@ -2201,6 +2201,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 {
                     this.lastSourceSiteCollectionIdLookup = null;
                     this.lastSourceSiteCollectionUrl = null;
+                    this.lastSourceSiteCollectionWebId = null;
                 }
 
                 using (DataTable siteChildren = this.SourceDataProvider.GetRootLevelSite(siteId))
