@@ -2209,7 +2209,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
         /// <summary>
         /// Only the call with isSite false does work, adding each web event receiver from the
         /// source reader. The Synchronization column is probed once; if GetOrdinal throws
-        /// ArgumentOutOfRangeException, the column is treated as absent and every receiver gets 0.
+        /// ArgumentOutOfRangeException or IndexOutOfRangeException, the column is treated as absent
+        /// and every receiver gets 0.
         /// RemoteUrl is read only when the source site supports it, and null is passed otherwise.
         /// </summary>
         private void AddEventReceivers(bool isSite)
@@ -2233,6 +2234,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                         syncGetOrdinalSucceeded = true;
                     }
                     catch (ArgumentOutOfRangeException)
+                    {
+                        syncGetOrdinalSucceeded = false;
+                    }
+                    catch (IndexOutOfRangeException)
                     {
                         syncGetOrdinalSucceeded = false;
                     }
@@ -3216,7 +3221,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
         /// next version, cleared of NewDocumentControl, scoped to the new site path and added at
         /// once. Rows without one keep only their id, next version, next child byte and a Folder
         /// element. Their definitions are fetched from the target in batches, merged by
-        /// CompileContentType, given back those kept values and added with targetDirName as scope.
+        /// CompileContentType, given back those kept values and added with the new site path as scope.
         /// Ids the target cannot supply are logged and skipped.
         /// </summary>
         private void AddContentTypes()
@@ -3328,7 +3333,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                                     targetType.Version = sourceContentTypeIds[contentTypeIdString].Version;
                                     targetType.NextChildByte = sourceContentTypeIds[contentTypeIdString].NextChildByte;
                                     targetType.Folder = sourceContentTypeIds[contentTypeIdString].Folder;
-                                    builder.AddContentType(contentTypeIdString, targetType.ToString(), this.sourceSite.WebId, null, this.targetDirName);
+                                    builder.AddContentType(contentTypeIdString, targetType.ToString(), this.sourceSite.WebId, null, CTypes.SharePoint.SharePointStaticFunctions.PrependSlash(this.NewDirLeafName));
                                 }
                                 else
                                 {
