@@ -196,7 +196,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007.Tables
         /// <summary>
         /// The template of filter for the alert results.
         /// </summary>
-        public const string ALERT_FILTER = "AlertTemplateName";
+        public const string ALERT_FILTER = "AlertFilter";
 
         public const string BINARY_FILTER = "BinaryFilter";
 
@@ -271,7 +271,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007.Tables
 
         public const string ALERT_TEMPLATE_NAME = "AlertTemplateName";
 
-        public const string ALERT_FILTER = "AlertTemplateName";
+        public const string ALERT_FILTER = "AlertFilter";
 
         public const string BINARY_FILTER = "BinaryFilter";
 
