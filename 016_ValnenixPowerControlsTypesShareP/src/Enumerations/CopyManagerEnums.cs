@@ -160,7 +160,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.Enumerations
         NetworkNameNotAvailable = unchecked((int)0x80070040),//-2147024832
         NetworkLocationUnreachable = unchecked((int)0x800704CF),//-2147023665
         NetworkPathNotFound = unchecked((int)0x80070035),//-2147024843
-        FileNotFoundException = unchecked((int)0x80131621),//-2146232799
+        FileNotFoundException = unchecked((int)0x80070002),//-2147024894
         NotEnoughStorageSpace = unchecked((int)0x80070070),//-2147024784
     }
 
