@@ -341,7 +341,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment
                     return;
                 }
 
-                allListsTpFields = allListsTpFields.Substring(allListsTpFields.IndexOf('<'));
+                allListsTpFields = allListsTpFields.IndexOf('<') < 0 ? String.Empty : allListsTpFields.Substring(allListsTpFields.IndexOf('<'));
 
                 if (String.IsNullOrEmpty(allListsTpFields))
                 {
