@@ -409,7 +409,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                             resString = xmlBlob.Substring(dollar, delim);
                             if (resString.IndexOf(";") < 0 && resString.Length > 0)
                             {
-                                xmlBlob = xmlBlob.Replace(resString, resString + ";");
+                                xmlBlob = xmlBlob.Insert(dollar + delim, ";");
                             }
 
                             // Rerun just incase there are multiple intances and we need to do future processing
