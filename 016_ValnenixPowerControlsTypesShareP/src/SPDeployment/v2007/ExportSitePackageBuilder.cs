@@ -742,6 +742,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                 // it causes the field sample xml can't be parsed.
                 // fix it by replace the empty node with self-closing tag
                 bool isEmptyNode = false;
+                if (fieldSchemaXML.Length > 0)
                 using (StringReader sr = new StringReader(fieldSchemaXML))
                 {
                     using (XmlReader reader = XmlReader.Create(sr))
