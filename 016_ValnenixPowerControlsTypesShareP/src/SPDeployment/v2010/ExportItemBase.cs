@@ -263,9 +263,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                             }
                             fields.Add(field);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             // Fields that cannot be read are skipped.
+                            Logger.Write(string.Format("{0} - Skipping field that could not be read: {1}", methodName, ex));
                         }
                     }
                 }
