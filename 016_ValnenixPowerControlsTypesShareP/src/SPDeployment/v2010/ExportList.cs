@@ -380,7 +380,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
 
                             if (resourceString.IndexOf(";") < 0 && resourceString.Length > 0)
                             {
-                                xmlBlob = xmlBlob.Replace(resourceString, resourceString + ";");
+                                xmlBlob = xmlBlob.Insert(resourceStringIndex + endIndex, ";");
                             }
                             
                             loopCondition = true;
