@@ -658,6 +658,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                         retvalObjects.Add(obj);
                         manifestObjects.Remove(obj);
                         --topCount;
+                        continue;
                     }
                     else if(obj.ObjectType == SPObjectType.SPWeb && string.Compare(obj.ParentWebId, obj.Id, true) == 0)
                     {
@@ -1173,8 +1174,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                     attr = contentTypeNode.GetAttribute("Hidden");
                     if (attr.Length > 0)
                     {
-                        short hidden = short.Parse(attr);
-                        contentType.Hidden = (TRUEFALSE)hidden;
+                        bool hidden = string.Compare(attr, "TRUE", true) == 0 || attr == "1";
+                        contentType.Hidden = (hidden ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentType.HiddenSpecified = true;
                     }
                     else
