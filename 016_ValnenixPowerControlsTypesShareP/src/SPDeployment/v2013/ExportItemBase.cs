@@ -337,8 +337,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 
                             fields.Add(f);
                         }
-                        catch (Exception)
+                        catch (Exception e)
                         {
+                            Logger.Write(
+                                $"{methodName} - Skipping field definition that could not be processed: {e}");
                         }
                     }
                 }
