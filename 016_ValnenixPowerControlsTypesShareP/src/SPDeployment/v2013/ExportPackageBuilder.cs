@@ -688,6 +688,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                         sortedList.Add(item);
                         manifestObjects.Remove(item);
                         i--;
+                        continue;
                     }
                     else if (item.ObjectType == SPObjectType.SPWeb && string.Compare(item.ParentWebId, item.Id, true) == 0)
                     {
@@ -1117,6 +1118,17 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                         }
                     }
                 }
+                sortedList.AddRange(parentlessFolders);
+                sortedList.AddRange(parentlessFiles);
+                sortedList.AddRange(parentlessFieldTemplates);
+                sortedList.AddRange(parentlessContentTypes);
+                sortedList.AddRange(lookupLists);
+                sortedList.AddRange(lookupFolders);
+                sortedList.AddRange(lookupFiles);
+                sortedList.AddRange(listItems);
+                sortedList.AddRange(parentlessRoles);
+                sortedList.AddRange(parentlessRoleAssignments);
+                sortedList.AddRange(webStructure);
                 sortedList.AddRange(features);
 
                 this.manifestObjects = sortedList;
