@@ -236,7 +236,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016 {
                             }
                             fields.Add(fld);
                         }
-                        catch (Exception) {
+                        catch (Exception e) {
+                            Logger.Write(string.Format("{0} - Exception processing field, field skipped: {1}", methodName, e));
                         }
                     }
                 }
