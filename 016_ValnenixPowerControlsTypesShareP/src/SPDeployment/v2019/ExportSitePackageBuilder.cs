@@ -907,7 +907,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 //after recursion, last row
                 if (lastRow && childElement.Count > 0)
                 {
-                    GetExistingWebStructureElement(parentID, rootElement.ToArray()).Element = childElement.ToArray();
+                    Manifest.DeploymentWebStructureElement lastParent = GetExistingWebStructureElement(parentID, rootElement.ToArray()) ?? GetExistingWebStructureElement(prevParentID, rootElement.ToArray());
+                    if (lastParent != null)
+                    {
+                        lastParent.Element = childElement.ToArray();
+                    }
                 }
             }
             finally
@@ -1022,6 +1026,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 field.ID = ExportPackageBuilderBase.GetFieldTemplatePlaceHolder(fileName);
 
                 Boolean emptyField = false;
+                if (fieldSchemaXML.Length > 0)
                 using (StringReader tr = new StringReader(fieldSchemaXML))
                 {
                     using (System.Xml.XmlReader r = System.Xml.XmlReader.Create(tr))
