@@ -138,6 +138,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                 {
                     Logger.Write(string.Format("{0} - GetList failed: {1}", functionName, ex.Message));
 
+                    if (ex.Detail != null)
                     foreach (XmlNode node in ex.Detail.ChildNodes)
                     {
                         if (node.Name.Equals("errorcode", StringComparison.OrdinalIgnoreCase))
@@ -186,6 +187,10 @@ namespace Valnenix.PowerControls.Types.SharePoint
                     {
                         Logger.Write(functionName + " Not authorized to connect to a list/subsite of: '" + DisplayName + "'.");
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
 
                 return count;
@@ -215,6 +220,10 @@ namespace Valnenix.PowerControls.Types.SharePoint
                     if (ex.Status == WebExceptionStatus.ProtocolError && ((HttpWebResponse)ex.Response).StatusCode == HttpStatusCode.Unauthorized)
                     {
                         Logger.Write(functionName + " Not authorized to connect to a list/subsite of: '" + DisplayName + "'.");
+                    }
+                    else
+                    {
+                        throw;
                     }
                 }
 
@@ -403,7 +412,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                     count += GetChildListCount(args);
                 }
 
-                Logger.MethodEnd(functionName, count);
+                Logger.Write(functionName + " count: " + count.ToString());
 
                 return count;
             }
