@@ -692,6 +692,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
             catch (Exception ex)
             {
                 Logger.Fail(string.Format("{0} - An unknown error occured - {1}", methodName, ex), false);
+                OnCopyCompleted(ex);
             }
             finally
             {
