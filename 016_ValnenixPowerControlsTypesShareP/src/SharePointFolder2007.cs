@@ -110,6 +110,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 				if (dataProvider.AsyncOperationInfo != null && dataProvider.AsyncOperationInfo.Canceled)
 				{
 					Logger.Write(string.Format("{0} - User cancelled.", methodName));
+					listData = null;
 					Logger.MethodEnd(methodName);
 					return;
 				}
