@@ -84,6 +84,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                 if (dataProvider.AsyncOperationInfo != null && dataProvider.AsyncOperationInfo.Canceled)                
                 {
                     Logger.Write(string.Format("{0} - User cancelled.", myName));
+                    listData = null;
                     Logger.MethodEnd(myName);
                     return;
                 }
@@ -784,7 +785,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                         // check the list name
                         using (IDataReader reader = provider.GetListById(siteId, listId))
                         {
-                            tp_ContentType = reader["tp_Title"].ToString();
+                            tp_ContentType = reader.Read() ? reader["tp_Title"].ToString() : null;
                         }
                     }
                 }
