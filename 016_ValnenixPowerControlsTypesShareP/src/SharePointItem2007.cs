@@ -395,6 +395,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
             catch (Exception ex)
             {
                 Logger.Fail(string.Format("{0} - Failed to get the source data: {1}", ClassMethod, ex), false);
+                this.copyData = null;
                 throw;
             }
             finally
@@ -406,7 +407,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
         protected override bool GetAllDocVersionsField(string columnName, int uiVersion, out object fieldValue)
         {
             fieldValue = null;
-            if (this.copyData["AllDocVersions"].Columns.Contains(columnName))
+            if (this.copyData.ContainsKey("AllDocVersions") && this.copyData["AllDocVersions"].Columns.Contains(columnName))
             {
                 string filter = string.Format("{0} = {1}", "UIVersion", uiVersion);
                 DataRow[] array = this.copyData["AllDocVersions"].Select(filter);
