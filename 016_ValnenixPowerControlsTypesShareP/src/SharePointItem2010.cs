@@ -689,7 +689,10 @@ namespace Valnenix.PowerControls.Types.SharePoint
                     {
                         using (IDataReader reader = iSharePointSiteDataProvider.GetListById(this.siteId, this.listId))
                         {
-                            contentTypeName = reader["tp_Title"].ToString();
+                            if (reader.Read())
+                            {
+                                contentTypeName = reader["tp_Title"].ToString();
+                            }
                         }
                     }
                 }
