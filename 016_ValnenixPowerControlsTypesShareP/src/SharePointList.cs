@@ -648,7 +648,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
           GetRootFolder();
         }
 
-        return this.parentFolderId.Value;
+        return this.parentFolderId.HasValue ? this.parentFolderId.Value : System.Guid.Empty;
       }
     }
 
