@@ -167,7 +167,10 @@ namespace Valnenix.PowerControls.Types.SharePoint
                     myModifiedBy == spCriteria.myModifiedBy &&
                     myModifiedOnOrAfter == spCriteria.myModifiedOnOrAfter &&
                     myModifiedOnOrBefore == spCriteria.myModifiedOnOrBefore &&
-                    mySearchForItemTypes == spCriteria.mySearchForItemTypes);
+                    mySearchForItemTypes == spCriteria.mySearchForItemTypes &&
+                    myGeolocationString == spCriteria.myGeolocationString &&
+                    object.Equals(myScopeInformation, spCriteria.myScopeInformation) &&
+                    mySearchInResults == spCriteria.mySearchInResults);
         }
 
         public override void ResetWordSearches()
