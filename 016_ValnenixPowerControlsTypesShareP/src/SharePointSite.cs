@@ -537,7 +537,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                         rootWebId,
                         rootFolderId,
                         theDisplayPath,
-                        (ListFlags.Flag)tempListFlags,
+                        (ListFlags.Flag)(tempListFlags ?? 0),
                         listServerTemplate,
                         this.webTemplate,
                         listDataProvider,
@@ -638,7 +638,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
             {
                 string id = contentTypeId.ToLower();
                 this.CacheContentTypeDefinitions();
-                if (this.contentTypeDefinitions.ContainsKey(id))
+                if (null != this.contentTypeDefinitions && this.contentTypeDefinitions.ContainsKey(id))
                 {
                     return this.contentTypeDefinitions[id];
                 }
@@ -683,6 +683,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                         }
                         catch (Exception ex)
                         {
+                            this.contentTypeDefinitions = null;
                             Logger.Write(String.Format("{0} - Unable to process content type definitions: {1}",
                                 theFunction, ex.Message),
                               System.Diagnostics.TraceLevel.Error);
@@ -826,7 +827,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                         listServerTemplate = (SharePointListServerTemplate)Enum.Parse(typeof(SharePointListServerTemplate), tempListServerTemplate.Value.ToString(CultureInfo.InvariantCulture));
                     }
 
-                    SharePointList listNode = this.CreateSharePointListInstance(title, id, this.siteId, this.webId, rootFolderId, theDisplayPath, (ListFlags.Flag)tempListFlags, listServerTemplate, this.webTemplate, listDataProvider, this.key, false, this.productVersion, this.webUiVersion);
+                    SharePointList listNode = this.CreateSharePointListInstance(title, id, this.siteId, this.webId, rootFolderId, theDisplayPath, (ListFlags.Flag)(tempListFlags ?? 0), listServerTemplate, this.webTemplate, listDataProvider, this.key, false, this.productVersion, this.webUiVersion);
                     listsArray.Add(listNode);
                     string message = "Added list '{0}'.  ListID: {1}  WebID: {2}";
                     Logger.Write(String.Format(CultureInfo.InvariantCulture, message, title, id.ToString("B"), this.webId.ToString("B")));
@@ -938,6 +939,10 @@ namespace Valnenix.PowerControls.Types.SharePoint
             if ((types & PowerControlsObjectTypes.List) != 0)
             {
                 count += this.GetChildListCount(args);
+            }
+            if ((types & PowerControlsObjectTypes.HiddenList) != 0)
+            {
+                count += this.GetHiddenLists().Count;
             }
 
             Logger.MethodEnd(theFunction, count);
