@@ -875,8 +875,9 @@ namespace Valnenix.PowerControls.Types.SharePoint
 
          int ordStorePoolId = blobInfoReader.GetOrdinal("store_pool_id");
          byte[] poolId = new byte[SharePointStaticFunctions.STORE_POOL_ID_LENGTH];
-         blobInfoReader.GetBytes(ordStorePoolId, 0, poolId, 0, SharePointStaticFunctions.STORE_POOL_ID_LENGTH);
-         storePoolId = poolId;
+         long storePoolIdLen = blobInfoReader.GetBytes(ordStorePoolId, 0, poolId, 0, SharePointStaticFunctions.STORE_POOL_ID_LENGTH);
+         storePoolId = new byte[storePoolIdLen];
+         Array.Copy(poolId, 0, storePoolId, 0, storePoolIdLen);
       }
 
       internal static int DecodeBlobPoolID(System.Data.IDataReader poolInfoReader)
