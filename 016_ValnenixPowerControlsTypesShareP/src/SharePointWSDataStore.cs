@@ -126,7 +126,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			{
 				// A 404 response means the URL resolves to no site, so the answer is false; every
 				// other web error is rethrown to the caller.
-				if (((HttpWebResponse)ex.Response).StatusCode == System.Net.HttpStatusCode.NotFound)
+				if (ex.Response is HttpWebResponse && ((HttpWebResponse)ex.Response).StatusCode == System.Net.HttpStatusCode.NotFound)
 				{
 					return false;
 				}
@@ -543,7 +543,11 @@ namespace Valnenix.PowerControls.Types.SharePoint
 						// requires that child to be a SharePointWSList.
 						if (scratchSiteCollections.Count > 0)
 						{
-							webId = ((SharePointWSList)scratchSiteCollections[0].GetChildren(PowerControlsObjectTypes.List)[0]).WebId;
+							var siteLists = scratchSiteCollections[0].GetChildren(PowerControlsObjectTypes.List);
+							if (siteLists.Count > 0)
+							{
+								webId = ((SharePointWSList)siteLists[0]).WebId;
+							}
 						}
 					}
 
