@@ -482,9 +482,8 @@ namespace Valnenix.PowerControls.Types.SharePoint
         }
 
         /// <summary>
-        /// Counts folders by running the query from GetFoldersAsXmlNode once, with no paging
-        /// position, and counting its z:row elements. Only the rows of that one response are
-        /// counted, within the row limit of 100 that the method sets.
+        /// Counts folders by running the query from GetFoldersAsXmlNode page by page, passing back
+        /// each returned paging position, and counting the z:row elements of every page.
         /// </summary>
         private int GetChildFolderCount(DoWorkEventArgs args, bool recursiveAll , bool isList )
 		{
@@ -495,14 +494,21 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			{
 				int			count = 0;
 
-                XmlNode folders = GetFoldersAsXmlNode(recursiveAll, isList, null, @"<FieldRef Name=""Created"" />");
-
-                XmlDocument xDoc = new XmlDocument();
-                xDoc.LoadXml(folders.InnerXml);
-                foreach (XmlNode xRowItem in xDoc.GetElementsByTagName("z:row"))
+                XmlNode positionNext = null;
+                do
                 {
-                    count++;
+                    XmlNode folders = GetFoldersAsXmlNode(recursiveAll, isList, positionNext, @"<FieldRef Name=""Created"" />");
+
+                    positionNext = folders.SelectSingleNode("//@ListItemCollectionPositionNext");
+
+                    XmlDocument xDoc = new XmlDocument();
+                    xDoc.LoadXml(folders.InnerXml);
+                    foreach (XmlNode xRowItem in xDoc.GetElementsByTagName("z:row"))
+                    {
+                        count++;
+                    }
                 }
+                while (positionNext != null);
 
 				return count;
 			}
@@ -678,8 +684,9 @@ namespace Valnenix.PowerControls.Types.SharePoint
         /// <summary>
         /// Builds and sends the folder query used for child counts and listings. With isList set,
         /// it matches folders anywhere in the list (FSObjType 1), recursively only if recursiveAll
-        /// is also set. Otherwise it matches folders directly inside this folder and applies paging
-        /// and the NonSeriesList option. Each request is limited to 100 rows.
+        /// is also set. Otherwise it matches folders directly inside this folder and applies the
+        /// NonSeriesList option. Both apply paging when a position is given. Each request is
+        /// limited to 100 rows.
         /// </summary>
         private XmlNode GetFoldersAsXmlNode(bool recursiveAll, bool isList, XmlNode positionNext, string viewFields)
         {
@@ -706,6 +713,8 @@ namespace Valnenix.PowerControls.Types.SharePoint
                     query.InnerXml = "<Where><Eq><FieldRef Name='FSObjType' /><Value Type='Lookup'>1</Value></Eq></Where>";
                     if (recursiveAll)
                         queryOptions.InnerXml = "<ViewAttributes Scope=\"RecursiveAll\" />";
+                    if (positionNext != null)
+                        queryOptions.InnerXml += @"<Paging ListItemCollectionPositionNext='" + positionNext.InnerXml + "' />";
                 }
                 else
                 {
