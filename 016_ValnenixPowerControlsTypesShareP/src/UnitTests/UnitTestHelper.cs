@@ -162,9 +162,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.UnitTests
         {
             try
             {
-                using (FileStream fs1 = new FileStream(reportPath1, FileMode.Open))
+                using (FileStream fs1 = new FileStream(reportPath1, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    using (FileStream fs2 = new FileStream(reportPath2, FileMode.Open))
+                    using (FileStream fs2 = new FileStream(reportPath2, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         // Do a simple length comparison.
                         if (fs1.Length != fs2.Length)
