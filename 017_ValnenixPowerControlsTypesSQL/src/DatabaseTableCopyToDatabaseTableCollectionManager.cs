@@ -142,13 +142,16 @@ namespace Valnenix.PowerControls.Types.SQL
                 _sourceDbPerformActionOnTableProvider.PerformActionOnTable(_sourceTableName,
                     dataReader => _targetDbTableCopier.CopyToTarget(targetTableName, 1000, dataReader, columnsToMap));
 
-                sqlPasteDataProvider.DbRowsCopied -= sqlPasteDataProvider_SqlRowsCopied;
-                sqlPasteDataProvider.DbXRowsCopiedFailed -= sqlPasteDataProviderOnSqlRowsCopiedFailed;
             }            
             catch (Exception ex)
             {
                 var wrappedException = PowerControlsSqlExceptionProcessor.Process(ex);
                 throw wrappedException;
+            }
+            finally
+            {
+                _targetDbTableCopier.DbRowsCopied -= sqlPasteDataProvider_SqlRowsCopied;
+                _targetDbTableCopier.DbXRowsCopiedFailed -= sqlPasteDataProviderOnSqlRowsCopiedFailed;
             }
         }
 
