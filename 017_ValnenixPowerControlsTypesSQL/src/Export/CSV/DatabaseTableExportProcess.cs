@@ -237,6 +237,7 @@ namespace Valnenix.PowerControls.Types.SQL.Export.CSV
                 Encoding = csvOptions.Encoding,
                 Delimiter = csvOptions.FieldDelimiter,
                 NewLine = csvOptions.NewLineDelimiter,
+                Quote = csvOptions.Encapsulator,
                 Escape = csvOptions.Encapsulator,
             };
         }
