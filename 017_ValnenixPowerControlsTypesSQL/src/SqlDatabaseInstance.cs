@@ -77,9 +77,9 @@ namespace Valnenix.PowerControls.Types.SQL
 
         public bool GetFirstItem(out IPowerControlsObject childObject, bool includeDiscussionFolderAsItem)
         {            
-            //at least one 
-            childObject = _pCObjectProvider.GetChildNodes().AsReadOnly().First();            
-            return true;
+            //first child, if any
+            childObject = _pCObjectProvider == null ? null : _pCObjectProvider.GetChildNodes().AsReadOnly().FirstOrDefault();
+            return childObject != null;
         }
 
         public bool GetNextItem(out IPowerControlsObject childObject)
