@@ -28,7 +28,7 @@ namespace Valnenix.PowerControls.Types.SQL
 
 	  public void RemoveNode(string key)
 	  {
-         var value = _pCObjects.SingleOrDefault(x => x.Key == key);
+         var value = _pCObjects.FirstOrDefault(x => x.Key == key);
          if (value != null)
          {
             _pCObjects.Remove(value);
