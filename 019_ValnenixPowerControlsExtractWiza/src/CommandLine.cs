@@ -343,6 +343,10 @@ namespace Valnenix.PowerControls.ExtractWizard.RegistryLibrary
                         subKey = key.CreateSubKey(subKeyName);
                     }
                 } 
+                else
+                {
+                    throw new ArgumentException("Invalid parameter.");
+                }
              }
 
             finally
