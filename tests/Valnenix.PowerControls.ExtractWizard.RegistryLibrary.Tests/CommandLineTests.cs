@@ -68,6 +68,7 @@ namespace Valnenix.PowerControls.ExtractWizard.RegistryLibrary.Tests
         [InlineData()]
         [InlineData("SetValue", @"HKEY_CURRENT_USER\Software\ValnenixTests", "Name")]
         [InlineData("CreateSubKey", "NoSuchHive", @"Software", "Child")]
+        [InlineData("CreateSubKey", "CurrentUser", @"Software\ValnenixTests\NoSuchKey", "Child")]
         [InlineData("SetValue", @"HKEY_CURRENT_USER\Software\ValnenixTests", "Name", "x", "binary")]
         public void FailsWithAnErrorCode(params string[] args)
         {
