@@ -120,6 +120,18 @@ public class SqlTypesTests
     }
 
     [Fact]
+    public void ExportQuotesFieldsWithTheChosenEncapsulator()
+    {
+        var container = Open(MakeDb("INSERT INTO Customers (Id, Name) VALUES (3, 'a,b');"), "db5");
+        var output = new MemoryStream();
+        new DatabaseTableExportProcess(new TableName("dbo", "Customers"), output, new SQLCopyDataOptions(),
+            container.Resolve<IDbTableColumnProvider>(), container.Resolve<IDbPerformActionOnTableProvider>(), new CsvOptions { Encapsulator = '\'' })
+            { AsyncOperationInfo = new AsyncOperationInfo() }.ProcessData();
+
+        Assert.EndsWith("\n3,'a,b',<UNSUPPORTED>,<COMPUTED>", new StreamReader(new MemoryStream(output.ToArray())).ReadToEnd());
+    }
+
+    [Fact]
     public void TableCopyFactoryTakesConnectionsRegisteredByKey()
     {
         var program = new PcContainer();
