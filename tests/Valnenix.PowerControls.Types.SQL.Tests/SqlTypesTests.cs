@@ -169,6 +169,14 @@ public class SqlTypesTests
         Assert.Equal(new[] { "b" }, node.GetChildren(PowerControlsObjectTypes.None).Select(o => o.Key));
     }
 
+    [Fact]
+    public void ManualDatabasesNodeWithoutDatabasesHasNoFirstItem()
+    {
+        IPowerControlsObject first;
+        Assert.False(new SqlDatabaseInstance("SQL Server databases", new SqlServerManualPCObjectProvider(), "root").GetFirstItem(out first, false));
+        Assert.Null(first);
+    }
+
     class ListLog : List<string>, ILog
     {
         public void Info(string message) { Add(message); }
