@@ -1717,7 +1717,13 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                             null,
                             DbConvert.To<DateTime>(attachRow["TimeCreated"]),
                             DbConvert.To<DateTime>(attachRow["TimeLastModified"]));
-                        WriteAttachmentToFile(fullAttachPath, attachLeafName);
+                        if (!WriteAttachmentToFile(fullAttachPath, attachLeafName))
+                        {
+                            throw new ProcessStatusException(SharePointProcessStatus.GenericError,
+                                ProcessStatusSeverity.Instance, string.Format(
+                                "Copying of item {0} failed because attachment {1} could not be written.",
+                                SourceDirLeafName, attachLeafName));
+                        }
                     }
                 }
             }
