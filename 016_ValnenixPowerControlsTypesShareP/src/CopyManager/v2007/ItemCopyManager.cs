@@ -2252,6 +2252,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                     {
                         // field doesn't exist
                     }
+                    catch (IndexOutOfRangeException)
+                    {
+                        // field doesn't exist
+                    }
 
                     while (eventReceiverReader.Read())
                     {
