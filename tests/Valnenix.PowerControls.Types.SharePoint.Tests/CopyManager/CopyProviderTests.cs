@@ -57,5 +57,18 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void PageLayoutWithoutDescriptionMovesToTheTargetMasterPageGallery()
+        {
+            var updater = new MetaInfoUpdater(null, Guid.Empty, Guid.Empty)
+            {
+                OldMasterUrlPath = "/sites/demo/_catalogs/masterpage",
+                NewMasterUrlPath = "/sites/team/_catalogs/masterpage",
+                NonValidPageLayoutMessageDisplayed = true
+            };
+            Assert.Equal("vti_title:SW|Home\r\nPublishingPageLayout:SW|/sites/team/_catalogs/masterpage/ArticleLeft.aspx\r\n",
+                updater.TransformContentInfo("vti_title:SW|Home\r\nPublishingPageLayout:SW|/sites/demo/_catalogs/masterpage/ArticleLeft.aspx\r\n", "Pages", "Home.aspx"));
+        }
     }
 }
