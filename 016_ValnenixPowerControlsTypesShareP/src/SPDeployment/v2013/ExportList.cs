@@ -310,7 +310,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                             token = xmlBlob.Substring(tokenPos, tokenLength);
                             if (token.IndexOf(";") < 0 && token.Length > 0)
                             {
-                                xmlBlob = xmlBlob.Replace(token, String.Format("{0};", token));
+                                xmlBlob = xmlBlob.Insert(tokenPos + tokenLength, ";");
                             }
                             replacementOccurred = true;
                         }
