@@ -431,7 +431,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 
                             if ((fixString.IndexOf(";") < 0) && (fixString.Length > 0))
                             {
-                                xmlBlob = xmlBlob.Replace(fixString, fixString + ";");
+                                xmlBlob = xmlBlob.Insert(nextDollarPos + endPos, ";");
                             }
                             done = true;
                         }
