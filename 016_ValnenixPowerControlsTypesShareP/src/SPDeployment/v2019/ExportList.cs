@@ -372,7 +372,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                             source = xmlBlob.Substring(hit, length);
                             if (source.IndexOf(";") < 0 && source.Length > 0)
                             {
-                                xmlBlob = xmlBlob.Replace(source, source + ";");
+                                xmlBlob = xmlBlob.Insert(hit + length, ";");
                             }
                             pastRunFoo = true;
                         }
