@@ -748,6 +748,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                 field.ID = ExportPackageBuilderBase.GetFieldTemplatePlaceHolder(fieldId);
 
                 bool breakTag = false;
+                if (fieldSchemaXML.Length > 0)
                 using (StringReader stringReader = new StringReader(fieldSchemaXML))
                 {
                     using (XmlReader xmlReader = XmlReader.Create(stringReader))
