@@ -798,6 +798,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 				bool isNull = false;
 
 				// MOSS media data in field template can hold Xml image data stored in Ntext format as string 'null' in DB 
+				if (fieldSchemaXML.Length > 0)
 				using (StringReader sr = new StringReader(fieldSchemaXML))
 				{
 					using (XmlReader xr = XmlReader.Create(sr))
