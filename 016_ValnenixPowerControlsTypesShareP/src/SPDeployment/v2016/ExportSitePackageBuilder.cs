@@ -851,6 +851,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 				Guid absId = Guid.NewGuid();
 				field.ID = GetFieldTemplatePlaceHolder(absId);
 				bool isEmpty = false;
+				if (fieldSchemaXML.Length > 0)
 				using (StringReader sr = new StringReader(fieldSchemaXML))
 				{
 					using (XmlReader xReader = XmlReader.Create(sr))
