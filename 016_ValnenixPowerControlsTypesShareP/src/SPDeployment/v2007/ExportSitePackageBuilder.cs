@@ -619,8 +619,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 
                 if (lastRow && this.childElement.Count > 0)
                 {
-                    DeploymentWebStructureElement existingWSEElement = GetExistingWebStructureElement(parentID, this.rootElement.ToArray());
-                    existingWSEElement.Element = this.childElement.ToArray();
+                    DeploymentWebStructureElement existingWSEElement = GetExistingWebStructureElement(parentID, this.rootElement.ToArray()) ?? GetExistingWebStructureElement(prevParentID, this.rootElement.ToArray());
+                    if (existingWSEElement != null)
+                    {
+                        existingWSEElement.Element = this.childElement.ToArray();
+                    }
                 }
 
             }
