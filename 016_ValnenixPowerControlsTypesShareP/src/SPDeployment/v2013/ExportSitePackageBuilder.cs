@@ -710,7 +710,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 					rootElement.Add(element);
 				}
 
-				if (lastRow && childElement.Count > 0) GetExistingWebStructureElement(parentID, rootElement.ToArray()).Element = childElement.ToArray();
+				if (lastRow && childElement.Count > 0)
+				{
+					DeploymentWebStructureElement lastParent = GetExistingWebStructureElement(parentID, rootElement.ToArray()) ?? GetExistingWebStructureElement(prevParentID, rootElement.ToArray());
+					if (lastParent != null) lastParent.Element = childElement.ToArray();
+				}
 			}
 			finally
 			{
