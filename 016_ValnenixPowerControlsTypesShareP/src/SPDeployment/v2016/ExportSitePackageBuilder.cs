@@ -741,7 +741,11 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
 				}
 				if (lastRow && childElement.Count > 0)
 				{
-					GetExistingWebStructureElement(parentID, rootElement.ToArray()).Element = childElement.ToArray();
+					DeploymentWebStructureElement lastParent = GetExistingWebStructureElement(parentID, rootElement.ToArray()) ?? GetExistingWebStructureElement(prevParentID, rootElement.ToArray());
+					if (lastParent != null)
+					{
+						lastParent.Element = childElement.ToArray();
+					}
 				}
 				
 			}
