@@ -400,9 +400,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
 
                             fields.Add(spField);
                         }
-                        catch (System.Exception)
+                        catch (System.Exception ex)
                         {
-                            // ignore
+                            Logger.Write(string.Format("{0} - Skipping field that could not be read: {1}", methodName, ex));
                         }
                     }
                 }
