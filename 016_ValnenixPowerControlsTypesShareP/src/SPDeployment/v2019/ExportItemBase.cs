@@ -303,7 +303,10 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
 
                             fields.Add(f);
                         }
-                        catch (Exception) { }
+                        catch (Exception ex)
+                        {
+                            Logger.Write(string.Format("{0} - Skipping field that could not be read: {1}", methodName, ex));
+                        }
                     }
                 }
 
