@@ -1186,8 +1186,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 
                     if (attribute.Length > 0)
                     {
-                        short hidden = short.Parse(attribute);
-                        contentType.Hidden = (TRUEFALSE)hidden;
+                        bool hidden = string.Compare(attribute, "TRUE", true) == 0 || attribute == "1";
+                        contentType.Hidden = (hidden ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentType.HiddenSpecified = true;
                     }
                     else
