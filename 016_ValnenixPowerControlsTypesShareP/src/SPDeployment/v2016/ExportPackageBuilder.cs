@@ -1388,8 +1388,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                     nextChildByteAttribute = contentTypeNode.GetAttribute("Hidden");
                     if (nextChildByteAttribute.Length > 0)
                     {
-                        short hidden = short.Parse(nextChildByteAttribute);
-                        contentType.Hidden = (TRUEFALSE)hidden;
+                        bool hidden = string.Compare(nextChildByteAttribute, "TRUE", true) == 0 || nextChildByteAttribute == "1";
+                        contentType.Hidden = (hidden ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentType.HiddenSpecified = true;
                     }
                     else
