@@ -1206,8 +1206,8 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                     val = contentTypeNode.GetAttribute("Hidden");
                     if (val.Length > 0)
                     {
-                        short valTF = Int16.Parse(val);
-                        contentTypeObjV2.Hidden = (TRUEFALSE)valTF;
+                        bool valTF = String.Compare(val, "TRUE", true) == 0 || val == "1";
+                        contentTypeObjV2.Hidden = (valTF ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentTypeObjV2.HiddenSpecified = true;
                     }
                     else
