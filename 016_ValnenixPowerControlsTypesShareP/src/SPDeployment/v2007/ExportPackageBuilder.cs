@@ -934,6 +934,12 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                     }
                 }//FOREACH
 
+                // Objects whose parent web was not among these webs follow them
+                foreach (List<SPGenericObjectFlyweight> childPile in childPiles)
+                {
+                    sortedObjects.AddRange(childPile);
+                }
+
                 // Finally add features
                 sortedObjects.AddRange(featureIndex);
 
