@@ -1120,6 +1120,17 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                     }
                 }
 
+                retvalObjects.AddRange(foldersInDocLibs);
+                retvalObjects.AddRange(docs);
+                retvalObjects.AddRange(fieldTempl);
+                retvalObjects.AddRange(contTypes);
+                retvalObjects.AddRange(listsAndDocLibs);
+                retvalObjects.AddRange(listItemFolders);
+                retvalObjects.AddRange(listItemFiles);
+                retvalObjects.AddRange(docLibListItems);
+                retvalObjects.AddRange(roleObjects);
+                retvalObjects.AddRange(roleAssignmentObjects);
+                retvalObjects.AddRange(webStructureObjects);
                 retvalObjects.AddRange(featureObjects);
 
                 manifestObjects = retvalObjects;
