@@ -1314,6 +1314,18 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                     }
                 }
 
+                sortedManifestObjects.AddRange(subfolders);
+                sortedManifestObjects.AddRange(files);
+                sortedManifestObjects.AddRange(fieldTemplates);
+                sortedManifestObjects.AddRange(contentTypes);
+                sortedManifestObjects.AddRange(dependencyLists);
+                sortedManifestObjects.AddRange(dependencyListFolders);
+                sortedManifestObjects.AddRange(dependencyListFiles);
+                sortedManifestObjects.AddRange(dependencyListItems);
+                sortedManifestObjects.AddRange(deploymentRoles);
+                sortedManifestObjects.AddRange(deploymentRoleAssignments);
+                sortedManifestObjects.AddRange(deploymentWebStructures);
+
                 // add the deploymentFeatures objects to the end of the list.
                 sortedManifestObjects.AddRange(deploymentFeatures);
 
