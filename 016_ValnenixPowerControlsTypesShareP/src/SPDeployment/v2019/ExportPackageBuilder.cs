@@ -1145,6 +1145,17 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                     }
                 }
 
+                sortedManifestObjects.AddRange(folders);
+                sortedManifestObjects.AddRange(files);
+                sortedManifestObjects.AddRange(fieldTemplates);
+                sortedManifestObjects.AddRange(contentTypes);
+                sortedManifestObjects.AddRange(libs);
+                sortedManifestObjects.AddRange(otherFolders);
+                sortedManifestObjects.AddRange(otherFiles);
+                sortedManifestObjects.AddRange(listItems);
+                sortedManifestObjects.AddRange(roles);
+                sortedManifestObjects.AddRange(roleAssignments);
+                sortedManifestObjects.AddRange(other);
                 sortedManifestObjects.AddRange(features);
 
                 manifestObjects = sortedManifestObjects;
