@@ -45,7 +45,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager
                     this.fields = DbConvert.To<string>(dt.Rows[0]["tp_Fields"]);
                     if (!string.IsNullOrEmpty(this.fields))
                     {
-                        this.fields = this.fields.Substring(this.fields.IndexOf('<'));
+                        this.fields = this.fields.IndexOf('<') < 0 ? string.Empty : this.fields.Substring(this.fields.IndexOf('<'));
                         this.fields = string.Format("<SPFieldLink>{0}</SPFieldLink>", this.fields);
                     }
                     this.contentTypes = DbConvert.To<string>(dt.Rows[0]["tp_ContentTypes"]);
