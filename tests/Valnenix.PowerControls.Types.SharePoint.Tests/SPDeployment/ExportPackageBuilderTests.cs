@@ -76,5 +76,30 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests.SPDeployment
                 Assert.Equal(item.ToString(), library.GetAttribute("DocumentTemplateId"));
             }
         }
+
+        private IExportSitePackageBuilder Site(TargetInformation target, IManifestObjectCache cache)
+        {
+            return ExportPackageBuilderFactory.GetExportSitePackageBuilder(target, temp, web, "http://localhost/sites/team", "/sites/team", "projects", "Projects", 7, 1033, "English", 0, null, DateTime.Now,
+                1033, 1033, "", 0, false, 1, 0, 25, 0, false, 0, 62, 480, 1020, 0, "", "", 0, false, false, null, null, "STS#0", "Disabled", true, "", null, null, null, false, null,
+                null, null, null, null, false, 15, 0, false, null, false, false, false, false, false, true, false, true, true, false, "Automatic", false, false, false, cache);
+        }
+
+        /// <summary>A content type that the source marks hidden with the schema's word TRUE.</summary>
+        [Theory]
+        [InlineData("14.0.7015.1000")]
+        [InlineData("15.0.4569.1000")]
+        [InlineData("16.0.4351.1000")]
+        [InlineData("16.0.10337.12109")]
+        public void SitePackage_HiddenContentType(string build)
+        {
+            var target = new TargetInformation(new Version(build), new Version(build), 0, 1, false, false, false, null, null, false);
+            using (IManifestObjectCache cache = ExportPackageBuilderFactory.GetCache(target))
+            {
+                cache.InitializeCache(true, temp + ".cache");
+                IExportSitePackageBuilder site = Site(target, cache);
+                site.AddContentType("0x0100AB", "<ContentType ID=\"0x0100AB\" Name=\"Internal\" Hidden=\"TRUE\"/>", web, null, "/sites/team/projects");
+                Assert.Equal("TRUE", WriteManifest((ExportPackageBuilderBase)site, "SPContentType", "ContentType").GetAttribute("Hidden"));
+            }
+        }
     }
 }
