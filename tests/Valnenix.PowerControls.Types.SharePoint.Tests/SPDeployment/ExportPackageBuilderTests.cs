@@ -101,5 +101,32 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests.SPDeployment
                 Assert.Equal("TRUE", WriteManifest((ExportPackageBuilderBase)site, "SPContentType", "ContentType").GetAttribute("Hidden"));
             }
         }
+
+        /// <summary>Navigation whose last node is a top node while the nodes below the previous one are pending, and a field
+        /// template whose schema is empty.</summary>
+        [Theory]
+        [InlineData("12.0.0.6219")]
+        [InlineData("14.0.7015.1000")]
+        [InlineData("15.0.4569.1000")]
+        [InlineData("16.0.4351.1000")]
+        [InlineData("16.0.10337.12109")]
+        public void SitePackage_NavigationEndingInTopNode_EmptyFieldTemplate(string build)
+        {
+            var target = new TargetInformation(new Version(build), new Version(build), 0, 1, false, false, false, null, null, false);
+            using (IManifestObjectCache cache = ExportPackageBuilderFactory.GetCache(target))
+            {
+                cache.InitializeCache(true, temp + ".cache");
+                IExportSitePackageBuilder site = Site(target, cache);
+                var none = new Dictionary<string, string>();
+                site.AddWebStructureElement(0, 0, 1, DateTime.Now, 1, "Home", null, "/sites/team/projects", 1, false, none);
+                site.AddWebStructureElement(1, 0, 2, DateTime.Now, 0, "Plan", null, "/sites/team/projects/Plan.aspx", 0, false, none);
+                site.AddWebStructureElement(0, 1, 3, DateTime.Now, 1, "Links", null, "/sites/team/links", 0, true, none);
+                site.AddWebStructure(false);
+                site.AddFieldTemplate(Guid.NewGuid(), "", "", "Custom", "Empty", web, "/sites/team/projects");
+
+                XmlElement structure = WriteManifest((ExportPackageBuilderBase)site, "DeploymentWebStructure", "WebStructure");
+                Assert.Equal("1", ((XmlElement)structure.SelectSingleNode("//*[@Id='2']").ParentNode).GetAttribute("Id"));
+            }
+        }
     }
 }
