@@ -589,6 +589,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
             catch (Exception ex)
             {
                 Logger.Fail($"{METHOD_NAME} - Failed to get the source data: {ex}");
+                this.copyData = null;
                 throw;
             }
             finally
@@ -607,7 +608,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
         protected override bool GetAllDocVersionsField(string columnName, int uiVersion, out object fieldValue)
         {
             fieldValue = null;
-            if ((copyData["AllDocVersions"].Columns.Contains(columnName)) == true)
+            if (copyData.ContainsKey("AllDocVersions") && (copyData["AllDocVersions"].Columns.Contains(columnName)) == true)
             {
                 string filter = $"{"UIVersion"} = {uiVersion}";
                 DataRow[] rows = copyData["AllDocVersions"].Select(filter);
