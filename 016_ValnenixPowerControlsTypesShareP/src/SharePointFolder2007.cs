@@ -577,6 +577,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 			catch (Exception ex)
 			{
 				Logger.Fail(string.Format("{0} - Failed to get the source data: {1}", methodName, ex), false);
+				allDocsRow = null;
 				throw;
 			}
 			finally
