@@ -739,6 +739,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
             catch(Exception exc)
             {
                 Logger.Fail(string.Format("{0} - Failed to get the source data: {1}", myName, exc), false);
+                allDocsRow = null;
                 throw;
             }
             finally
