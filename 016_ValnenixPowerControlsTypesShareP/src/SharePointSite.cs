@@ -366,7 +366,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                             listServerTemplate = (SharePointListServerTemplate)Enum.Parse(typeof(SharePointListServerTemplate), tempListServerTemplate.Value.ToString());
                         }
 
-                        appList = this.CreateSharePointListInstance(title, id, this.siteId, this.webId, rootFolderId, theDisplayPath, (ListFlags.Flag)tempListFlags, listServerTemplate, this.webTemplate, listDataProvider, this.key, true, this.productVersion, this.webUiVersion);
+                        appList = this.CreateSharePointListInstance(title, id, this.siteId, this.webId, rootFolderId, theDisplayPath, (ListFlags.Flag)(tempListFlags ?? 0), listServerTemplate, this.webTemplate, listDataProvider, this.key, true, this.productVersion, this.webUiVersion);
                         hiddenListsArray.Add(appList);
                         Logger.Write(String.Format("Added list '{0}'.  ListID: {1}  WebID: {2}", title, id.ToString("B"), this.webId.ToString("B")));
                     }
@@ -471,7 +471,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                         rootWebId,
                         rootFolderId,
                         theDisplayPath,
-                        (ListFlags.Flag)tempListFlags,
+                        (ListFlags.Flag)(tempListFlags ?? 0),
                         listServerTemplate,
                         this.webTemplate,
                         listDataProvider,
