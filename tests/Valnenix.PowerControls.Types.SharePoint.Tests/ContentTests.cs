@@ -82,5 +82,26 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
                 File.Delete(saved);
             }
         }
+
+        [Theory]
+        [InlineData("12.0.0.6421")]
+        [InlineData("14.0.4762.1000")]
+        public void AnEarlierVersionOfAListItemHasNoCheckinComment(string build)
+        {
+            string file = ContentDatabaseTests.MakeContentDatabase(build);
+            try
+            {
+                using (IPowerControlsDataStore store = ContentDatabaseTests.Open(file))
+                {
+                    SharePointItem project = Item(store, "Projects", "2_.000");
+                    project.Load();
+                    Assert.Null(((SharePointItem)project.GetItem(0)).CheckinComment);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
