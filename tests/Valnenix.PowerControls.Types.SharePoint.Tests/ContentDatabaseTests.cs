@@ -119,6 +119,24 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
         }
 
         [Fact]
+        public void SiteCountsTheListsItsChildrenHold()
+        {
+            string file = MakeContentDatabase("14.0.4762.1000");
+            try
+            {
+                using (IPowerControlsDataStore store = Open(file))
+                {
+                    IPowerControlsObject demo = store.GetChildren(PowerControlsObjectTypes.Content).Single().GetChildren(PowerControlsObjectTypes.Site).Single();
+                    Assert.Equal(3, demo.GetChildCount(PowerControlsObjectTypes.AllLists));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void OpenRefusesABuildNoCommandFileServesAndAMissingFile()
         {
             string file = MakeContentDatabase("9.0.0.0");
