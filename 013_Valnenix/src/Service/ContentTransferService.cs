@@ -204,6 +204,10 @@ namespace Service
                 Logger.Write(string.Format("{0} -  Fail to find the temporary input file {1}: {2}", mn, tempFileNameAll, fnfe.Message), TraceLevel.Error);
                 throw;
             }
+            catch (FaultException<InvalidTokenFaultContract>)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 foreach (var strace in e.StackTrace.Split('\n'))
@@ -293,6 +297,10 @@ namespace Service
             catch (FileNotFoundException fnfe)
             {
                 Logger.Write(string.Format("{0} -  Fail to find the temporary input file {1}: {2}", mn, tempFilePath, fnfe.Message), TraceLevel.Error);
+                throw;
+            }
+            catch (FaultException<InvalidTokenFaultContract>)
+            {
                 throw;
             }
             catch (Exception generalException)
