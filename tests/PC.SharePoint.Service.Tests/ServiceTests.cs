@@ -43,6 +43,14 @@ namespace PC.SharePoint.Service.Tests
         }
 
         [Fact]
+        public void InvalidToken_FaultIsNoImportFault()
+        {
+            var bad = service.Token("OEM", "OTHER");
+            Assert.Throws<FaultException>(() => service.Client<IDownloadService>("DownloadService", true).Download(new DownloadRequest(bad, @"1033\XML\webtemp.xml")));
+            Assert.Throws<FaultException>(() => service.Client<IContentTransferService>("ContentTransferService", true).Import(new ImportRequest(bad, "http://portal.local/", new CopyOptions(), new MemoryStream(new byte[1]), null, 0, 1, 1)));
+        }
+
+        [Fact]
         public void Cleanup_RemovesJobFolder()
         {
             var jobId = Guid.NewGuid();
