@@ -31,6 +31,23 @@ namespace PC.SharePoint.Service.Tests
         }
 
         [Fact]
+        public void FileCompressor_ReplacesLongerFileOfSameName()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), source = Path.Combine(root, "in"), target = Path.Combine(root, "out");
+            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(target);
+            File.WriteAllText(Path.Combine(source, "Manifest.xml"), "<a/>");
+            File.WriteAllText(Path.Combine(target, "Manifest.xml"), "<longer old content/>");
+            try
+            {
+                FileCompressor.CompressFiles(source, Path.Combine(root, "package"));
+                FileCompressor.DecompressFiles(target, Path.Combine(root, "package"));
+                Assert.Equal("<a/>", File.ReadAllText(Path.Combine(target, "Manifest.xml")));
+            }
+            finally { Directory.Delete(root, true); }
+        }
+
+        [Fact]
         public void CompressedString_RoundTrips()
         {
             string text = string.Concat(Enumerable.Repeat("<Field ID='{1}' Name='Ä' />", 2000));
