@@ -41,7 +41,7 @@ internal partial class Module1
 			fc = true;
 		}
 	}
-	internal unsafe static void mj(b.LanguageSupport* p)
+	internal unsafe static void mj(CrtImplementationDetails.LanguageSupport* p)
 	{
 		if (AppDomain.CurrentDomain.IsDefaultAppDomain())
 			InitializeDefaultDomain(p);
@@ -81,7 +81,7 @@ internal partial class Module1
 	}
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
 	// Names this module (GetThisModuleHandle).
 	internal class ThisModule { }

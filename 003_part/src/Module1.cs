@@ -217,19 +217,19 @@ internal partial class Module1
 	internal static extern void terminate();
 
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress nativeInitProgress;
+	internal static CrtImplementationDetails.Progress nativeInitProgress;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal static int uninitialized;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress vtableInitProgress;
+	internal static CrtImplementationDetails.Progress vtableInitProgress;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal static int initialized;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress processInitProgress;
+	internal static CrtImplementationDetails.Progress processInitProgress;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal static bool isDefaultDomain;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
-	internal static b.Progress domainInitProgress;
+	internal static CrtImplementationDetails.Progress domainInitProgress;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
 	internal unsafe static delegate*<void>* __onexitend_app_domain;
 	[System.Runtime.CompilerServices.FixedAddressValueType]
@@ -769,19 +769,19 @@ internal partial class Module1
 
 	internal static void ThrowNestedLoadException(Exception innerException, Exception nestedException)
 	{
-		throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 	internal static void ThrowLoadException(string errorMessage)
 	{
-		throw new b.ModuleLoadException(errorMessage);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
 	}
 	internal static void ThrowLoadException(string errorMessage, Exception innerException)
 	{
-		throw new b.ModuleLoadException(errorMessage, innerException);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
 	}
 	internal static void RegisterUnloadHandler(EventHandler handler)
 	{
-		b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 	[System.Security.SecuritySafeCritical]
 	internal unsafe static Guid ToGuid(_GUID *guid)
@@ -842,29 +842,29 @@ internal partial class Module1
 	}
 	internal static void ResetDomainProgress()
 	{
-		Module1.domainInitProgress = b.Progress.NotStarted;
+		Module1.domainInitProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 	internal static void ResetProcessProgress()
 	{
-		Module1.processInitProgress = b.Progress.NotStarted;
+		Module1.processInitProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 	internal static void ResetNativeProgress()
 	{
-		Module1.nativeInitProgress = b.Progress.NotStarted;
+		Module1.nativeInitProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 	internal static void ResetVtableProgress()
 	{
-		Module1.vtableInitProgress = b.Progress.NotStarted;
+		Module1.vtableInitProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static void InitializeDefaultDomain(b.LanguageSupport *p)
+	internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport *p)
 	{
 		Module1.SetHandleString((bb*)p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		Module1.lv();
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static void RegisterUnload(b.LanguageSupport *p)
+	internal unsafe static void RegisterUnload(CrtImplementationDetails.LanguageSupport *p)
 	{
 		Module1.SetHandleString((bb*)p, "The C++ module failed to load during registration for the unload events.\n");
 		Module1.RegisterUnloadHandler(new EventHandler(Module1.OnDomainUnload));
@@ -907,7 +907,7 @@ internal partial class Module1
 	[System.Security.SecurityCritical]
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
 	[System.Diagnostics.DebuggerStepThrough]
-	internal unsafe static void CleanupAfterFailure(b.LanguageSupport *p, Exception innerException)
+	internal unsafe static void CleanupAfterFailure(CrtImplementationDetails.LanguageSupport *p, Exception innerException)
 	{
 		try
 		{
@@ -928,20 +928,20 @@ internal partial class Module1
 		}
 	}
 	[System.Security.SecurityCritical]
-	internal unsafe static b.LanguageSupport* InitLanguageSupport(b.LanguageSupport *p)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* InitLanguageSupport(CrtImplementationDetails.LanguageSupport *p)
 	{
 		Module1.AllocHandle((bb*)p);
 		return p;
 	}
 	[System.Security.SecurityCritical]
-	internal unsafe static void DestroyLanguageSupport(b.LanguageSupport *p)
+	internal unsafe static void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport *p)
 	{
 		Module1.FreeHandle((bb*)p);
 	}
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
-	internal unsafe static void InitializeModule(b.LanguageSupport *p)
+	internal unsafe static void InitializeModule(CrtImplementationDetails.LanguageSupport *p)
 	{
 		bool flag = false;
 		System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
@@ -1111,7 +1111,7 @@ internal partial class Module1
 	[System.Diagnostics.DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]

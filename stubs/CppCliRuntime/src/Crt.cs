@@ -1,4 +1,4 @@
-// Stands in for the Windows SDK, C runtime, C++ standard library (std) and C++/CLI start-up (CrtImplementationDetails, here "b")
+// Stands in for the Windows SDK, C runtime, C++ standard library (std) and C++/CLI start-up (CrtImplementationDetails)
 // types that the decompiled mixed-mode modules name. The native structs are used only through pointers and byte offsets,
 // so they are declared without fields; only the members the code uses are declared.
 using System;
@@ -25,7 +25,7 @@ namespace std
     public struct au { public struct _Bxty { } }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     public enum Progress { NotStarted }
     public struct LanguageSupport { }
