@@ -6,23 +6,23 @@ internal partial class Module1
 {
 	// Addresses of the native input-stream and output callbacks; the native half of the module sets them.
 	internal unsafe static void* dr, dp, dq, dn, dm, el;
-	internal static bool fa, fc, fg, fj;
-	internal static int fd;
-	internal unsafe static delegate*<void>* ft, fx;
-	internal static uint fu;
+	internal static bool languageSupportInitialized, perProcessInitialized, nativeStarted, nativeInitialized;
+	internal static int domainCount;
+	internal unsafe static delegate*<void>* onExitBegin, onExitEnd;
+	internal static uint exitListSize;
 	internal static uint __scrt_native_dllmain_reason;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
-	internal unsafe static int iv(dtSearch.DJobBase* p, dtsErrorInfo* e)
+	internal unsafe static int DispatchJobError(dtSearch.DJobBase* p, dtsErrorInfo* e)
 	{
 		return IgnoreJobError(p, *(int*)e, *(sbyte**)((byte*)e + 8), *(sbyte**)((byte*)e + 12), *(sbyte**)((byte*)e + 16));
 	}
-	internal unsafe static int iw(dtSearch.DJobBase* p, dtsMessage* msg)
+	internal unsafe static int DispatchJobMessage(dtSearch.DJobBase* p, dtsMessage* msg)
 	{
 		IgnoreJobMessage(p, msg);
 		return 0;
 	}
-	internal unsafe static void gr(dtSearch.DString* p, int len)
+	internal unsafe static void AllocateStringBuffer(dtSearch.DString* p, int len)
 	{
 		ReleaseStringBuffer(p);
 		*(int*)((byte*)p + 12) = (int)AllocateMemory((uint)len + 1U);
@@ -30,30 +30,30 @@ internal partial class Module1
 		*(int*)((byte*)p + 8) = len;
 		*(int*)((byte*)p + 4) = 0;
 	}
-	internal static bool lr() { return __scrt_is_safe_for_managed_code(); }
-	internal static bool ls() { return AppDomain.CurrentDomain.IsDefaultAppDomain(); }
-	internal static void lv()
+	internal static bool IsSafeForManagedCode() { return __scrt_is_safe_for_managed_code(); }
+	internal static bool IsDefaultAppDomain() { return AppDomain.CurrentDomain.IsDefaultAppDomain(); }
+	internal static void InitializeDefaultDomainCore()
 	{
 		isDefaultDomain = true;
 		if (CanManagedInitialize())
 		{
 			_initatexit_m();
-			fc = true;
+			perProcessInitialized = true;
 		}
 	}
-	internal unsafe static void mj(CrtImplementationDetails.LanguageSupport* p)
+	internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* p)
 	{
 		if (AppDomain.CurrentDomain.IsDefaultAppDomain())
 			InitializeDefaultDomain(p);
 		_initatexit_app_domain();
 		RegisterUnload(p);
 		initialized = 1;
-		fa = true;
+		languageSupportInitialized = true;
 	}
-	internal unsafe static void mm() { ExitCallback(null); }
-	internal unsafe static void mz(object value) { lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer(); }
-	internal unsafe static object na() { return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target; }
-	internal unsafe static void nb()
+	internal unsafe static void RunExitCallback() { ExitCallback(null); }
+	internal unsafe static void SetLockHandle(object value) { lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer(); }
+	internal unsafe static object GetLockTarget() { return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target; }
+	internal unsafe static void FreeLockHandle()
 	{
 		GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
 		lockHandle = null;
@@ -76,8 +76,8 @@ internal partial class Module1
 	}
 	internal unsafe static void _exit_callback()
 	{
-		RunExitList(ft, fx);
-		ft = fx = null;
+		RunExitList(onExitBegin, onExitEnd);
+		onExitBegin = onExitEnd = null;
 	}
 }
 

@@ -242,10 +242,10 @@ internal partial class Module1
 	internal unsafe static delegate*<void>* __onexitbegin_app_domain;
 	internal unsafe static void WriteConvertedText(DtSearch.Wrapper.ConvertJob *p, sbyte *pText, int len)
 	{
-		Module1.GetTextStream((o*)((byte *)p + 3252)).WriteText(pText, 1U, len);
+		Module1.GetTextStream((TextStreamRoot*)((byte *)p + 3252)).WriteText(pText, 1U, len);
 	}
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static DtSearch.Wrapper.ExtractedTextStream GetTextStream(o *p)
+	internal unsafe static DtSearch.Wrapper.ExtractedTextStream GetTextStream(TextStreamRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -253,7 +253,7 @@ internal partial class Module1
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static void FreeTextStream(o *p)
+	internal unsafe static void FreeTextStream(TextStreamRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -524,7 +524,7 @@ internal partial class Module1
 		int result = 0;
 		if (p != null)
 		{
-			result = Module1.iv(p, pErrorInfo);
+			result = Module1.DispatchJobError(p, pErrorInfo);
 		}
 		return result;
 	}
@@ -542,7 +542,7 @@ internal partial class Module1
 		int result = 0;
 		if (p != null)
 		{
-			result = Module1.iw(p, msg);
+			result = Module1.DispatchJobMessage(p, msg);
 		}
 		return result;
 	}
@@ -574,10 +574,10 @@ internal partial class Module1
 					num3 = val;
 				}
 				int len = num3;
-				Module1.gr((dtSearch.DString *)((byte*)p + 400), len);
+				Module1.AllocateStringBuffer((dtSearch.DString *)((byte*)p + 400), len);
 				return;
 			}
-			Module1.gr((dtSearch.DString *)((byte*)p + 400), 65536);
+			Module1.AllocateStringBuffer((dtSearch.DString *)((byte*)p + 400), 65536);
 		}
 	}
 	internal unsafe static void ConfigureBufferedOutput(dtSearch.DOutputBase *p)
@@ -654,22 +654,22 @@ internal partial class Module1
 	}
 	internal unsafe static void SeekDataStream(DtSearch.Wrapper.DataStream *p, long pos)
 	{
-		Module1.GetStream((ar*)((byte*)p + 1884)).Seek(pos, System.IO.SeekOrigin.Begin);
+		Module1.GetStream((StreamRoot*)((byte*)p + 1884)).Seek(pos, System.IO.SeekOrigin.Begin);
 	}
 	internal unsafe static long TellDataStream(DtSearch.Wrapper.DataStream *p)
 	{
-		return Module1.GetStream((ar*)((byte*)p + 1884)).Position;
+		return Module1.GetStream((StreamRoot*)((byte*)p + 1884)).Position;
 	}
 	internal unsafe static int ReadDataStream(DtSearch.Wrapper.DataStream *p, void *destination, int bytesToRead)
 	{
 		DtSearch.Wrapper.DataStream *p2 = (DtSearch.Wrapper.DataStream*)((byte*)p + 1888);
-		if (bytesToRead > Module1.GetByteBuffer((aq*)p2).Length)
+		if (bytesToRead > Module1.GetByteBuffer((ByteArrayRoot*)p2).Length)
 		{
-			Module1.SetByteBuffer((aq*)p2, new byte[bytesToRead]);
+			Module1.SetByteBuffer((ByteArrayRoot*)p2, new byte[bytesToRead]);
 		}
-		int result = Module1.GetStream((ar*)((byte*)p + 1884)).Read(Module1.GetReadBuffer((aq*)p2), 0, bytesToRead);
+		int result = Module1.GetStream((StreamRoot*)((byte*)p + 1884)).Read(Module1.GetReadBuffer((ByteArrayRoot*)p2), 0, bytesToRead);
 		IntPtr intPtr = (IntPtr)destination;
-		System.Runtime.InteropServices.Marshal.Copy(Module1.GetReadBuffer((aq*)p2), 0, intPtr, bytesToRead);
+		System.Runtime.InteropServices.Marshal.Copy(Module1.GetReadBuffer((ByteArrayRoot*)p2), 0, intPtr, bytesToRead);
 		return result;
 	}
 	internal unsafe static void ReleaseMarshalBuffer(msclr.interop.details.az *p)
@@ -677,14 +677,14 @@ internal partial class Module1
 		Module1.ReleaseMemory(*(void* *)p);
 	}
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static byte[] GetByteBuffer(aq *p)
+	internal unsafe static byte[] GetByteBuffer(ByteArrayRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
 		return (byte[])t.Target;
 	}
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static byte[] GetReadBuffer(aq *p)
+	internal unsafe static byte[] GetReadBuffer(ByteArrayRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -692,7 +692,7 @@ internal partial class Module1
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static aq* SetByteBuffer(aq *p, byte[] t)
+	internal unsafe static ByteArrayRoot* SetByteBuffer(ByteArrayRoot *p, byte[] t)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t2 = (System.Runtime.InteropServices.GCHandle)s;
@@ -701,7 +701,7 @@ internal partial class Module1
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static void FreeByteBuffer(aq *p)
+	internal unsafe static void FreeByteBuffer(ByteArrayRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -709,7 +709,7 @@ internal partial class Module1
 		*(int*)p = 0;
 	}
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static System.IO.Stream GetStream(ar *p)
+	internal unsafe static System.IO.Stream GetStream(StreamRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -717,7 +717,7 @@ internal partial class Module1
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static void FreeStream(ar *p)
+	internal unsafe static void FreeStream(StreamRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -813,7 +813,7 @@ internal partial class Module1
 	internal static bool CanManagedInitialize()
 	{
 		bool result;
-		if (Module1.lr() && !Module1.fc || Module1.ls() && !Module1.fj && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized)
+		if (Module1.IsSafeForManagedCode() && !Module1.perProcessInitialized || Module1.IsDefaultAppDomain() && !Module1.nativeInitialized && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized)
 		{
 			result = true;
 		}
@@ -826,7 +826,7 @@ internal partial class Module1
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool GetInitializedFlag()
 	{
-		return Module1.fa;
+		return Module1.languageSupportInitialized;
 	}
 	internal static void ResetInitialized()
 	{
@@ -859,14 +859,14 @@ internal partial class Module1
 	[System.Security.SecuritySafeCritical]
 	internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport *p)
 	{
-		Module1.SetHandleString((bb*)p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		Module1.lv();
+		Module1.SetHandleString((StringRoot*)p, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		Module1.InitializeDefaultDomainCore();
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
 	internal unsafe static void RegisterUnload(CrtImplementationDetails.LanguageSupport *p)
 	{
-		Module1.SetHandleString((bb*)p, "The C++ module failed to load during registration for the unload events.\n");
+		Module1.SetHandleString((StringRoot*)p, "The C++ module failed to load during registration for the unload events.\n");
 		Module1.RegisterUnloadHandler(new EventHandler(Module1.OnDomainUnload));
 	}
 	[System.Security.SecurityCritical]
@@ -878,14 +878,14 @@ internal partial class Module1
 	internal unsafe static int ExitCallback(void *cookie)
 	{
 		_exit_callback();
-		Module1.fc = false;
-		if (Module1.fg)
+		Module1.perProcessInitialized = false;
+		if (Module1.nativeStarted)
 		{
 			Module1._cexit();
 			Module1.__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-			Module1.fg = false;
+			Module1.nativeStarted = false;
 		}
-		Module1.fj = false;
+		Module1.nativeInitialized = false;
 		return 0;
 	}
 
@@ -896,11 +896,11 @@ internal partial class Module1
 	{
 		if (Module1.initialized != 0 && System.Threading.Interlocked.Exchange(ref Module1.uninitialized, 1) == 0)
 		{
-			bool flag = System.Threading.Interlocked.Decrement(ref Module1.fd) == 0;
+			bool flag = System.Threading.Interlocked.Decrement(ref Module1.domainCount) == 0;
 			Module1.RunAppExitCallback();
 			if (flag)
 			{
-				Module1.mm();
+				Module1.RunExitCallback();
 			}
 		}
 	}
@@ -911,11 +911,11 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = System.Threading.Interlocked.Decrement(ref Module1.fd) == 0;
+			bool flag = System.Threading.Interlocked.Decrement(ref Module1.domainCount) == 0;
 			Module1.RunAppExitCallback();
 			if (flag)
 			{
-				Module1.mm();
+				Module1.RunExitCallback();
 			}
 		}
 		catch (Exception nestedException)
@@ -930,13 +930,13 @@ internal partial class Module1
 	[System.Security.SecurityCritical]
 	internal unsafe static CrtImplementationDetails.LanguageSupport* InitLanguageSupport(CrtImplementationDetails.LanguageSupport *p)
 	{
-		Module1.AllocHandle((bb*)p);
+		Module1.AllocHandle((StringRoot*)p);
 		return p;
 	}
 	[System.Security.SecurityCritical]
 	internal unsafe static void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport *p)
 	{
-		Module1.FreeHandle((bb*)p);
+		Module1.FreeHandle((StringRoot*)p);
 	}
 	[System.Security.SecurityCritical]
 	[System.Diagnostics.DebuggerStepThrough]
@@ -947,17 +947,17 @@ internal partial class Module1
 		System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			Module1.SetHandleString((bb*)p, "The C++ module failed to load.\n");
+			Module1.SetHandleString((StringRoot*)p, "The C++ module failed to load.\n");
 			System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				System.Threading.Interlocked.Increment(ref Module1.fd);
+				System.Threading.Interlocked.Increment(ref Module1.domainCount);
 				flag = true;
 			}
-			Module1.mj(p);
+			Module1.InitializeLanguageSupport(p);
 		}
 		catch (Exception ex)
 		{
@@ -965,7 +965,7 @@ internal partial class Module1
 			{
 				Module1.CleanupAfterFailure(p, ex);
 			}
-			Module1.ThrowLoadException(Module1.GetHandleString((bb*)p), ex);
+			Module1.ThrowLoadException(Module1.GetHandleString((StringRoot*)p), ex);
 		}
 		catch
 		{
@@ -973,11 +973,11 @@ internal partial class Module1
 			{
 				Module1.CleanupAfterFailure(p, null);
 			}
-			Module1.ThrowLoadException(Module1.GetHandleString((bb*)p), (Exception)null);
+			Module1.ThrowLoadException(Module1.GetHandleString((StringRoot*)p), (Exception)null);
 		}
 	}
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static string GetHandleString(bb *p)
+	internal unsafe static string GetHandleString(StringRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -985,7 +985,7 @@ internal partial class Module1
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static bb* SetHandleString(bb *p, string t)
+	internal unsafe static StringRoot* SetHandleString(StringRoot *p, string t)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t2 = (System.Runtime.InteropServices.GCHandle)s;
@@ -994,7 +994,7 @@ internal partial class Module1
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
-	internal unsafe static void FreeHandle(bb *p)
+	internal unsafe static void FreeHandle(StringRoot *p)
 	{
 		IntPtr s = new IntPtr(*(int*)p);
 		System.Runtime.InteropServices.GCHandle t = (System.Runtime.InteropServices.GCHandle)s;
@@ -1003,7 +1003,7 @@ internal partial class Module1
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecuritySafeCritical]
-	internal unsafe static bb* AllocHandle(bb *p)
+	internal unsafe static StringRoot* AllocHandle(StringRoot *p)
 	{
 		IntPtr intPtr = (IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
 		*(int*)p = (int)intPtr.ToPointer();
@@ -1025,7 +1025,7 @@ internal partial class Module1
 	internal unsafe static void SetLockObject(object value)
 	{
 		Module1.lockHandle = null;
-		Module1.mz(value);
+		Module1.SetLockHandle(value);
 	}
 	[System.Diagnostics.DebuggerStepThrough]
 	[System.Security.SecurityCritical]
@@ -1033,7 +1033,7 @@ internal partial class Module1
 	internal static bool HasLock()
 	{
 		bool result;
-		if (Module1.na() == null)
+		if (Module1.GetLockTarget() == null)
 		{
 			result = false;
 		}
@@ -1061,7 +1061,7 @@ internal partial class Module1
 		Module1.lockCount--;
 		if (Module1.lockCount == 0)
 		{
-			Module1.nb();
+			Module1.FreeLockHandle();
 		}
 	}
 	[System.Diagnostics.DebuggerStepThrough]
@@ -1087,9 +1087,9 @@ internal partial class Module1
 		if (Module1.EnterLock() == flag)
 		{
 			IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
-			Module1.ft = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());
-			Module1.fx = Module1.ft;
-			Module1.fu = 32U;
+			Module1.onExitBegin = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());
+			Module1.onExitEnd = Module1.onExitBegin;
+			Module1.exitListSize = 32U;
 			result = 1;
 		}
 		return result;

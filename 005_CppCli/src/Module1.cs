@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
 	/// <summary>Frees the GCHandle that a native block holds.</summary>
-	internal static void ewm(uint handle)
+	internal static void FreeGCHandle(uint handle)
 	{
 		GCHandle.FromIntPtr(new IntPtr(handle)).Free();
 	}

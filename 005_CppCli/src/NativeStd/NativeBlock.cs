@@ -12,7 +12,7 @@ namespace NativeStd
             uint handle = *(uint*)((byte*)block + 4);
             if (handle != 0u)
             {
-                Module1.ewm(handle);
+                Module1.FreeGCHandle(handle);
             }
         }
     }

@@ -10,10 +10,10 @@ public struct _iobuf { }
 public struct _EXCEPTION_POINTERS { }
 public struct _GUID { }
 // Native holders of one 32-bit GCHandle each (gcroot).
-public struct o { }
-public struct aq { }
-public struct ar { }
-public struct bb { }
+public struct TextStreamRoot { }
+public struct ByteArrayRoot { }
+public struct StreamRoot { }
+public struct StringRoot { }
 public enum __scrt_native_startup_state { uninitialized }
 
 namespace std
