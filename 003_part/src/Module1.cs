@@ -347,18 +347,17 @@ internal partial class Module1
 	}
 	internal unsafe static int ReadMemory(dtSearch.DMemoryInputStream *p, void *dest, int bytes)
 	{
-		int num = *(int*)((byte*)p + 1896);
-		int num2 = *(int*)((byte*)p + 1900);
-		if (num + bytes >= num2)
+		int position = *(int*)((byte*)p + 1896);
+		int size = *(int*)((byte*)p + 1900);
+		if (position + bytes >= size)
 		{
-			bytes = num2 - num;
+			bytes = size - position;
 		}
 		if (bytes > 0)
 		{
-			Module1.memmove(dest, (void*)(*(int*)((byte*)p + 1888) + num), (uint)bytes);
+			Module1.memmove(dest, (void*)(*(int*)((byte*)p + 1888) + position), (uint)bytes);
 		}
-		int num3 = *(int*)((byte*)p + 1896) + bytes;
-		*(int*)((byte*)p + 1896) = num3;
+		*(int*)((byte*)p + 1896) = *(int*)((byte*)p + 1896) + bytes;
 		return bytes;
 	}
 	internal unsafe static void SeekMemory(dtSearch.DMemoryInputStream *p, long @where)
@@ -552,28 +551,26 @@ internal partial class Module1
 		{
 			*(int*)((byte*)p + 556) = 0;
 		}
-		int num = *(int*)((byte*)p + 556);
-		if (num != 0)
+		int outputMode = *(int*)((byte*)p + 556);
+		if (outputMode != 0)
 		{
 			*(int*)((byte*)p + 436) = (int)Module1.el;
 			*(int*)((byte*)p + 440) = (int)p;
 		}
-		if (num == 1)
+		if (outputMode == 1)
 		{
-			int num2 = *(int*)((byte*)p + 560);
-			if (num2 > 0)
+			int bufferSize = *(int*)((byte*)p + 560);
+			if (bufferSize > 0)
 			{
-				int val = num2;
-				int num3;
-				if (65536 <= val)
+				int len;
+				if (65536 <= bufferSize)
 				{
-					num3 = 65536;
+					len = 65536;
 				}
 				else
 				{
-					num3 = val;
+					len = bufferSize;
 				}
-				int len = num3;
 				Module1.AllocateStringBuffer((dtSearch.DString *)((byte*)p + 400), len);
 				return;
 			}
@@ -625,32 +622,29 @@ internal partial class Module1
 	}
 	internal unsafe static void CopyInputStreamFields(dtsInputStream *dest, dtsInputStream *source, int defaultSize)
 	{
-		int num = *(int*)((byte*)dest + 54);
-		int num2;
-		if (num == 0)
+		int destStructSize = *(int*)((byte*)dest + 54);
+		int destSize;
+		if (destStructSize == 0)
 		{
-			num2 = defaultSize;
+			destSize = defaultSize;
 		}
 		else
 		{
-			num2 = num;
+			destSize = destStructSize;
 		}
-		int num3 = num2;
-		int num4 = *(int*)((byte*)source + 54);
-		int num5;
-		if (num4 == 0)
+		int sourceStructSize = *(int*)((byte*)source + 54);
+		int sourceSize;
+		if (sourceStructSize == 0)
 		{
-			num5 = defaultSize;
+			sourceSize = defaultSize;
 		}
 		else
 		{
-			num5 = num4;
+			sourceSize = sourceStructSize;
 		}
-		int num6 = num5;
-		int num7 = ((num3 <= num6) ? num3 : num6);
-		int num8 = num;
-		Module1.memmove((void*)dest, (void*)source, (uint)num7);
-		*(int*)((byte*)dest + 54) = num8;
+		int copySize = ((destSize <= sourceSize) ? destSize : sourceSize);
+		Module1.memmove((void*)dest, (void*)source, (uint)copySize);
+		*(int*)((byte*)dest + 54) = destStructSize;
 	}
 	internal unsafe static void SeekDataStream(DtSearch.Wrapper.DataStream *p, long pos)
 	{
@@ -892,7 +886,7 @@ internal partial class Module1
 	[System.Security.SecurityCritical]
 	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
 	[System.Runtime.ConstrainedExecution.PrePrepareMethod]
-	internal static void OnDomainUnload(object A_0, EventArgs A_1)
+	internal static void OnDomainUnload(object sender, EventArgs e)
 	{
 		if (Module1.initialized != 0 && System.Threading.Interlocked.Exchange(ref Module1.uninitialized, 1) == 0)
 		{
