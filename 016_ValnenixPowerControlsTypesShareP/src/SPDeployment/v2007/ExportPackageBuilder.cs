@@ -1075,7 +1075,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                                 (listFieldIndex >= 0 && fieldTemplateIndex < listFieldIndex || listFieldIndex < 0))
                             {
                                 // A site template embedded in a list's listform.aspx needs to be included
-                                newGuid = xml.Substring(fieldTemplateIndex + fieldTemplateTextToReplace.Length, 36);
+                                newGuid = xml.Substring(fieldTemplateIndex + fieldTemplateTextToReplace.Length, GuidStringLength);
                                 replaceIndex = fieldTemplateIndex;
                                 try
                                 {
@@ -1090,7 +1090,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2007
                             else
                             {
                                 // A column template embedded in a list's listform.aspx needs to be included
-                                newGuid = xml.Substring(listFieldIndex + listFieldTextToReplace.Length, 36);
+                                newGuid = xml.Substring(listFieldIndex + listFieldTextToReplace.Length, GuidStringLength);
                                 replaceIndex = listFieldIndex;
                                 try
                                 {

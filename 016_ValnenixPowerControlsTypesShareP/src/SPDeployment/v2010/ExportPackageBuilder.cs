@@ -1323,7 +1323,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                             int matchStartIndex = 0;
                             if (fieldTemplateMatch >= 0 && ((listFieldMatch >= 0 && fieldTemplateMatch < listFieldMatch) || listFieldMatch < 0))
                             {
-                                idString = xml.Substring(fieldTemplateMatch + fieldTemplateRegExForReplace.Length, 36);
+                                idString = xml.Substring(fieldTemplateMatch + fieldTemplateRegExForReplace.Length, GuidStringLength);
                                 matchStartIndex = fieldTemplateMatch;
                                 try
                                 {
@@ -1339,7 +1339,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                             }
                             else
                             {
-                                idString = xml.Substring(listFieldMatch + listFieldRegExForReplace.Length, 36);
+                                idString = xml.Substring(listFieldMatch + listFieldRegExForReplace.Length, GuidStringLength);
                                 matchStartIndex = listFieldMatch;
 
                                 try

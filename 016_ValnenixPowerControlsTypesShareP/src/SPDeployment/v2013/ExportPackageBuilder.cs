@@ -1341,7 +1341,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                             {
                                 // Field- get the guid of the embedded field
                                 // get the guid
-                                guidId = xmlContent.Substring(fieldFileLocation + fieldFileSearchString.Length, 36);
+                                guidId = xmlContent.Substring(fieldFileLocation + fieldFileSearchString.Length, GuidStringLength);
                                 location = fieldFileLocation;
                                 try
                                 {
@@ -1356,7 +1356,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
                             else
                             {
                                 // List field
-                                guidId = xmlContent.Substring(listFieldFileLocation + listFieldSearchString.Length, 36);
+                                guidId = xmlContent.Substring(listFieldFileLocation + listFieldSearchString.Length, GuidStringLength);
                                 location = listFieldFileLocation;
                                 try
                                 {

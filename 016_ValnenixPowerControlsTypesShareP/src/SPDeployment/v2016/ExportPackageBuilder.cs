@@ -1541,7 +1541,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                             
                             if (fieldTemplatePosition >= 0 && ((listFieldPosition >= 0 && fieldTemplatePosition < listFieldPosition) || listFieldPosition < 0))
                             {
-                                textWithGuid = sxml.Substring(fieldTemplatePosition + fieldTemplateReplaceText.Length, 36);
+                                textWithGuid = sxml.Substring(fieldTemplatePosition + fieldTemplateReplaceText.Length, GuidStringLength);
                                 indexOf = fieldTemplatePosition;
 
                                 try
@@ -1556,7 +1556,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                             }
                             else
                             {
-                                textWithGuid = sxml.Substring(listFieldPosition + listFieldReplaceText.Length, 36);
+                                textWithGuid = sxml.Substring(listFieldPosition + listFieldReplaceText.Length, GuidStringLength);
                                 indexOf = listFieldPosition;
 
                                 try

@@ -1355,7 +1355,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                                 (firstListFieldTextIndex < 0 || firstFieldTemplateTextIndex < firstListFieldTextIndex))
                             {
                                 // Get the guid of the field template.
-                                id = manifestXml.Substring(firstFieldTemplateTextIndex + ftMarker.Length, 36);
+                                id = manifestXml.Substring(firstFieldTemplateTextIndex + ftMarker.Length, GuidStringLength);
                                 xmlTextToReplaceIndex = firstFieldTemplateTextIndex;
                                 try
                                 {
@@ -1370,7 +1370,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                             else // firstFieldTemplateTextIndex < 0 || firstListFieldTextIndex < firstFieldTemplateTextIndex
                             {
                                 // Get the guid of the field template.
-                                id = manifestXml.Substring(firstListFieldTextIndex + lfMarker.Length, 36);
+                                id = manifestXml.Substring(firstListFieldTextIndex + lfMarker.Length, GuidStringLength);
                                 xmlTextToReplaceIndex = firstListFieldTextIndex;
                                 try
                                 {
