@@ -1763,7 +1763,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 using (FileStream fs = System.IO.File.Open(fullFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
                 {
                     int actuallyRead = 0;
-                    int bufferSize = 65536; // write in 64Kb chunks
+                    int bufferSize = SharePointConstants.CHUNK_SIZE; // write in 64Kb chunks
                     long offset = 0;
                     byte[] buffer = new byte[bufferSize];
                     do
@@ -1798,7 +1798,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
             {
                 string endpointContents = string.Empty;
                 int actuallyRead = 0;
-                int bufferSize = 65536; // 64KB chunks
+                int bufferSize = SharePointConstants.CHUNK_SIZE; // 64KB chunks
                 long offset = 0;
                 byte[] buffer = new byte[bufferSize];
                 do
