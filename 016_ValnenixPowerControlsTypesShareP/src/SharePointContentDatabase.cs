@@ -94,13 +94,13 @@ namespace Valnenix.PowerControls.Types.SharePoint
 
             int maxSiteCount;
             int remaining=0;
-            int logicalSiensDeleted;
+            int siteCount;
 
             if (!int.TryParse(GetConfigurationValues(new string[] { "m_nMaximumSiteCount" })["m_nMaximumSiteCount"], out maxSiteCount))
                 throw new InvalidOperationException(string.Format("{0}: could not convert max site count.", methodName));
 
-            logicalSiensDeleted = dataProvider.GetSiteCount();
-            remaining = maxSiteCount - logicalSiensDeleted;
+            siteCount = dataProvider.GetSiteCount();
+            remaining = maxSiteCount - siteCount;
 
             Logger.MethodEnd(methodName, remaining);
 

@@ -79,15 +79,15 @@ namespace Valnenix.PowerControls.ExtractWizard.RegistryLibrary
 
                     if (hive.Equals(LOCAL_MACHINE, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        DeleteKey(RegistryHive.LocalMachine, keyName, valueName);
+                        DeleteValue(RegistryHive.LocalMachine, keyName, valueName);
                     }
                     else if (hive.Equals(CURRENT_CONFIG, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        DeleteKey(RegistryHive.CurrentConfig, keyName, valueName);
+                        DeleteValue(RegistryHive.CurrentConfig, keyName, valueName);
                     }
                     else if (hive.Equals(CURRENT_USER, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        DeleteKey(RegistryHive.CurrentUser, keyName, valueName);
+                        DeleteValue(RegistryHive.CurrentUser, keyName, valueName);
                     }
                     else
                     {
@@ -228,7 +228,7 @@ namespace Valnenix.PowerControls.ExtractWizard.RegistryLibrary
             return rc;
         }
 
-        internal static void DeleteKey(RegistryHive hive, string keyName, string valueName)
+        internal static void DeleteValue(RegistryHive hive, string keyName, string valueName)
         {
             RegistryKey key = null;
 
