@@ -205,7 +205,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
                         // The first 8 bytes of RbsId form the 64-bit store blob id and the next 4
                         // bytes form the 32-bit blob store id.
                         long store_blob_id = SharePointStaticFunctions.ByteArrayToInt64(rbsId, 0, 8);
-                        int blob_store_id = (int)SharePointStaticFunctions.ByteArrayToInt32(rbsId, 8, 4);
+                        int blob_store_id = SharePointStaticFunctions.ByteArrayToInt32(rbsId, 8, 4);
                         byte[] options = null;
                         byte[] metadata = null;
                         short stor_pool_id = -1;

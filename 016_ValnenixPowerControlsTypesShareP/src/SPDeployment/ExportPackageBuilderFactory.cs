@@ -658,7 +658,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment
             {
                 case (int)SharePointVersion.v2007:
                     {
-                        return new v2007.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity,listVersion, welcomePageUrl, metaInfo, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2007.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity,listVersion, welcomePageUrl, metaInfo, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 case (int)SharePointVersion.v2010:
@@ -668,18 +668,18 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment
 
                 case (int)SharePointVersion.v2013:
                     {
-                        return new v2013.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, titleResource, descriptionResource, dataSource, validationFormula, validationMessage, welcomePageUrl, metaInfo, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2013.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, titleResource, descriptionResource, dataSource, validationFormula, validationMessage, welcomePageUrl, metaInfo, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 case (int)SharePointVersion.v2016:
                     {
-                        return new v2016.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, titleResource, descriptionResource, dataSource, validationFormula, validationMessage, welcomePageUrl, metaInfo, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2016.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, titleResource, descriptionResource, dataSource, validationFormula, validationMessage, welcomePageUrl, metaInfo, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 case (int)SharePointVersion.v2019:
                 case (int)SharePointVersion.vSubscriptionEdition:
                     {
-                        return new v2019.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, titleResource, descriptionResource, dataSource, validationFormula, validationMessage, welcomePageUrl, metaInfo, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2019.ExportListPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, titleResource, descriptionResource, dataSource, validationFormula, validationMessage, welcomePageUrl, metaInfo, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 default: { return null; }
@@ -733,7 +733,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment
             {
                 case (int)SharePointVersion.v2007:
                     {
-                        return new v2007.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2007.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 case (int)SharePointVersion.v2010:
@@ -743,18 +743,18 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment
 
                 case (int)SharePointVersion.v2013:
                     {
-                        return new v2013.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl,  leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, titleResource, descriptionResrouce, dataSource, validationFormula, validationMessage, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2013.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl,  leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, titleResource, descriptionResrouce, dataSource, validationFormula, validationMessage, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 case (int)SharePointVersion.v2016:
                     {
-                        return new v2016.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl,  leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, titleResource, descriptionResrouce, dataSource, validationFormula, validationMessage, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2016.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl,  leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, titleResource, descriptionResrouce, dataSource, validationFormula, validationMessage, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 case (int)SharePointVersion.v2019:
                 case (int)SharePointVersion.vSubscriptionEdition:
                     {
-                        return new v2019.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, (SPBaseType)listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, titleResource, descriptionResrouce, dataSource, validationFormula, validationMessage, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
+                        return new v2019.ExportDocumentLibraryPackageBuilder(targetInformation, temporaryFolder, listId, rootFolderId, parentFolderId, title, parentWebId, parentWebUrl, leafName, baseTemplate, siteUrl, templateFeatureId, imageUrl, listBaseType, flags, flags2, dirLocationName, timeCreated, authorId, listDirection, listDescription, listReadSecurity, listWriteSecurity, listVersion, origTemplateId, welcomePageUrl, metaInfo, titleResource, descriptionResrouce, dataSource, validationFormula, validationMessage, followable, maxMajorVersions, maxMajorWithMinorVersions, cache);
                     }
 
                 default: { return null; }

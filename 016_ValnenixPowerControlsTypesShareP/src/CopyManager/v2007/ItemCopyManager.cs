@@ -1560,7 +1560,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 // only for message content types.
                 if(isDiscussionBoard)
                 {
-                    builder.SetThreadIndex((Byte[])sourceItem.ThreadIndex);
+                    builder.SetThreadIndex(sourceItem.ThreadIndex);
                 }
 
                 if (this.sourceItem.InstanceId != null)

@@ -813,34 +813,34 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                 attribArray[pointer].Value = ((int)viewFlags).ToString();
 
                 attribArray[pointer + 1] = xmlDoc.CreateAttribute("MobileView");
-                attribArray[pointer + 1].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.MobileView)).ToString().ToLower();
+                attribArray[pointer + 1].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.MobileView).ToString().ToLower();
 
                 attribArray[pointer + 2] = xmlDoc.CreateAttribute("MobileDefaultView");
-                attribArray[pointer + 2].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.ModileDefaultView)).ToString().ToLower();
+                attribArray[pointer + 2].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.ModileDefaultView).ToString().ToLower();
 
                 attribArray[pointer + 3] = xmlDoc.CreateAttribute("DefaultViewForContentType");
-                attribArray[pointer + 3].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.DefaultViewForContentType)).ToString().ToLower();
+                attribArray[pointer + 3].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.DefaultViewForContentType).ToString().ToLower();
 
                 attribArray[pointer + 4] = xmlDoc.CreateAttribute("HackLockWeb");
-                attribArray[pointer + 4].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.HackLockWeb)).ToString().ToLower();
+                attribArray[pointer + 4].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.HackLockWeb).ToString().ToLower();
 
                 attribArray[pointer + 5] = xmlDoc.CreateAttribute("FailIfEmpty");
-                attribArray[pointer + 5].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.FailIfEmpty)).ToString().ToLower();
+                attribArray[pointer + 5].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.FailIfEmpty).ToString().ToLower();
 
                 attribArray[pointer + 6] = xmlDoc.CreateAttribute("FreeForm");
-                attribArray[pointer + 6].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.FreeForm)).ToString().ToLower();
+                attribArray[pointer + 6].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.FreeForm).ToString().ToLower();
 
                 attribArray[pointer + 7] = xmlDoc.CreateAttribute("FileDialog");
-                attribArray[pointer + 7].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.FileDialog)).ToString().ToLower();
+                attribArray[pointer + 7].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.FileDialog).ToString().ToLower();
 
                 attribArray[pointer + 8] = xmlDoc.CreateAttribute("AggregateView");
-                attribArray[pointer + 8].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.AggregateView)).ToString().ToLower();
+                attribArray[pointer + 8].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.AggregateView).ToString().ToLower();
 
                 attribArray[pointer + 9] = xmlDoc.CreateAttribute("IncludeRootFolder");
-                attribArray[pointer + 9].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.IncludeRootFolder)).ToString().ToLower();
+                attribArray[pointer + 9].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.IncludeRootFolder).ToString().ToLower();
 
                 attribArray[pointer + 10] = xmlDoc.CreateAttribute("IncludeVersions");
-                attribArray[pointer + 10].Value = ((bool)ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.IncludeVersions)).ToString().ToLower();
+                attribArray[pointer + 10].Value = ViewFlags.IsBitSet(viewFlags, ViewFlags.Flag.IncludeVersions).ToString().ToLower();
             }
 
             return attribArray;

@@ -184,7 +184,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             site.RegionalSettingsLocaleIdSpecified = true;
             site.RequestAccessEmail = requestAccessEmailField;
 
-            site.TimeZoneId = (Int32)timeZoneIdField;
+            site.TimeZoneId = timeZoneIdField;
             site.TimeZoneIdSpecified = true;
             site.Time24 = time24Field;
             site.Time24Specified = true;
@@ -212,7 +212,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
             site.FirstDayOfWeekSpecified = true;
             site.Description = descriptionField;
             site.AlternateHeader = alternateHeaderField;
-            site.Configuration = (Int32)configurationField;
+            site.Configuration = configurationField;
             site.ConfigurationSpecified = true;
             site.HasUniqueRoleAssignments = hasUniqueRoleAssignmentsField;
             site.HasUniqueRoleAssignmentsSpecified = true;
