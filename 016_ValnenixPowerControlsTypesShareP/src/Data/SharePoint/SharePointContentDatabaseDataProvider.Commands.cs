@@ -1,4 +1,4 @@
-// Generated from DataProviders/Interfaces.cs: one command per interface member (see SharePointContentDatabaseDataProvider).
+// Generated from Data/SharePoint/Interfaces.cs: one command per interface member (see SharePointContentDatabaseDataProvider).
 using System;
 using System.Collections.Generic;
 using System.Data;
