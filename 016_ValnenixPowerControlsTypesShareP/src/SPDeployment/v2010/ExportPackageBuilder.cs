@@ -1185,7 +1185,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2010
                     attr = contentTypeNode.GetAttribute("Hidden");
                     if (attr.Length > 0)
                     {
-                        bool hidden = string.Compare(attr, "TRUE", true) == 0 || attr == "1";
+                        bool hidden = GetBoolean(attr, false);
                         contentType.Hidden = (hidden ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentType.HiddenSpecified = true;
                     }

@@ -1186,7 +1186,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2013
 
                     if (attribute.Length > 0)
                     {
-                        bool hidden = string.Compare(attribute, "TRUE", true) == 0 || attribute == "1";
+                        bool hidden = GetBoolean(attribute, false);
                         contentType.Hidden = (hidden ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentType.HiddenSpecified = true;
                     }

@@ -1400,7 +1400,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2016
                     nextChildByteAttribute = contentTypeNode.GetAttribute("Hidden");
                     if (nextChildByteAttribute.Length > 0)
                     {
-                        bool hidden = string.Compare(nextChildByteAttribute, "TRUE", true) == 0 || nextChildByteAttribute == "1";
+                        bool hidden = GetBoolean(nextChildByteAttribute, false);
                         contentType.Hidden = (hidden ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentType.HiddenSpecified = true;
                     }

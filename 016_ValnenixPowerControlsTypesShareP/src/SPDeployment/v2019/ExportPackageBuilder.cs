@@ -1217,7 +1217,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.SPDeployment.v2019
                     val = contentTypeNode.GetAttribute("Hidden");
                     if (val.Length > 0)
                     {
-                        bool valTF = String.Compare(val, "TRUE", true) == 0 || val == "1";
+                        bool valTF = GetBoolean(val, false);
                         contentTypeObjV2.Hidden = (valTF ? TRUEFALSE.TRUE : TRUEFALSE.FALSE);
                         contentTypeObjV2.HiddenSpecified = true;
                     }
