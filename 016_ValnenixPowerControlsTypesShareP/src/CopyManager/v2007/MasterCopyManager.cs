@@ -1805,7 +1805,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.CopyManager.v2007
                 {
                     sourceDataReader.ReadDataIntoBuffer(offset, bufferSize, buffer, out actuallyRead);
                     offset += actuallyRead;
-                    endpointContents += DbConvert.To<string>(buffer.Take(actuallyRead).ToArray(), Encoding.UTF8);
+                    endpointContents += Encoding.UTF8.GetString(buffer, 0, actuallyRead);
                 }
                 while (actuallyRead == bufferSize);
                 using (TextWriter tw = new StreamWriter(fullFilePath))
