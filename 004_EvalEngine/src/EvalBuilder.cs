@@ -268,6 +268,12 @@ namespace EvalEngine
          StringBuilder simpleCaseRetVal = new StringBuilder(TranslateSimpleCase(cleanedExpr));
          ReplaceVariables(simpleCaseRetVal);
 
+         // A CASE without ELSE ends in ThrowNullReturnInt(); a column that is not int takes the
+         // string form, as in the NULL step above.
+         if (expressionType != EVarType.T_INT && expressionType != EVarType.T_INT64) {
+            cleanedExpr.Replace("ThrowNullReturnInt()", "ThrowNullReturnString()");
+         }
+
          // Runs after the CASE steps so CONVERT calls inside CASE branches are rewritten in their
          // new positions.
          TranslateConverts(cleanedExpr);
@@ -614,9 +620,9 @@ namespace EvalEngine
 
       /// <summary>
       /// Turns a searched CASE into a chain of ternaries. For example CASE WHEN [a] = 1 THEN "x"
-      /// WHEN [a] = 2 THEN "y" ELSE "z" END becomes roughly ( [a] == 1 ) ? "x" : ( [a] == 2 ) ? "y"
-      /// : "z". The returned text is the ELSE value with ELSE removed, or an empty string when
-      /// there is no ELSE.
+      /// WHEN [a] = 2 THEN "y" ELSE "z" END becomes roughly (( [a] == 1 ) ? "x" : ( [a] == 2 ) ? "y"
+      /// : "z"). The returned text is the ELSE value with ELSE removed, or an empty string when
+      /// there is no ELSE; when several CASE expressions have one, the last wins.
       /// </summary>
       protected String TranslateSearchedCase(StringBuilder cleanedExpr)
       {
@@ -676,12 +682,13 @@ namespace EvalEngine
 
             //<else> block
             Group elseBlock = matchSearchCase.Groups["else"];
-            // With no ELSE, the chain ends in ThrowNullReturnInt(), so when no WHEN matches an
-            // ArgumentNullException is thrown.
+            // With no ELSE, the chain ends in ThrowNullReturnInt() (ThrowNullReturnString() for a
+            // column that is not int), so when no WHEN matches an ArgumentNullException is thrown.
             if (elseBlock.Captures.Count == 1) {
                Capture c = elseBlock.Captures[0];
                replacementBuilder.Remove(0, replacementBuilder.Length);
                replacementBuilder.Append(c);
+               elseReturn.Remove(0, elseReturn.Length);
                elseReturn.Append(replacementBuilder.ToString());
                ReplaceInsensitive(elseReturn, "ELSE", "");
 
@@ -692,6 +699,8 @@ namespace EvalEngine
             else {
                replacementMethodExpression.Append(" : ThrowNullReturnInt() ");
             }
+            // Wrapped as the simple CASE is, so text around the CASE does not join its last branch.
+            replacementMethodExpression.Insert(0, "(").Append(") ");
 
             // Resumes after the inserted ternary, so nested text already rewritten is skipped.
             searchIndex = matchSearchCase.Index + replacementMethodExpression.Length;
@@ -709,7 +718,7 @@ namespace EvalEngine
       /// <summary>
       /// Rewrites CONVERT(type, value[, style]) calls. The statement group takes the rest of the
       /// text. The loop counts parentheses to find the one that closes CONVERT, sets searchEnd just
-      /// past it, and cuts the value at the last comma seen before it. For example
+      /// past it, and cuts the value at the last comma seen before it outside nested parentheses. For example
       /// "CONVERT(NVARCHAR, [Qty])" becomes "([Qty]).ToString()", and "CONVERT(bit, [A], 1)"
       /// becomes "([A])".
       /// </summary>
@@ -755,7 +764,7 @@ namespace EvalEngine
 
 
                   }
-                  else if (convertSourceStatementStr[i] == ',') {
+                  else if (convertSourceStatementStr[i] == ',' && nestingCount == 0) {
                      indexOfComma = i;
                   }
 

@@ -51,6 +51,9 @@ namespace EvalEngine.Tests
         [InlineData("CONVERT(VARCHAR(10), [Qty])", "4")]
         [InlineData("CONVERT(INT, '12')", 12)]
         [InlineData("CASE WHEN [Name] = 'abc' THEN 'ab' ELSE 'bc' END", "ab")]
+        [InlineData("CASE WHEN [Qty] = 4 THEN 'four' ELSE 'other' END + CASE WHEN [Qty] = 3 THEN 'three' ELSE 'more' END", "fourmore")]
+        [InlineData("CASE WHEN [Qty] = 4 THEN 'four' END", "four")]
+        [InlineData("CONVERT(VARCHAR(10), left([Name], 2))", "ab")]
         public void TranslatesSqlForms(string expr, object expected)
         {
             Assert.Equal(expected, Evaluate(expr, expected is int ? EVarType.T_INT : EVarType.T_STRING));
