@@ -1585,15 +1585,17 @@ namespace Valnenix.PowerControls.Types.SharePoint
         /// Collects the content types of every content database by calling
         /// GetChildCountsForDataProvider with a list to fill. The list starts with room for 1000
         /// entries and is trimmed once complete. The result is cached only when the work was not
-        /// cancelled, so a cancelled first call leaves the cache empty for the next try.
+        /// cancelled, so a cancelled first call hands back what it collected and leaves the cache empty
+        /// for the next try.
         /// </summary>
         public ReadOnlyCollection<string> GetContentTypesForSearching()
         {
             const string METHODNAME = "SharePointDataStore.GetContentTypeForSearching";
             Diagnostics.Logger.MethodStart(METHODNAME);
 
-            if (this._contentTypesForSearch == null) {
-                List<string> alsTypes = new List<string>(1000);
+            List<string> alsTypes = this._contentTypesForSearch;
+            if (alsTypes == null) {
+                alsTypes = new List<string>(1000);
 
                 foreach (ISharePointContentDatabaseDataProvider dataProvider in this.dataProviders) {
                     this.GetChildCountsForDataProvider(dataProvider, alsTypes);
@@ -1607,7 +1609,7 @@ namespace Valnenix.PowerControls.Types.SharePoint
 
             Diagnostics.Logger.MethodEnd(METHODNAME);
 
-            return this._contentTypesForSearch.AsReadOnly();
+            return alsTypes.AsReadOnly();
         }
 
         /// <summary>

@@ -33,9 +33,9 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
             return results.Select(r => ((SharePointItem)r.PowerControlsObject).LeafName).ToList();
         }
 
-        private static void WithStore(Action<SharePointDataStore> test)
+        private static void WithStore(Action<SharePointDataStore> test, string build = "14.0.7015.1000")
         {
-            string file = ContentDatabaseTests.MakeContentDatabase("14.0.7015.1000");
+            string file = ContentDatabaseTests.MakeContentDatabase(build);
             try
             {
                 using (var store = (SharePointDataStore)ContentDatabaseTests.Open(file))
@@ -81,6 +81,20 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
                 store.Scope = new List<SearchItemInfo> { new SearchItemInfo(ContentTests.List(store, "Shared Documents"), 0) };
                 Assert.Equal(new[] { "Budget.xlsx" }, Search(store, Criteria("2024", subfolders: false), progress: (percent, testedSoFar, found) => testedSoFar == 0, completes: false));
             });
+        }
+
+        [Fact]
+        public void ContentTypesForSearchingAreKeptOnlyFromACallNotCancelled()
+        {
+            WithStore(store =>
+            {
+                var operation = new Valnenix.Controls.AsyncOperationInfo();
+                operation.Cancel();
+                store.AsyncOperationInfo = operation;
+                Assert.Empty(store.GetContentTypesForSearching());
+                store.AsyncOperationInfo = null;
+                Assert.Equal(new[] { "Announcement", "Document", "Item" }, store.GetContentTypesForSearching());
+            }, "12.0.0.6421");
         }
 
         [Fact]
