@@ -105,6 +105,7 @@ namespace Valnenix.PowerControls.Types.SharePoint.Tests
                     row = Row(documents, "Budget.xlsx");
                     Assert.Equal("Document", documents.GetValue(row, "tp_ContentType"));
                     var budget = (SharePointItem)documents.GetItem(row);
+                    Assert.Equal(new[] { siteVersion, siteVersion }, new[] { budget.SharePointVersion, lists[1].SharePointVersion });
                     Assert.Equal(3, budget.GetRevisionCount());
                     budget.Load();
                     Assert.Equal(new[] { "1.0 Alice Jones", "2.0 Bob Smith", "3.0 Alice Jones" },
