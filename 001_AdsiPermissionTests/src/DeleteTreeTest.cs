@@ -163,7 +163,7 @@ namespace AdsiPermissionTests
                     if (foundUser != null)
                     {
                         samAccountName = foundUser.SamAccountName;
-                        foreach (Principal p in foundUser.GetGroups())
+                        foreach (Principal p in foundUser.GetAuthorizationGroups())
                         {
                             GroupPrincipal group = p as GroupPrincipal;
                             if (group != null)
@@ -283,7 +283,7 @@ namespace AdsiPermissionTests
                     {
                         foreach (GroupPrincipal groupPrincipal in groupsForUser)
                         {
-                            if (IdentityMatchesName(ace.IdentityReference.Value, groupPrincipal.Name))
+                            if (IdentityMatchesName(ace.IdentityReference.Value, groupPrincipal.SamAccountName))
                             {
                                 AddRuleToAppropriateList(ace, ref explictDenyAces, ref explictAllowAces, ref inheritedDenyAces, ref inheritedAllowAces);
                             }
